@@ -1,0 +1,12 @@
+namespace Peltania.Electronics
+{
+    /// <summary>
+    /// Adds no members to DataItemBase.
+    /// </summary>
+    public class DataItem : DataItemBase
+    {
+        public DataItem()
+        {
+        }
+    }
+}
