@@ -1,4 +1,3 @@
-using Peltania.Component;
 using MathNet.Numerics;
 using MathNet.Numerics.LinearAlgebra;
 using MathNet.Symbolics;
@@ -107,8 +106,8 @@ namespace Peltania.Electronics
                         v.Add(ExpressionHelper.ComplexToString(a.Value));
                     }
                 }
-                int rowCount = sparaExpression.GetRowCount();
-                int colCount = sparaExpression.GetColumnCount();
+                int rowCount = StringMatrix.GetRowCount(sparaExpression);
+                int colCount = StringMatrix.GetColumnCount(sparaExpression);
                 sparaValue = StringMatrix.Initial(rowCount, colCount);
 
                 for (int row = 0; row < rowCount; row++)
@@ -283,7 +282,7 @@ namespace Peltania.Electronics
                 cloneAttribute.Formula = new ConditionalExpression() { Condition = a.Formula.Condition, Expression = a.Formula.Expression, NegateExpression = a.Formula.NegateExpression };
                 foreach (VariableFormula v in a.Variables)
                 {
-                    VariableFormula cloneVariable = new VariableFormula(v.Variable, v.Value, v.Formula);
+                    VariableFormula cloneVariable = new VariableFormula(v.Variable, v.ComplexValue, v.Formula);
                     cloneAttribute.Variables.Add(cloneVariable);
                 }
                 cloneAttribute.IsComplex = a.IsComplex;
@@ -308,14 +307,14 @@ namespace Peltania.Electronics
             clone.BlockWidth = BlockWidth;
             // The expression strings are copied cell by cell into new arrays, so the clone's
             // matrices can change on their own.
-            var rowCount = sparaExpression.GetRowCount();
-            var colCount = sparaExpression.GetColumnCount();
+            var rowCount = StringMatrix.GetRowCount(sparaExpression);
+            var colCount = StringMatrix.GetColumnCount(sparaExpression);
             clone.SParaExpression = StringMatrix.MatrixCreate(rowCount, colCount);
             for (var row = 0; row < rowCount; row++)
                 for (var col = 0; col < colCount; col++)
                     clone.SParaExpression[row][col] = sparaExpression[row][col];
-            rowCount = yMatrixExpression.GetRowCount();
-            colCount = yMatrixExpression.GetColumnCount();
+            rowCount = StringMatrix.GetRowCount(yMatrixExpression);
+            colCount = StringMatrix.GetColumnCount(yMatrixExpression);
             clone.YMatrixExpression = StringMatrix.MatrixCreate(rowCount, colCount);
             for (var row = 0; row < rowCount; row++)
                 for (var col = 0; col < colCount; col++)
@@ -578,8 +577,8 @@ namespace Peltania.Electronics
                 }
             }
 
-            int rowCount = yMatrixExpression.GetRowCount();
-            int colCount = yMatrixExpression.GetColumnCount();
+            int rowCount = StringMatrix.GetRowCount(yMatrixExpression);
+            int colCount = StringMatrix.GetColumnCount(yMatrixExpression);
             yMatrixValue = StringMatrix.MatrixCreate(rowCount, colCount);
             for (int row = 0; row < rowCount; row++)
                 for (int col = 0; col < colCount; col++)
@@ -715,9 +714,7 @@ namespace Peltania.Electronics
 
         public void CalculateYMatrix(double f)
         {
-            // The name compared here is "freeNodes", not the "freeNode" used in
-            // CalculateYMatrixValue.
-            if (attributesField.Count == 0 && Name != "freeNodes")
+            if (attributesField.Count == 0 && Name != "freeNode")
             {
                 yMatrixExpression = StringMatrix.MatrixCreate(0, 0);
                 yMatrixValue = StringMatrix.MatrixCreate(0, 0);
@@ -746,8 +743,8 @@ namespace Peltania.Electronics
                     v.Add(ExpressionHelper.ComplexToString(a.Value));
                 }
             }
-            int rowCount = yMatrixExpression.GetRowCount();
-            int colCount = yMatrixExpression.GetColumnCount();
+            int rowCount = StringMatrix.GetRowCount(yMatrixExpression);
+            int colCount = StringMatrix.GetColumnCount(yMatrixExpression);
             yMatrixValue = StringMatrix.MatrixCreate(rowCount, colCount);
             for (int row = 0; row < rowCount; row++)
                 for (int col = 0; col < colCount; col++)

@@ -154,6 +154,14 @@ namespace Peltania.Electronics
                 handler(this, new PropertyChangedEventArgs(propertyName));
             }
         }
+
+        /// <summary>
+        /// Returns a shallow copy; Symbol and Wire override it with their own copies.
+        /// </summary>
+        public virtual ElectronicGraphic Clone()
+        {
+            return (ElectronicGraphic)this.MemberwiseClone();
+        }
         
     }
 }

@@ -354,6 +354,11 @@ namespace Peltania.Electronics
             return Name.CompareTo((obj as ElectronicObject).Name) & Guid.CompareTo((obj as ElectronicObject).Guid);
         }
 
+        /// <summary>
+        /// A plain object has nothing to calculate; Component, TL and data items override this.
+        /// </summary>
+        public override void Calculate(double f) { }
+
         public override ElectronicObject Clone()
         {
             var other = new ElectronicObject();

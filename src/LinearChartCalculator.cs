@@ -105,8 +105,8 @@ namespace Peltania.Electronics
             Complex s11Gamma = Complex.Conjugate(s11);
             // The numerator and denominator carry the same factors, so their ratio is 1 except
             // where a factor is zero. GammaOpt must be set before this is called, or it throws.
-            Complex num = (1.0 - Complex.Pow(Complex.Abs(s11Gamma), 2)) * (1 + Complex.Pow(Complex.Abs(gammaOpt.Complex.Value), 2));
-            Complex den = (1 - Complex.Pow(Complex.Abs(s11Gamma), 2)) * (1 + Complex.Pow(Complex.Abs(gammaOpt.Complex.Value), 2));
+            Complex num = (1.0 - Complex.Pow(Complex.Abs(s11Gamma), 2)) * Complex.Pow(Complex.Abs(1 + gammaOpt.Complex.Value), 2);
+            Complex den = (1 - Complex.Pow(Complex.Abs(s11Gamma), 2)) * Complex.Pow(Complex.Abs(1 + gammaOpt.Complex.Value), 2);
             // Fmin is in dB and converted to a linear factor. For example, 1 dB gives about 1.259.
             // RN is used as given.
             return (Complex.Pow(10, Fmin / 10.0) * num + 4 * RN * Complex.Pow(Complex.Abs(s11Gamma - gammaOpt.Complex.Value), 2))/ den;

@@ -96,7 +96,7 @@ namespace Peltania.Electronics
                     else
                     {
                         List<WirePath> result = new List<WirePath>();
-                        if (direction == WireDirection.Horizontal)
+                        if (direction == WireDirection.HorizontalFirst)
                         {
                             result = GetHorizontalLPaths(start, end);
                         }
@@ -122,10 +122,10 @@ namespace Peltania.Electronics
                     else
                     {
                         List<WirePath> result = new List<WirePath>();
-                        result = direction == WireDirection.Horizontal ? GetHorizontalLPaths(start, end) : GetVerticalLPaths(start, end);
+                        result = direction == WireDirection.HorizontalFirst ? GetHorizontalLPaths(start, end) : GetVerticalLPaths(start, end);
                         if (IsOverlap(result))
                         {
-                            result = direction == WireDirection.Horizontal ? GetVerticalLPaths(start, end) : GetHorizontalLPaths(start, end);
+                            result = direction == WireDirection.HorizontalFirst ? GetVerticalLPaths(start, end) : GetHorizontalLPaths(start, end);
                         }
                         foreach (var path in result)
                         {
@@ -145,10 +145,10 @@ namespace Peltania.Electronics
                     else
                     {
                         List<WirePath> result = new List<WirePath>();
-                        result = direction == WireDirection.Horizontal ? GetHorizontalLPaths(start, end) : GetVerticalLPaths(start, end);
+                        result = direction == WireDirection.HorizontalFirst ? GetHorizontalLPaths(start, end) : GetVerticalLPaths(start, end);
                         if (IsOverlap(result))
                         {
-                            result = direction == WireDirection.Horizontal ? GetVerticalLPaths(start, end) : GetHorizontalLPaths(start, end);
+                            result = direction == WireDirection.HorizontalFirst ? GetVerticalLPaths(start, end) : GetHorizontalLPaths(start, end);
                         }
                         foreach (var path in result)
                         {

@@ -44,7 +44,7 @@ namespace Peltania.Electronics
             I = FevalF(a, b, c1);
             // Interior points at indices 1 and 2 mod 3 get weight 3 and multiples of 3 get weight
             // 2, weighted as 1 3 3 2 3 3 2 ... 1.
-            for (double i = 2; i <= n - 1; i += 3)
+            for (double i = 1; i <= n - 2; i += 3)
             {
                 x = a + i * h;
                 double xplus1 = a + (i + 1) * h;
@@ -52,7 +52,7 @@ namespace Peltania.Electronics
                 double fnext = FevalF(xplus1, b, c1);
                 I = I + 3 * (f + fnext);
             }
-            for (double i = 4; i <= n - 2; i += 3)
+            for (double i = 3; i <= n - 3; i += 3)
             {
                 x = a + i * h;
                 double f = FevalF(x, b, c1);
@@ -81,7 +81,7 @@ namespace Peltania.Electronics
             h = (b - a) / n;
             I = FevalS(a, a1, c1);
 
-            for (double i = 2; i <= n - 1; i += 3)
+            for (double i = 1; i <= n - 2; i += 3)
             {
                 x = (a + i * h);
                 xplus1 = (a + (i + 1) * h);
@@ -89,7 +89,7 @@ namespace Peltania.Electronics
                 Complex fnext = FevalS(xplus1.Real, a1, c1);
                 I += 3 * (f + fnext);
             }
-                for (double i = 4; i <= n - 2; i += 3)
+                for (double i = 3; i <= n - 3; i += 3)
             {
                 x = a + i * h;
                 Complex f = FevalS(x.Real, a1, c1);

@@ -491,7 +491,7 @@ namespace Peltania.Electronics
 
             switch (direction)
             {
-                case WireDirection.Horizontal:
+                case WireDirection.HorizontalFirst:
                     paths.Add(new WirePath(start.X, start.Y, end.X, start.Y));
                     paths.Add(new WirePath(end.X, start.Y, end.X, end.Y));
                     break;

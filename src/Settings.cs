@@ -177,9 +177,9 @@ namespace Peltania.Electronics
 
         private void Initialize()
         {
-            this.rN = 0;
-            this.fmin = 0;
-            this.gammaOpt = new GammaOpt();
+            this.RN = 0;
+            this.Fmin = 0;
+            this.GammaOpt = new GammaOpt();
             this.microstripHeightField = 0.000787;
             this.microstripThicknessField = 0.0000175;
             this.microstripConductivityField = 5.96E+07;

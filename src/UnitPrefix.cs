@@ -1,10 +1,8 @@
 using System.ComponentModel; 
 using System.Numerics; 
 using Newtonsoft.Json; 
-using Microsoft.FSharp.Collections;
 using MathNet.Numerics.LinearAlgebra.Complex;
 using MathNet.Numerics.LinearAlgebra;
-using Meta.Numerics.Matrices;
 
 #nullable enable
 namespace Peltania.Electronics

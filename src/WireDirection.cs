@@ -1,9 +1,7 @@
 using System.Numerics; 
 using Newtonsoft.Json; 
-using Microsoft.FSharp.Collections;
 using MathNet.Numerics.LinearAlgebra.Complex;
 using MathNet.Numerics.LinearAlgebra;
-using Meta.Numerics.Matrices;
 
 #nullable enable
 namespace Peltania.Electronics

@@ -234,7 +234,7 @@ namespace Peltania.Electronics
             new XElement("GerberFile", gerberPath),
             new XElement("DateCreated", dateCreated),
             new XElement("Format", "DB"),
-            new XElement("Ports", "0"),
+            new XElement("Ports", portNumber),
             new XElement("Impedance", "0"),
             new XElement("MinFrequency", "0"),
             new XElement("MaxFrequency", "0")

@@ -1,0 +1,14 @@
+namespace Peltania.Electronics
+{
+    /// <summary>
+    /// The side a pin faces; Multi marks the origin of a route.
+    /// </summary>
+    public enum HuffDuff
+    {
+        Right,
+        Top,
+        Left,
+        Bottom,
+        Multi,
+    }
+}

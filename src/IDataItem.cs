@@ -1,0 +1,9 @@
+namespace Peltania.Electronics
+{
+    /// <summary>
+    /// Marks a part whose data comes from a Touchstone file.
+    /// </summary>
+    public interface IDataItem
+    {
+    }
+}

@@ -1,0 +1,9 @@
+namespace Peltania.Electronics
+{
+    /// <summary>
+    /// Marks a transmission line part.
+    /// </summary>
+    public interface ITL
+    {
+    }
+}
