@@ -24,10 +24,14 @@ namespace Peltania.Electronics
         /// Windows accepts this.
         /// </summary>
         public string FullPath { get{ return Path.GetTempPath() + Path.DirectorySeparatorChar + FILENAME; } }
+        /// <summary>
+        /// The update server's base address, ending with a slash.
+        /// </summary>
+        public string BaseUrl { get; set; } = "https://gitlab.com/";
         public string JobUrl { get 
         {
-            jobUrl = string.Format("https://gitlab.com/api/v4/projects/{0}/jobs/artifacts/{1}/download?job=build", 
-                PROJECT_ID, BRANCH);
+            jobUrl = string.Format("{0}api/v4/projects/{1}/jobs/artifacts/{2}/download?job=build", 
+                this.BaseUrl, PROJECT_ID, BRANCH);
             return jobUrl;
         } }
         public Downloader()
@@ -53,8 +57,8 @@ namespace Peltania.Electronics
         {
             try
             {
-                // Any older file is deleted first, so after a failed download no file is left at
-                // FullPath.
+                // Any older file is deleted first, and the catch deletes what a failed download
+                // leaves, so after a failed download no file is left at FullPath.
                 if(File.Exists(FullPath))
                 {
                     File.Delete(FullPath);
@@ -71,7 +75,7 @@ namespace Peltania.Electronics
             }
             catch(Exception)
             {
-
+                File.Delete(FullPath);
             }
         }
 
@@ -80,7 +84,7 @@ namespace Peltania.Electronics
             var result = DateTime.MinValue;
             try
             {
-                string url = "https://gitlab.com/api/v4/projects/" + PROJECT_ID.ToString() + "/pipelines?ref=" + BRANCH;
+                string url = this.BaseUrl + "api/v4/projects/" + PROJECT_ID.ToString() + "/pipelines?ref=" + BRANCH;
                 ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls11 | SecurityProtocolType.Tls12;
 
                 string strTemp = string.Empty;

@@ -24,7 +24,9 @@ namespace Peltania.Electronics.Tests
             CultureInfo.DefaultThreadCurrentUICulture = CultureInfo.InvariantCulture;
             CultureInfo.CurrentCulture = CultureInfo.InvariantCulture;
             CultureInfo.CurrentUICulture = CultureInfo.InvariantCulture;
-            Directory.CreateDirectory(Home);
+            // GetFolderPath returns "" for a folder that does not exist.
+            Directory.CreateDirectory(Path.Combine(Home, "share"));
+            Directory.CreateDirectory(Path.Combine(Home, "config"));
             Environment.SetEnvironmentVariable("XDG_DATA_HOME", Path.Combine(Home, "share"));
             Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(Home, "config"));
         }

@@ -1,0 +1,194 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Numerics;
+using Xunit;
+
+namespace Peltania.Electronics.Tests
+{
+    /// <summary>
+    /// The analysis diagram: sweep, chart types, cursor values, group delay, Smith circles,
+    /// validation and the Touchstone data block.
+    /// </summary>
+    public class AnalysisTests
+    {
+        private static void AssertAll(HFDiagram diagram, string key, Complex expected, int points)
+        {
+            Assert.Equal(points, diagram.ChartParams[key].Count);
+            foreach (DataPoint point in diagram.ChartParams[key])
+            {
+                Assert.Equal(expected.Real, point.Z.Real, 6);
+                Assert.Equal(expected.Imaginary, point.Z.Imaginary, 6);
+            }
+        }
+
+        [Fact]
+        public void SeriesAndShuntResistorsGiveTheirSParametersAtEveryFrequency()
+        {
+            HFDiagram series = Circuits.Series();
+            Circuits.Sweep(series, 1e9, 2e9, 11);
+            series.Plot();
+            AssertAll(series, "S11", 1.0 / 3, 11);
+            AssertAll(series, "S22", 1.0 / 3, 11);
+            AssertAll(series, "S21", 2.0 / 3, 11);
+            AssertAll(series, "S12", 2.0 / 3, 11);
+            Assert.Equal(-9.54, series.ChartParams["S11"][5].Y, 2);
+            Assert.Equal(-3.52, series.ChartParams["S21"][5].Y, 2);
+            Assert.Equal(1e9, series.ChartParams["S21"][0].X);
+            Assert.Equal(2e9, series.ChartParams["S21"][10].X);
+
+            HFDiagram shunt = Circuits.Shunt();
+            Circuits.Sweep(shunt, 1e9, 2e9, 3);
+            shunt.Plot();
+            AssertAll(shunt, "S11", -1.0 / 3, 3);
+            AssertAll(shunt, "S21", 2.0 / 3, 3);
+        }
+
+        [Fact]
+        public void ChartTypesAxesAndOnePortsFollowTheDiagram()
+        {
+            HFDiagram diagram = Circuits.Series();
+            Circuits.Sweep(diagram, 1e9, 2e9, 2);
+            diagram.ChartTypeSelection = ChartType.YParams;
+            diagram.Plot();
+            AssertAll(diagram, "Y11", 0.02, 2);
+            AssertAll(diagram, "Y21", -0.02, 2);
+
+            // A passive series resistor is unconditionally stable at the edge: K = 1, |Δ| = 1/3.
+            diagram.ChartTypeSelection = ChartType.LinearChart;
+            diagram.YAxis = YAxis.KFactor;
+            diagram.Plot();
+            AssertAll(diagram, "KFactor", 1, 2);
+            AssertAll(diagram, "|Δ|", 1.0 / 3, 2);
+            diagram.YAxis = YAxis.VSWR;
+            diagram.Plot();
+            AssertAll(diagram, "VSWR", 2, 2);
+
+            HFDiagram shunt = Circuits.Shunt();
+            shunt.ChartTypeSelection = ChartType.ZParams;
+            Circuits.Sweep(shunt, 1e9, 2e9, 2);
+            shunt.Plot();
+            AssertAll(shunt, "Z11", 50, 2);
+
+            // One port into 25 Ω: S11 = -1/3, Y11 = 0.04 S.
+            HFDiagram onePort = Circuits.Shunt(false);
+            ((Component)onePort.Symbols[1].Component).Attributes[0].Expression = "25";
+            onePort.CalculateComponents();
+            Circuits.Sweep(onePort, 1e9, 2e9, 2);
+            onePort.Plot();
+            AssertAll(onePort, "S11", -1.0 / 3, 2);
+            onePort.ChartTypeSelection = ChartType.YParams;
+            onePort.YAxis = YAxis.Real;
+            Assert.Equal(0.04, (double)onePort.Calculate("Y11", 1e9), 6);
+        }
+
+        [Fact]
+        public void CursorValuesAndGroupDelayOfASeriesInductor()
+        {
+            HFDiagram resistor = Circuits.Series();
+            Assert.Equal(-3.52, (double)resistor.Calculate("S21", 1e9), 2);
+            resistor.YAxis = YAxis.Magnitude;
+            Assert.Equal(1.0 / 3, (double)resistor.Calculate("S22", 1e9), 6);
+
+            // S21 = 2 / (2 + jωL/Z0), so the delay is (L/2Z0) / (1 + (ωL/2Z0)²).
+            HFDiagram inductor = Circuits.Series("Inductor");
+            ((Component)inductor.Symbols[1].Component).Attributes[0].Expression = "8E-9";
+            inductor.CalculateComponents();
+            Circuits.Sweep(inductor, 1e9, 2e9, 3);
+            inductor.YAxis = YAxis.Time;
+            Func<double, double> delay = f => 8e-9 / 100 / (1 + Math.Pow(2 * Math.PI * f * 8e-9 / 100, 2)) * 1e9;
+            Assert.Equal(delay(1e9), (double)inductor.Calculate("S21", 1e9), 4);
+
+            inductor.Plot();
+            inductor.RenameTimeChart();
+            Assert.Contains("s21", inductor.ChartParams.Keys);
+            Assert.DoesNotContain("S21", inductor.ChartParams.Keys);
+            Assert.Equal(delay(1.5e9), inductor.ChartParams["s21"][1].Y, 4);
+        }
+
+        [Fact]
+        public void SmithCommandsChangeSettingsAndFillTheCircleCharts()
+        {
+            HFDiagram diagram = Circuits.Series();
+            Circuits.Sweep(diagram, 1e9, 2e9, 2);
+            diagram.AddSmithFrequencyCommand.Execute(null);
+            diagram.AddSmithFrequencyCommand.Execute(null);
+            diagram.AddSourceGainCommand.Execute(null);
+            diagram.AddLoadGainCommand.Execute(null);
+            diagram.AddAvailableGainCommand.Execute(null);
+            diagram.AddOperatingPowerGainCommand.Execute(null);
+            diagram.AddOperatingPowerGainCommand.Execute(null);
+            diagram.RemoveOperatingPowerGainCommand.Execute(1);
+            diagram.AddNoiseParameterCommand.Execute(1);
+            diagram.AddNoiseParameterCommand.Execute(1);
+            diagram.RemoveNoiseParameterCommand.Execute(new object[] { 2e9, 0 });
+            Assert.Single(diagram.Settings.OperatingPowerGains);
+            Assert.Single(diagram.Settings.NoiseParameters.Single(p => p.Key.Value == 2e9).Value);
+
+            diagram.ChartTypeSelection = ChartType.SmithChart;
+            diagram.Plot();
+            foreach (string key in new[] { "StabilityLoad", "StabilitySource", "GainSource", "GainLoad", "GainAvailable", "GainOperating" })
+            {
+                Assert.Equal(new[] { 1e9, 2e9 }, diagram.CircleCharts[key].Select(c => c.Frequency));
+                Assert.Contains(key, diagram.ChartNames);
+            }
+            Assert.Equal(2e9, Assert.Single(diagram.CircleCharts["Noise"]).Frequency);
+
+            diagram.RemoveSmithFrequencyCommand.Execute(0);
+            diagram.RemoveSourceGainCommand.Execute(0);
+            diagram.RemoveLoadGainCommand.Execute(0);
+            diagram.RemoveAvailableGainCommand.Execute(0);
+            diagram.Plot();
+            Assert.Single(diagram.CircleCharts["StabilityLoad"]);
+            Assert.Empty(diagram.CircleCharts["GainSource"]);
+        }
+
+        [Fact]
+        public void ValidateReportsPartErrorsAndMissingPortsOrGround()
+        {
+            HFDiagram diagram = Circuits.Series();
+            diagram.Validate();
+            Assert.False(diagram.HasError);
+            Assert.Empty(diagram.Messages);
+
+            ((Component)diagram.Symbols[1].Component).Attributes[0].Expression = "0";
+            diagram.CalculateComponents();
+            diagram.Validate(true);
+            Assert.True(diagram.HasError);
+            Assert.Empty(diagram.Messages);
+            diagram.Validate();
+            Assert.Equal("R1: ComponentNullValue", Assert.Single(diagram.Messages).Content);
+
+            HFDiagram onePort = new HFDiagram();
+            Circuits.Wire(onePort, Circuits.Place(onePort, "Port", 0), 0, Circuits.Place(onePort, "Resistor", 72), 1);
+            onePort.CalculateComponents();
+            onePort.Validate();
+            Assert.Contains(onePort.Messages, m => m.Content == "MissingGround");
+
+            HFDiagram noPort = new HFDiagram();
+            Circuits.Place(noPort, "Resistor", 0);
+            noPort.Validate();
+            Assert.Contains(noPort.Messages, m => m.Content == "MissingPort");
+        }
+
+        [Fact]
+        public void TouchstoneDataBlockGivesBackTheFilesSParameters()
+        {
+            string file = Path.Combine(TestSetup.NewFolder(), "block.s2p");
+            File.WriteAllLines(file, new[]
+            {
+                "# GHz S MA R 50",
+                "1 0.2 0 0.5 -45 0.3 -30 0.1 90",
+                "2 0.2 0 0.5 -45 0.3 -30 0.1 90",
+            });
+            HFDiagram diagram = Circuits.Series("Touchstone", 0);
+            ((DataItemBase)diagram.Symbols[1].Component).ImportTouchstone(file);
+            Circuits.Sweep(diagram, 1e9, 2e9, 2);
+            diagram.Plot();
+            AssertAll(diagram, "S11", 0.2, 2);
+            AssertAll(diagram, "S21", Complex.FromPolarCoordinates(0.5, -Math.PI / 4), 2);
+            AssertAll(diagram, "S12", Complex.FromPolarCoordinates(0.3, -Math.PI / 6), 2);
+            AssertAll(diagram, "S22", new Complex(0, 0.1), 2);
+        }
+    }
+}

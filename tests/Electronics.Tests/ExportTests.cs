@@ -1,0 +1,109 @@
+using System.IO;
+using System.IO.Compression;
+using System.Linq;
+using Xunit;
+
+namespace Peltania.Electronics.Tests
+{
+    /// <summary>
+    /// Export of analysis results and PDK packaging of a design.
+    /// </summary>
+    public class ExportTests
+    {
+        private static double[] Row(string[] lines, string start, char delimiter)
+        {
+            return lines.First(l => l.StartsWith(start)).Split(delimiter).Select(double.Parse).ToArray();
+        }
+
+        [Fact]
+        public void NewUserPlotsTheSeriesResistorAndExportsTouchstoneAndCsv()
+        {
+            string folder = TestSetup.NewFolder();
+            HFDiagram diagram = Circuits.Series();
+            Circuits.Sweep(diagram, 1e9, 2e9, 11);
+            diagram.Plot();
+            diagram.ExportTouchstone(TouchstoneFormat.MA, Path.Combine(folder, "result.s2p"));
+            Assert.True(diagram.ExportCsv(Path.Combine(folder, "result.csv")));
+
+            var s21 = new TouchstoneHelper().ImportTouchstone(Path.Combine(folder, "result.s2p")).Single(p => p.Key == "S21").Value;
+            Assert.Equal(11, s21.Count);
+            Assert.All(s21, p => Assert.Equal(0.6667, p.Z.Magnitude, 4));
+            string[] csv = File.ReadAllLines(Path.Combine(folder, "result.csv"));
+            Assert.Contains("Frequency (GHz),dbS11,dbS12,dbS21,dbS22", csv);
+            Assert.Equal(new[] { 2, -9.54, -3.52, -3.52, -9.54 }, Row(csv, "2,", ',').Select(v => System.Math.Round(v, 2)));
+        }
+
+        [Fact]
+        public void TouchstoneFormatsAsciiAndSmithZipHoldTheResults()
+        {
+            string folder = TestSetup.NewFolder();
+            HFDiagram diagram = Circuits.Shunt();
+            Circuits.Sweep(diagram, 1e9, 2e9, 3);
+            foreach (TouchstoneFormat format in new[] { TouchstoneFormat.DB, TouchstoneFormat.RI })
+            {
+                string file = Path.Combine(folder, format + ".s2p");
+                diagram.ExportTouchstone(format, file);
+                var data = new TouchstoneHelper().ImportTouchstone(file);
+                Assert.All(data.Single(p => p.Key == "S11").Value, p => Assert.Equal(-1.0 / 3, p.Z.Real, 4));
+                Assert.All(data.Single(p => p.Key == "S21").Value, p => Assert.Equal(2.0 / 3, p.Z.Real, 4));
+            }
+
+            diagram.YAxis = YAxis.Magnitude;
+            diagram.Plot();
+            Assert.True(diagram.ExportAscii(Path.Combine(folder, "result.txt")));
+            string[] text = File.ReadAllLines(Path.Combine(folder, "result.txt"));
+            Assert.Contains("Frequency (GHz)\tMagS11\tMagS12\tMagS21\tMagS22", text);
+            Assert.Equal(new[] { 1.5, 0.3333, 0.6667, 0.6667, 0.3333 }, Row(text, "1.5\t", '\t').Select(v => System.Math.Round(v, 4)));
+
+            diagram.AddSmithFrequency();
+            diagram.Settings.SmithFrequencies[0].Value = 1.5e9;
+            diagram.ChartTypeSelection = ChartType.SmithChart;
+            string zip = Path.Combine(folder, "smith.zip");
+            Assert.True(diagram.ExportCsv(zip));
+            using (ZipArchive archive = ZipFile.OpenRead(zip))
+            {
+                Assert.Equal(new[] { "smith_SParas.csv", "smith_StabilityLoad.csv", "smith_StabilitySource.csv" }, archive.Entries.Select(e => e.Name).OrderBy(n => n));
+            }
+        }
+
+        [Fact]
+        public void TouchstoneFileOpenedAsDiagramKeepsItsData()
+        {
+            string folder = TestSetup.NewFolder();
+            string file = Path.Combine(folder, "measured.s2p");
+            File.WriteAllLines(file, new[] { "# GHz S MA R 50", "1 0.2 0 0.5 -45 0.3 -30 0.1 90" });
+            HFDiagram diagram = new HFDiagram { FileName = file };
+            foreach (var pair in new TouchstoneHelper().ImportTouchstone(file))
+            {
+                diagram.ChartParams.Add(pair.Key, pair.Value);
+            }
+            diagram.YAxis = YAxis.Magnitude;
+            diagram.Plot();
+            Assert.True(diagram.ExportCsv(Path.Combine(folder, "measured.csv")));
+            string[] csv = File.ReadAllLines(Path.Combine(folder, "measured.csv"));
+            Assert.Equal(new[] { 1, 0.2, 0.3, 0.5, 0.1 }, Row(csv, "1,", ',').Select(v => System.Math.Round(v, 4)));
+        }
+
+        [Fact]
+        public void PackagedDesignBecomesAPdkPartAndCanBeDeleted()
+        {
+            HFDiagram diagram = Circuits.Series();
+            Circuits.Sweep(diagram, 1e9, 2e9, 3);
+            PDKManager pdk = new PDKManager(diagram);
+            PDKItem item = new PDKItem { Abbreviation = "PAD50", Category = new Category { Name = "Custom" }, FileName = "pad50.s2p", Ports = 2 };
+            item.NodeDirections.Add(180);
+            item.NodeDirections.Add(0);
+            Assert.True(pdk.Package(item, true, true, 0.001, 0.002, 0));
+
+            string model = PDKManager.LOCATION + "pad50.s2p";
+            var s21 = new TouchstoneHelper().ImportTouchstone(model).Single(p => p.Key == "S21").Value;
+            Assert.All(s21, p => Assert.Equal(0.6667, p.Z.Magnitude, 4));
+            PDKItem packaged = new CircuitManager().PdkDefinitions.Components.Cast<PDKItem>().Single(c => c.Name == "PAD50");
+            Assert.Equal(model, packaged.FileName);
+
+            pdk.DeleteSymbol(packaged);
+            Assert.False(File.Exists(model));
+            Assert.DoesNotContain(new CircuitManager().PdkDefinitions.Components, c => c.Name == "PAD50");
+        }
+    }
+}

@@ -1,0 +1,141 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Numerics;
+using MathNet.Numerics.LinearAlgebra;
+using Xunit;
+
+namespace Peltania.Electronics.Tests
+{
+    /// <summary>
+    /// One test each for the jobs that need no new class (issue 8).
+    /// </summary>
+    public class JobTests
+    {
+        [Fact]
+        public void HelpFilterKeepsMatchingTopicsAndEmptyKeywordKeepsAll()
+        {
+            HelpManager help = new HelpManager();
+            help.Documents.Add(new HelpDocument("Smith chart", "Impedance on the chart."));
+            help.Documents.Add(new HelpDocument("Linear Chart", "Gain and noise."));
+            help.Documents.Add(new HelpDocument("Touchstone files", "Import of sNp data."));
+
+            help.FilterHelpCommand.Execute("CHART");
+            Assert.Equal(new[] { "Smith chart", "Linear Chart" }, help.View.Select(d => d.Topic));
+
+            help.FilterHelpCommand.Execute("");
+            Assert.Equal(3, help.View.Count);
+        }
+
+        [Theory]
+        [InlineData(null, 0.0, null)]
+        [InlineData("MicrostripHeight", -1.0, "MicrostripHeight")]
+        [InlineData("StriplineDielectric", 0.5, "StriplineDielectric")]
+        [InlineData("StriplineCavity", 0.0000175, "StriplineThickness")]
+        [InlineData("SSLConductivity", -1.0, "SSLConductivity")]
+        [InlineData("RectangularDielectric", 0.9, "RectangularDielectric")]
+        public void SettingsValidationFlagsBadLineValues(string property, double value, string errorKey)
+        {
+            Settings settings = new Settings();
+            if (property != null)
+            {
+                typeof(Settings).GetProperty(property).SetValue(settings, value);
+            }
+
+            settings.Validate();
+
+            Assert.Equal(errorKey != null, settings.HasErrors);
+            if (errorKey != null)
+            {
+                Assert.NotEmpty(settings.GetErrors(errorKey).Cast<string>());
+            }
+        }
+
+        [Fact]
+        public void SmithFrequenciesKeepNoiseParametersInStep()
+        {
+            Settings settings = new Settings();
+            ScientificDouble f1 = new ScientificDouble(1e9), f2 = new ScientificDouble(2e9);
+
+            settings.SmithFrequencies.Add(f1);
+            settings.SmithFrequencies.Add(f2);
+            Assert.Equal(new[] { f1, f2 }, settings.NoiseParameters.Select(p => p.Key));
+
+            settings.SmithFrequencies.Remove(f1);
+            Assert.Equal(new[] { f2 }, settings.NoiseParameters.Select(p => p.Key));
+        }
+
+        [Fact]
+        public void SINumbersParseAndFormat()
+        {
+            Assert.Equal(4700, ScientificDouble.ParseSI("4.7k"));
+            Assert.Equal("4.7µ", new ScientificDouble().ToSIString(4.7e-6));
+            Assert.Equal(4700, CircuitManager.ParseSI("4.7k"));
+            Assert.Equal("4.7µ", CircuitManager.ToSIString(4.7e-6));
+        }
+
+        [Fact]
+        public void DismissAllMessagesEmptiesTheDiagramMessages()
+        {
+            HFDiagram diagram = new HFDiagram();
+            diagram.Messages.Add(new Message(MessageType.Info, "one"));
+            diagram.Messages.Add(new Message(MessageType.Warning, "two"));
+
+            diagram.DismissAllMessagesCommand.Execute(null);
+
+            Assert.Empty(diagram.Messages);
+        }
+
+        [Fact]
+        public void CurveFitterInterpolatesBetweenPointsOfASmoothCurve()
+        {
+            List<DataPoint> points = Enumerable.Range(0, 11).Select(i => i / 10.0)
+                .Select(x => new DataPoint(x, x * x, new Complex(Math.Sin(x), Math.Cos(x)))).ToList();
+
+            DataPoint p = new CurveFitter(points).FitForPoint(0.55);
+
+            Assert.Equal(0.3025, p.Y, 3);
+            Assert.Equal(Math.Sin(0.55), p.Z.Real, 3);
+            Assert.Equal(Math.Cos(0.55), p.Z.Imaginary, 3);
+        }
+
+        [Fact]
+        public void TwoPortSConvertsToYAndZAndBack()
+        {
+            Complex[,] s = { { new Complex(0.2, 0.1), new Complex(0.1, 0.05) }, { new Complex(0.8, -0.4), new Complex(-0.1, 0.3) } };
+            SortedList<string, List<DataPoint>> sData = new SortedList<string, List<DataPoint>>();
+            for (int i = 0; i < 2; i++)
+                for (int j = 0; j < 2; j++)
+                    sData.Add("S" + (i + 1) + (j + 1), new List<DataPoint> { new DataPoint(1e9, 0, s[i, j]) });
+
+            Matrix<Complex> sm = Matrix<Complex>.Build.DenseOfArray(s);
+            Matrix<Complex> one = Matrix<Complex>.Build.DenseIdentity(2);
+            Matrix<Complex> y = (one - sm) * (one + sm).Inverse() / 50;
+            var yData = CircuitManager.ConvertToPara(sData, ChartType.YParams, 2, 50);
+            var zData = CircuitManager.ConvertToPara(sData, ChartType.ZParams, 2, 50);
+            AssertMatrix(y, yData, "Y");
+            AssertMatrix(y.Inverse(), zData, "Z");
+
+            AssertMatrix(sm, CircuitManager.ConvertToPara(ToSorted(yData), ChartType.SParams, 2, 50), "S");
+            AssertMatrix(sm, CircuitManager.ConvertToPara(ToSorted(zData), ChartType.SParams, 2, 50), "S");
+            // One port: Z = z(1 + S11) / (1 - S11).
+            Assert.Equal(150, new SParaCalculator(true, 0.5, 0, 0, 0, 50).Zii.Real, 9);
+        }
+
+        private static SortedList<string, List<DataPoint>> ToSorted(List<KeyValuePair<string, List<DataPoint>>> data)
+        {
+            return new SortedList<string, List<DataPoint>>(data.ToDictionary(kv => kv.Key, kv => kv.Value));
+        }
+
+        private static void AssertMatrix(Matrix<Complex> expected, List<KeyValuePair<string, List<DataPoint>>> data, string prefix)
+        {
+            Assert.Equal(new[] { prefix + "11", prefix + "12", prefix + "21", prefix + "22" }, data.Select(kv => kv.Key));
+            for (int i = 0; i < 2; i++)
+                for (int j = 0; j < 2; j++)
+                {
+                    Complex actual = data[2 * i + j].Value.Single().Z;
+                    Assert.True(Complex.Abs(actual - expected[i, j]) < 1e-9 * Complex.Abs(expected[i, j]) + 1e-12, prefix + (i + 1) + (j + 1) + ": " + actual);
+                }
+        }
+    }
+}

@@ -1,0 +1,90 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Numerics;
+using System.Xml.Linq;
+using Xunit;
+
+namespace Peltania.Electronics.Tests
+{
+    /// <summary>
+    /// One test per slip mended for issue 7; each fails on the code before its mend.
+    /// </summary>
+    public class SlipTests
+    {
+        [Fact]
+        public void FreeNodeWithShortedNodesKeepsItsTwoByTwoMatrix()
+        {
+            FreeNode node = new HFDiagram().CreateFreeNode();
+            node.ShortedNodes.Add(new[] { 0 });
+
+            node.Calculate(1e9);
+
+            Assert.Equal(2, StringMatrix.GetRowCount(node.YMatrixValue));
+            Assert.Equal(2, node.YMatrix.RowCount);
+        }
+
+        [Fact]
+        public void Simpson38WeighsEveryPointOnce()
+        {
+            // With a1 = c1 the G integrand is 1/(1+x²), whose integral from 0 to 1 is π/4.
+            Assert.Equal(Math.PI / 4, NumericalHelper.simpson38_StriplineG(0, 1, 30, 2, 2).Real, 6);
+
+            // The I integral against a fine midpoint sum of the same integrand.
+            const int steps = 100000;
+            double h = 0.5 / steps, sum = 0;
+            for (int k = 0; k < steps; k++)
+            {
+                sum += NumericalHelper.FevalF((k + 0.5) * h, 0.5, 2) * h;
+            }
+            Assert.InRange(NumericalHelper.simpson38_Stripline(0, 0.5, 30, 2), sum - 1e-3, sum + 1e-3);
+        }
+
+        [Fact]
+        public void NoiseFactorUsesSquaredMagnitudeOfOnePlusGammaOpt()
+        {
+            new Settings { Fmin = 1, RN = 0.2, GammaOpt = new GammaOpt(new Complex(-0.5, 0)) };
+
+            Complex f = LinearChartCalculator.NoiseFormula(0, 0, 0, 0);
+
+            // 10^0.1 + 4·0.2·0.25 / 0.25
+            Assert.Equal(2.059, f.Real, 3);
+        }
+
+        [Fact]
+        public void NewSettingsGiveTheNoiseChartAGammaOpt()
+        {
+            LinearChartCalculator.GammaOpt = null;
+
+            new Settings();
+
+            Assert.NotNull(LinearChartCalculator.GammaOpt);
+            Assert.Equal(1.0, LinearChartCalculator.NoiseFormula(0.5, 0, 0, 0).Real, 6);
+        }
+
+        [Fact]
+        public void CloneKeepsComplexAttributeVariable()
+        {
+            Component part = new Component { Abbreviation = "R" };
+            Attribute attribute = new Attribute { Name = "R", IsDisplay = true };
+            attribute.Variables.Add(new VariableFormula("k", new Complex(-2, 1), null));
+            part.Attributes.Add(attribute);
+
+            Component clone = (Component)part.Clone();
+
+            Assert.Equal(new Complex(-2, 1), clone.Attributes[0].Variables[0].ComplexValue);
+        }
+
+        [Fact]
+        public void PdkWriterWritesThePortNumber()
+        {
+            string path = Path.Combine(TestSetup.NewFolder(), "PDKDefinitions.xml");
+            XDocument doc = new XDocument(new XElement("Definitions", new XElement("Components")));
+
+            XMLWriterHelper.PDKXmlWriter(doc, Guid.NewGuid(), 18, 18, path, "model.s2p", 2, "Amp", "PDK", "M 0,0", "", new double[] { 0, 180 },
+                true, 1e-3, 2e-3, 0, "", "", "", "", "");
+
+            Assert.Equal("2", XDocument.Load(path).Descendants("Ports").Single().Value);
+        }
+    }
+}
