@@ -393,8 +393,9 @@ namespace Peltania.Electronics
                 if (diagram.ChartParams[chart.Key].Count == 0)
                     continue;
                 // Only series whose first letter matches the chart type's first letter are kept,
-                // for example "s..." series for SParams.
-                if (diagram.ChartTypeSelection.ToString().ToLower().Substring(0, 1) != chart.Key.ToLower().Substring(0, 1))
+                // for example "s..." series for SParams; linear-chart series (KFactor, VSWR...)
+                // have names of their own and are all kept.
+                if (diagram.ChartTypeSelection != ChartType.LinearChart && diagram.ChartTypeSelection.ToString().ToLower().Substring(0, 1) != chart.Key.ToLower().Substring(0, 1))
                     continue;
                 // Time axes keep only series starting with "s", and other axes drop them, as the
                 // header and data rows must hold the same columns.

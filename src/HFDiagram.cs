@@ -277,7 +277,7 @@ namespace Peltania.Electronics
             Prepare();
             FormMatrix(f);
             InitialCalculator(f);
-            if (yAxis == YAxis.Time)
+            if (yAxis == YAxis.Time && chartTypeSelection != ChartType.LinearChart)
                 return calculator.CalculateSingleGDelay(selectedChart, yAxis, f, this);
             return calculator.Calculate(selectedChart, yAxis, f, IsOnePort);
         }

@@ -28,8 +28,8 @@ namespace Peltania.Electronics
                 return 2;
             }
 
+            // Load validates the design and posts its errors as messages.
             HFDiagram diagram = (HFDiagram)CircuitDiagram.Load(args[0]);
-            diagram.Validate(false);
             if (args.Length > 1)
             {
                 string extension = Path.GetExtension(args[1]);

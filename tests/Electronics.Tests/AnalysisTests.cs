@@ -133,6 +133,9 @@ namespace Peltania.Electronics.Tests
                 Assert.Contains(key, diagram.ChartNames);
             }
             Assert.Equal(2e9, Assert.Single(diagram.CircleCharts["Noise"]).Frequency);
+            // Unilateral 0 dB source gain with S11 = 1/3: centre 0.3, radius 0.3.
+            SmithCircle source = diagram.CircleCharts["GainSource"][0];
+            Assert.Equal(new[] { 0.3, 0, 0.3 }, new[] { source.Center.X, source.Center.Y, source.Radius }.Select(v => Math.Round(v, 6)));
 
             diagram.RemoveSmithFrequencyCommand.Execute(0);
             diagram.RemoveSourceGainCommand.Execute(0);

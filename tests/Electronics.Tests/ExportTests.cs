@@ -34,7 +34,7 @@ namespace Peltania.Electronics.Tests
         }
 
         [Fact]
-        public void TouchstoneFormatsAsciiAndSmithZipHoldTheResults()
+        public void TouchstoneFormatsAsciiLinearCsvAndSmithZipHoldTheResults()
         {
             string folder = TestSetup.NewFolder();
             HFDiagram diagram = Circuits.Shunt();
@@ -54,6 +54,11 @@ namespace Peltania.Electronics.Tests
             string[] text = File.ReadAllLines(Path.Combine(folder, "result.txt"));
             Assert.Contains("Frequency (GHz)\tMagS11\tMagS12\tMagS21\tMagS22", text);
             Assert.Equal(new[] { 1.5, 0.3333, 0.6667, 0.6667, 0.3333 }, Row(text, "1.5\t", '\t').Select(v => System.Math.Round(v, 4)));
+
+            diagram.ChartTypeSelection = ChartType.LinearChart;
+            diagram.YAxis = YAxis.VSWR;
+            Assert.True(diagram.ExportCsv(Path.Combine(folder, "vswr.csv")));
+            Assert.Equal(new[] { 1.5, 2 }, Row(File.ReadAllLines(Path.Combine(folder, "vswr.csv")), "1.5,", ',').Select(v => System.Math.Round(v, 4)));
 
             diagram.AddSmithFrequency();
             diagram.Settings.SmithFrequencies[0].Value = 1.5e9;

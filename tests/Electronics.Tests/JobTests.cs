@@ -94,9 +94,9 @@ namespace Peltania.Electronics.Tests
 
             DataPoint p = new CurveFitter(points).FitForPoint(0.55);
 
-            Assert.Equal(0.3025, p.Y, 3);
-            Assert.Equal(Math.Sin(0.55), p.Z.Real, 3);
-            Assert.Equal(Math.Cos(0.55), p.Z.Imaginary, 3);
+            Assert.Equal(0.3025, p.Y, 1e-3);
+            Assert.Equal(Math.Sin(0.55), p.Z.Real, 1e-3);
+            Assert.Equal(Math.Cos(0.55), p.Z.Imaginary, 1e-3);
         }
 
         [Fact]
@@ -119,7 +119,7 @@ namespace Peltania.Electronics.Tests
             AssertMatrix(sm, CircuitManager.ConvertToPara(ToSorted(yData), ChartType.SParams, 2, 50), "S");
             AssertMatrix(sm, CircuitManager.ConvertToPara(ToSorted(zData), ChartType.SParams, 2, 50), "S");
             // One port: Z = z(1 + S11) / (1 - S11).
-            Assert.Equal(150, new SParaCalculator(true, 0.5, 0, 0, 0, 50).Zii.Real, 9);
+            Assert.Equal(150, new SParaCalculator(true, 0.5, 0, 0, 0, 50).Zii.Real, 1e-9);
         }
 
         private static SortedList<string, List<DataPoint>> ToSorted(List<KeyValuePair<string, List<DataPoint>>> data)

@@ -28,7 +28,7 @@ namespace Peltania.Electronics.Tests
         public void Simpson38WeighsEveryPointOnce()
         {
             // With a1 = c1 the G integrand is 1/(1+x²), whose integral from 0 to 1 is π/4.
-            Assert.Equal(Math.PI / 4, NumericalHelper.simpson38_StriplineG(0, 1, 30, 2, 2).Real, 6);
+            Assert.Equal(Math.PI / 4, NumericalHelper.simpson38_StriplineG(0, 1, 30, 2, 2).Real, 1e-6);
 
             // The I integral against a fine midpoint sum of the same integrand.
             const int steps = 100000;
@@ -37,7 +37,7 @@ namespace Peltania.Electronics.Tests
             {
                 sum += NumericalHelper.FevalF((k + 0.5) * h, 0.5, 2) * h;
             }
-            Assert.InRange(NumericalHelper.simpson38_Stripline(0, 0.5, 30, 2), sum - 1e-3, sum + 1e-3);
+            Assert.Equal(sum, NumericalHelper.simpson38_Stripline(0, 0.5, 30, 2), 1e-3);
         }
 
         [Fact]
@@ -48,7 +48,7 @@ namespace Peltania.Electronics.Tests
             Complex f = LinearChartCalculator.NoiseFormula(0, 0, 0, 0);
 
             // 10^0.1 + 4·0.2·0.25 / 0.25
-            Assert.Equal(2.059, f.Real, 3);
+            Assert.Equal(2.059, f.Real, 1e-3);
         }
 
         [Fact]
@@ -59,7 +59,7 @@ namespace Peltania.Electronics.Tests
             new Settings();
 
             Assert.NotNull(LinearChartCalculator.GammaOpt);
-            Assert.Equal(1.0, LinearChartCalculator.NoiseFormula(0.5, 0, 0, 0).Real, 6);
+            Assert.Equal(1.0, LinearChartCalculator.NoiseFormula(0.5, 0, 0, 0).Real, 1e-9);
         }
 
         [Fact]
