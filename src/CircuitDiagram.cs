@@ -2686,7 +2686,7 @@ namespace Peltania.Electronics
             this.selectedChartOptions = new ObservableCollection<string>();
             this.chartParams = new SortedList<string, List<DataPoint>>();
 
-            this.tuningManager = new TuningManager();
+            this.tuningManager = new TuningManager(this);
 
             this.resetToDefaultValueCommand = new ResetToDefaultValueCommand(this);
             this.setAsDefaultValueCommand = new SetAsDefaultValueCommand(this);

@@ -27,12 +27,11 @@ namespace Peltania.Electronics
         public List<TreeNode<T>> Children { get; private set; }
 
         /// <summary>
-        /// Adds a child node and returns it.
+        /// Adds a child node.
         /// </summary>
-        public TreeNode<T> AddChild(TreeNode<T> child)
+        public void AddChild(TreeNode<T> child)
         {
             this.Children.Add(child);
-            return child;
         }
     }
 }

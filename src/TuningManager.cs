@@ -10,11 +10,12 @@ namespace Peltania.Electronics
     /// </summary>
     public class TuningManager
     {
-        /// <summary>
-        /// The diagram last reset. The manager is created without one (CircuitDiagram.cs:2689), so
-        /// SetToDefault and DeactivateTuning act on the diagram that ResetToDefault was given.
-        /// </summary>
         private CircuitDiagram diagram;
+
+        public TuningManager(CircuitDiagram diagram)
+        {
+            this.diagram = diagram;
+        }
 
         /// <summary>
         /// Evaluates each tuned variable from its Expression again and recalculates the parts
@@ -22,7 +23,6 @@ namespace Peltania.Electronics
         /// </summary>
         public void ResetToDefault(CircuitDiagram diagram)
         {
-            this.diagram = diagram;
             foreach (Variable variable in TunedVariables())
             {
                 variable.EvaluateVariable();
@@ -51,10 +51,6 @@ namespace Peltania.Electronics
 
         private List<Variable> TunedVariables()
         {
-            if (diagram == null)
-            {
-                return new List<Variable>();
-            }
             return diagram.Variables.Where(v => v.IsTuned).ToList();
         }
     }

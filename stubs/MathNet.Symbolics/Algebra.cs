@@ -47,16 +47,8 @@ namespace MathNet.Symbolics
         /// </summary>
         public static Tuple<Expression, Expression> SeparateFactors(Expression symbol, Expression x)
         {
-            Expression free = Expression.One;
-            Expression dependent = Expression.One;
-            foreach (Expression factor in x.Factors)
-            {
-                if (Structure.DependsOn(factor, symbol))
-                    dependent = dependent * factor;
-                else
-                    free = free * factor;
-            }
-            return Tuple.Create(free, dependent);
+            ILookup<bool, Expression> parts = x.Factors.ToLookup(factor => Structure.DependsOn(factor, symbol));
+            return Tuple.Create(parts[false].Aggregate(Expression.One, Expression.Multiply), parts[true].Aggregate(Expression.One, Expression.Multiply));
         }
 
         /// <summary>
@@ -72,9 +64,8 @@ namespace MathNet.Symbolics
                     return x.Args.Select(Expand).Aggregate(Distribute);
                 case ExpressionKind.Power:
                     Expression power = Expand(x.Args[0]);
-                    double n = x.Args[1].Kind == ExpressionKind.Number ? x.Args[1].Value : 0;
-                    if (power.Kind == ExpressionKind.Sum && n > 0 && n == Math.Floor(n))
-                        return Enumerable.Repeat(power, (int)n).Aggregate(Distribute);
+                    if (power.Kind == ExpressionKind.Sum && x.Args[1].IsInteger && x.Args[1].Value > 0)
+                        return Enumerable.Repeat(power, (int)x.Args[1].Value).Aggregate(Distribute);
                     return Expression.Pow(power, x.Args[1]);
                 default:
                     return x;
@@ -114,15 +105,13 @@ namespace MathNet.Symbolics
                     return x.Args.Select(Fraction).Aggregate((a, b) => Tuple.Create(a.Item1 * b.Item2 + b.Item1 * a.Item2, a.Item2 * b.Item2));
                 case ExpressionKind.Product:
                     return x.Args.Select(Fraction).Aggregate((a, b) => Tuple.Create(a.Item1 * b.Item1, a.Item2 * b.Item2));
-                case ExpressionKind.Power:
-                    double n = x.Args[1].Kind == ExpressionKind.Number ? x.Args[1].Value : 0.5;
-                    if (n != Math.Floor(n))
-                        break;
-                    Tuple<Expression, Expression> b = Fraction(x.Args[0]);
-                    Expression k = Expression.Number(Math.Abs(n), false);
-                    return n > 0 ? Tuple.Create(Expression.Pow(b.Item1, k), Expression.Pow(b.Item2, k)) : Tuple.Create(Expression.Pow(b.Item2, k), Expression.Pow(b.Item1, k));
+                case ExpressionKind.Power when x.Args[1].IsInteger:
+                    Tuple<Expression, Expression> inner = Fraction(x.Args[0]);
+                    Expression k = Expression.Number(Math.Abs(x.Args[1].Value), false);
+                    return x.Args[1].Value > 0 ? Tuple.Create(Expression.Pow(inner.Item1, k), Expression.Pow(inner.Item2, k)) : Tuple.Create(Expression.Pow(inner.Item2, k), Expression.Pow(inner.Item1, k));
+                default:
+                    return Tuple.Create(x, Expression.One);
             }
-            return Tuple.Create(x, Expression.One);
         }
     }
 
@@ -162,11 +151,10 @@ namespace MathNet.Symbolics
             int degree = 0;
             foreach (Expression factor in term.Factors)
             {
-                Expression exponent = factor.Kind == ExpressionKind.Power && factor.Args[0].Equals(symbol) ? factor.Args[1] : null;
                 if (factor.Equals(symbol))
                     degree++;
-                else if (exponent != null && exponent.Kind == ExpressionKind.Number && exponent.Value > 0 && exponent.Value == Math.Floor(exponent.Value))
-                    degree += (int)exponent.Value;
+                else if (factor.Kind == ExpressionKind.Power && factor.Args[0].Equals(symbol) && factor.Args[1].IsInteger && factor.Args[1].Value > 0)
+                    degree += (int)factor.Args[1].Value;
                 else if (Structure.DependsOn(factor, symbol))
                     return -1;
             }

@@ -33,6 +33,12 @@ namespace MathNet.Symbolics
             { "atanh", z => (Complex.Log(1 + z) - Complex.Log(1 - z)) / 2 }
         };
 
+        private static readonly Dictionary<string, FloatingPoint> Constants = new Dictionary<string, FloatingPoint>
+        {
+            { "pi", Math.PI }, { "e", Math.E }, { "j", Complex.ImaginaryOne }, { "Infinity", FloatingPoint.PosInf },
+            { "ComplexInfinity", FloatingPoint.ComplexInf }, { "Undefined", FloatingPoint.Undef }
+        };
+
         static EvaluationBase()
         {
             // The reciprocal functions: cot(x) is 1/tan(x) and acot(x) is atan(1/x).
@@ -68,21 +74,7 @@ namespace MathNet.Symbolics
                         throw new KeyNotFoundException("Unknown variable " + e.Name + ".");
                     return value.Normalize();
                 case ExpressionKind.Constant:
-                    switch (e.Name)
-                    {
-                        case "pi":
-                            return Math.PI;
-                        case "e":
-                            return Math.E;
-                        case "j":
-                            return Complex.ImaginaryOne;
-                        case "Infinity":
-                            return FloatingPoint.PosInf;
-                        case "ComplexInfinity":
-                            return FloatingPoint.ComplexInf;
-                        default:
-                            return FloatingPoint.Undef;
-                    }
+                    return Constants[e.Name];
                 case ExpressionKind.Sum:
                     return e.Args.Select(term => Evaluate(symbols, term)).Aggregate((a, b) => Combine(a, b, (x, y) => x + y, (x, y) => x + y));
                 case ExpressionKind.Function:
@@ -124,17 +116,15 @@ namespace MathNet.Symbolics
 
         private static FloatingPoint Power(FloatingPoint a, FloatingPoint b)
         {
-            double y = b.Value.Real;
+            double x = a.Value.Real, y = b.Value.Real;
             bool integer = b.IsRealLike && y == Math.Floor(y);
-            if (a.IsRealLike && b.IsRealLike && (a.Value.Real >= 0 || integer || double.IsInfinity(y)))
-                return Combine(a, b, Math.Pow, Complex.Pow);
-            if (a.IsRealLike && b.IsRealLike)
+            if (a.IsRealLike && b.IsRealLike && x < 0 && !integer)
             {
                 // The principal value of a negative base, so sqrt(-4) is exactly 2j.
-                double magnitude = Math.Pow(-a.Value.Real, y);
+                double magnitude = Math.Pow(-x, y);
                 return ((FloatingPoint)new Complex(magnitude * double.CosPi(y), magnitude * double.SinPi(y))).Normalize();
             }
-            if (integer && Math.Abs(y) <= 64 && !a.IsUndef)
+            if (!a.IsRealLike && integer && Math.Abs(y) <= 64)
             {
                 // Repeated multiplication keeps j^2 exactly -1.
                 Complex result = Complex.One;

@@ -7,13 +7,7 @@ namespace MathNet.Symbolics
 {
     internal enum ExpressionKind
     {
-        Number,
-        Identifier,
-        Constant,
-        Sum,
-        Product,
-        Power,
-        Function
+        Number, Identifier, Constant, Sum, Product, Power, Function
     }
 
     /// <summary>
@@ -32,7 +26,7 @@ namespace MathNet.Symbolics
         internal readonly string Name;
         internal readonly Expression[] Args;
 
-        private Expression(ExpressionKind kind, double value, bool approximate, string name, params Expression[] args)
+        internal Expression(ExpressionKind kind, double value, bool approximate, string name, params Expression[] args)
         {
             this.Kind = kind;
             this.Value = value;
@@ -44,28 +38,26 @@ namespace MathNet.Symbolics
         /// <summary>
         /// True for an exact number, such as 15.
         /// </summary>
-        public bool IsNumber
-        {
-            get { return this.Kind == ExpressionKind.Number && !this.Approximate; }
-        }
+        public bool IsNumber => this.Kind == ExpressionKind.Number && !this.Approximate;
 
         /// <summary>
         /// True for a decimal number, such as 1.5 or 1E-05.
         /// </summary>
-        public bool IsApproximation
-        {
-            get { return this.Kind == ExpressionKind.Number && this.Approximate; }
-        }
+        public bool IsApproximation => this.Kind == ExpressionKind.Number && this.Approximate;
 
-        internal IEnumerable<Expression> Terms
-        {
-            get { return this.Kind == ExpressionKind.Sum ? this.Args : new[] { this }; }
-        }
+        internal bool IsInteger => this.Kind == ExpressionKind.Number && this.Value == System.Math.Floor(this.Value);
+        internal IEnumerable<Expression> Terms => this.Kind == ExpressionKind.Sum ? this.Args : new[] { this };
+        internal IEnumerable<Expression> Factors => this.Kind == ExpressionKind.Product ? this.Args : new[] { this };
 
-        internal IEnumerable<Expression> Factors
-        {
-            get { return this.Kind == ExpressionKind.Product ? this.Args : new[] { this }; }
-        }
+        /// <summary>
+        /// A negative number, or a product led by one: a sum prints it after " - ".
+        /// </summary>
+        internal bool IsNegative => this.Factors.First().Kind == ExpressionKind.Number && this.Factors.First().Value < 0;
+
+        /// <summary>
+        /// A power with a negative numeric exponent: a denominator.
+        /// </summary>
+        internal bool IsReciprocal => this.Kind == ExpressionKind.Power && this.Args[1].Kind == ExpressionKind.Number && this.Args[1].Value < 0;
 
         /// <summary>
         /// An identifier whose name is kept verbatim, whatever text it holds.
@@ -78,16 +70,6 @@ namespace MathNet.Symbolics
         internal static Expression Number(double value, bool approximate)
         {
             return new Expression(ExpressionKind.Number, value, approximate, null);
-        }
-
-        internal static Expression Constant(string name)
-        {
-            return new Expression(ExpressionKind.Constant, 0, false, name);
-        }
-
-        internal static Expression Function(string name, params Expression[] args)
-        {
-            return new Expression(ExpressionKind.Function, 0, false, name, args);
         }
 
         internal static Expression Add(Expression a, Expression b)
@@ -112,8 +94,13 @@ namespace MathNet.Symbolics
             var coefficient = Number(1, false);
             foreach (Expression factor in a.Factors.Concat(b.Factors))
             {
+                // A number divides rather than multiplies by its reciprocal, so 1.5*10^-5 is
+                // exactly 1.5E-05.
+                Expression divisor = factor.IsReciprocal && factor.Args[0].Kind == ExpressionKind.Number ? Pow(factor.Args[0], -factor.Args[1]) : null;
                 if (factor.Kind == ExpressionKind.Number)
                     coefficient = Number(coefficient.Value * factor.Value, coefficient.Approximate || factor.Approximate);
+                else if (divisor != null && divisor.Kind == ExpressionKind.Number && divisor.Value != 0)
+                    coefficient = Number(coefficient.Value / divisor.Value, coefficient.Approximate || divisor.Approximate);
                 else
                     factors.Add(factor);
             }
@@ -126,14 +113,11 @@ namespace MathNet.Symbolics
 
         internal static Expression Pow(Expression b, Expression exponent)
         {
-            if (exponent.Kind == ExpressionKind.Number && exponent.Value == 1)
-                return b;
-            if (exponent.Kind == ExpressionKind.Number && exponent.Value == 0)
-                return One;
+            if (exponent.Kind == ExpressionKind.Number && (exponent.Value == 0 || exponent.Value == 1))
+                return exponent.Value == 0 ? One : b;
             if (exponent.Kind == ExpressionKind.Number && exponent.Value > 0 && b.Kind == ExpressionKind.Number)
             {
-                // Folded only to a finite real, so (-4)^0.5 stays a power; a negative exponent
-                // stays too, so 10^-5 is evaluated as 1/10^5.
+                // Folded only to a finite real, so (-4)^0.5 stays a power.
                 double value = System.Math.Pow(b.Value, exponent.Value);
                 if (double.IsFinite(value))
                     return Number(value, b.Approximate || exponent.Approximate);
@@ -141,40 +125,13 @@ namespace MathNet.Symbolics
             return new Expression(ExpressionKind.Power, 0, false, null, b, exponent);
         }
 
-        /// <summary>
-        /// True for a negative number or a product led by one, which a sum prints after " - ".
-        /// </summary>
-        internal bool IsNegative
-        {
-            get { return this.Factors.First().Kind == ExpressionKind.Number && this.Factors.First().Value < 0; }
-        }
-
-        /// <summary>
-        /// True for a power with a negative numeric exponent, the denominator of a fraction.
-        /// </summary>
-        internal bool IsReciprocal
-        {
-            get { return this.Kind == ExpressionKind.Power && this.Args[1].Kind == ExpressionKind.Number && this.Args[1].Value < 0; }
-        }
-
-        public static Expression operator +(Expression a, Expression b)
-        {
-            return Add(a, b);
-        }
-
-        public static Expression operator -(Expression a, Expression b)
-        {
-            return Add(a, -b);
-        }
+        public static Expression operator +(Expression a, Expression b) => Add(a, b);
+        public static Expression operator -(Expression a, Expression b) => Add(a, -b);
+        public static Expression operator *(Expression a, Expression b) => Multiply(a, b);
 
         public static Expression operator -(Expression a)
         {
             return a.Kind == ExpressionKind.Number ? Number(-a.Value, a.Approximate) : Multiply(Number(-1, false), a);
-        }
-
-        public static Expression operator *(Expression a, Expression b)
-        {
-            return Multiply(a, b);
         }
 
         public static Expression operator /(Expression a, Expression b)
@@ -191,12 +148,12 @@ namespace MathNet.Symbolics
         {
             var other = obj as Expression;
             return other != null && other.Kind == this.Kind && other.Value.Equals(this.Value) && other.Name == this.Name
-                && (this.Args.Length == other.Args.Length && this.Args.Zip(other.Args, (x, y) => x.Equals(y)).All(same => same));
+                && other.Args.Length == this.Args.Length && other.Args.Zip(this.Args, (x, y) => x.Equals(y)).All(same => same);
         }
 
         public override int GetHashCode()
         {
-            return this.Args.Aggregate(System.HashCode.Combine(this.Kind, this.Value, this.Name), (hash, arg) => System.HashCode.Combine(hash, arg));
+            return this.Args.Aggregate(System.HashCode.Combine(this.Kind, this.Value, this.Name), System.HashCode.Combine);
         }
 
         public override string ToString()

@@ -13,12 +13,7 @@ namespace MathNet.Symbolics
     {
         private enum Kind
         {
-            Real,
-            Complex,
-            Undef,
-            PosInf,
-            NegInf,
-            ComplexInf
+            Real, Complex, Undef, PosInf, NegInf, ComplexInf
         }
 
         public static readonly FloatingPoint Undef = new FloatingPoint(Kind.Undef, double.NaN);
@@ -35,25 +30,19 @@ namespace MathNet.Symbolics
             this.value = value;
         }
 
-        public static implicit operator FloatingPoint(double x)
-        {
-            return new FloatingPoint(Kind.Real, x);
-        }
+        public static implicit operator FloatingPoint(double x) => new FloatingPoint(Kind.Real, x);
 
         /// <summary>
         /// Gives a complex value even when the imaginary part is 0.
         /// </summary>
-        public static implicit operator FloatingPoint(Complex z)
-        {
-            return new FloatingPoint(Kind.Complex, z);
-        }
+        public static implicit operator FloatingPoint(Complex z) => new FloatingPoint(Kind.Complex, z);
 
-        public bool IsReal { get { return this.kind == Kind.Real; } }
-        public bool IsComplex { get { return this.kind == Kind.Complex; } }
-        public bool IsUndef { get { return this.kind == Kind.Undef; } }
-        public bool IsPosInf { get { return this.kind == Kind.PosInf; } }
-        public bool IsNegInf { get { return this.kind == Kind.NegInf; } }
-        public bool IsComplexInf { get { return this.kind == Kind.ComplexInf; } }
+        public bool IsReal => this.kind == Kind.Real;
+        public bool IsComplex => this.kind == Kind.Complex;
+        public bool IsUndef => this.kind == Kind.Undef;
+        public bool IsPosInf => this.kind == Kind.PosInf;
+        public bool IsNegInf => this.kind == Kind.NegInf;
+        public bool IsComplexInf => this.kind == Kind.ComplexInf;
 
         /// <summary>
         /// The value of a real, or of a complex whose imaginary part is 0.
@@ -82,20 +71,11 @@ namespace MathNet.Symbolics
         }
 
         /// <summary>
-        /// The value as the evaluator computes with it, infinities included.
+        /// The value the evaluator computes with, infinities included; real infinities count as
+        /// real, which arithmetic keeps real.
         /// </summary>
-        internal Complex Value
-        {
-            get { return this.value; }
-        }
-
-        /// <summary>
-        /// True for a real or a real infinity, which arithmetic keeps real.
-        /// </summary>
-        internal bool IsRealLike
-        {
-            get { return this.IsReal || this.IsPosInf || this.IsNegInf; }
-        }
+        internal Complex Value => this.value;
+        internal bool IsRealLike => this.IsReal || this.IsPosInf || this.IsNegInf;
 
         /// <summary>
         /// Maps NaN to Undef and infinities to the special values, and a complex with imaginary

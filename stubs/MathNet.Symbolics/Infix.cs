@@ -5,6 +5,7 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 using System.Text;
+using System.Text.RegularExpressions;
 
 namespace MathNet.Symbolics
 {
@@ -14,6 +15,15 @@ namespace MathNet.Symbolics
     /// </summary>
     public static class Infix
     {
+        /// <summary>
+        /// Names that are constants when not followed by "(", with the constant each stands for.
+        /// </summary>
+        private static readonly Dictionary<string, string> Reserved = new Dictionary<string, string>
+        {
+            { "pi", "pi" }, { "π", "pi" }, { "e", "e" }, { "j", "j" }, { "Infinity", "Infinity" }, { "∞", "Infinity" },
+            { "inf", "Infinity" }, { "oo", "Infinity" }, { "ComplexInfinity", "ComplexInfinity" }, { "Undefined", "Undefined" }
+        };
+
         public static Expression ParseOrThrow(string text)
         {
             return new Parser(text ?? throw new ArgumentNullException(nameof(text))).ParseAll();
@@ -89,176 +99,104 @@ namespace MathNet.Symbolics
         }
 
         /// <summary>
-        /// Recursive descent; a prefix sign binds looser than ^, so -x^2 is -(x^2) and 10^-05 works.
+        /// Recursive descent over tokens; a prefix sign binds looser than ^, so -x^2 is -(x^2),
+        /// and it may follow any operator, as in 10^-05 and 2 + -3*j.
         /// </summary>
         private sealed class Parser
         {
-            private readonly string text;
+            private static readonly Regex Token = new Regex(@"\s*((?:[0-9]+\.?[0-9]*|\.[0-9]+)(?:[eE][+-]?[0-9]+)?|[\p{L}_∞][\p{L}\p{Nd}_∞]*|\S)");
+            private readonly string[] tokens;
             private int position;
 
             public Parser(string text)
             {
-                this.text = text;
+                this.tokens = Token.Matches(text).Select(match => match.Groups[1].Value).ToArray();
             }
 
             public Expression ParseAll()
             {
                 Expression result = this.Sum();
-                this.SkipSpace();
-                if (this.position < this.text.Length)
-                    throw this.Error();
+                if (this.position < this.tokens.Length)
+                    throw this.Unexpected();
                 return result;
             }
 
             private Expression Sum()
             {
                 Expression result = this.Term();
-                while (true)
-                {
-                    if (this.Accept('+'))
-                        result = result + this.Term();
-                    else if (this.Accept('-'))
-                        result = result - this.Term();
-                    else
-                        return result;
-                }
+                while (this.Accept("+") || this.Accept("-"))
+                    result = this.tokens[this.position - 1] == "+" ? result + this.Term() : result - this.Term();
+                return result;
             }
 
             private Expression Term()
             {
                 Expression result = this.Signed();
-                while (true)
-                {
-                    if (this.Accept('*'))
-                        result = result * this.Signed();
-                    else if (this.Accept('/'))
-                        result = result / this.Signed();
-                    else
-                        return result;
-                }
+                while (this.Accept("*") || this.Accept("/"))
+                    result = this.tokens[this.position - 1] == "*" ? result * this.Signed() : result / this.Signed();
+                return result;
             }
 
             private Expression Signed()
             {
-                if (this.Accept('-'))
+                if (this.Accept("-"))
                     return -this.Signed();
-                if (this.Accept('+'))
+                if (this.Accept("+"))
                     return this.Signed();
                 Expression atom = this.Atom();
-                return this.Accept('^') ? Expression.Pow(atom, this.Signed()) : atom;
+                return this.Accept("^") ? Expression.Pow(atom, this.Signed()) : atom;
             }
 
             private Expression Atom()
             {
-                this.SkipSpace();
-                char c = this.position < this.text.Length ? this.text[this.position] : '\0';
-                Expression result;
-                if (char.IsAsciiDigit(c) || c == '.')
-                    return this.Number();
-                if (this.Accept('(') || this.Accept('|'))
+                if (this.position >= this.tokens.Length)
+                    throw this.Unexpected();
+                string token = this.tokens[this.position++];
+                if (char.IsAsciiDigit(token[0]) || (token[0] == '.' && token.Length > 1))
+                    return Expression.Number(double.Parse(token, NumberStyles.Float, CultureInfo.InvariantCulture), token.IndexOfAny(new[] { '.', 'e', 'E' }) >= 0);
+                if (token == "(" || token == "|")
                 {
-                    result = this.Sum();
-                    if (c == '|')
-                        result = Expression.Function("abs", result);
-                    if (!this.Accept(c == '(' ? ')' : '|'))
-                        throw this.Error();
-                    return result;
+                    Expression inner = this.Sum();
+                    this.Expect(token == "(" ? ")" : "|");
+                    return token == "(" ? inner : new Expression(ExpressionKind.Function, 0, false, "abs", inner);
                 }
-                if (!char.IsLetter(c) && c != '_' && c != '∞')
-                    throw this.Error();
-                int start = this.position;
-                while (this.position < this.text.Length && (char.IsLetterOrDigit(this.text[this.position]) || this.text[this.position] == '_' || this.text[this.position] == '∞'))
-                    this.position++;
-                string name = this.text.Substring(start, this.position - start);
-                if (this.Accept('('))
+                if (!char.IsLetter(token[0]) && token[0] != '_' && token[0] != '∞')
                 {
-                    var args = new List<Expression> { this.Sum() };
-                    while (this.Accept(','))
-                        args.Add(this.Sum());
-                    if (!this.Accept(')'))
-                        throw this.Error();
-                    return this.Function(name, args);
+                    this.position--;
+                    throw this.Unexpected();
                 }
-                switch (name)
-                {
-                    case "pi":
-                    case "π":
-                        return Expression.Constant("pi");
-                    case "e":
-                    case "j":
-                    case "ComplexInfinity":
-                        return Expression.Constant(name);
-                    case "Undefined":
-                        return Expression.Undefined;
-                    case "∞":
-                    case "inf":
-                    case "oo":
-                    case "Infinity":
-                        return Expression.Constant("Infinity");
-                    default:
-                        return Expression.Symbol(name);
-                }
-            }
-
-            private Expression Function(string name, List<Expression> args)
-            {
-                if (name == "sqrt" && args.Count == 1)
+                if (!this.Accept("("))
+                    return Reserved.TryGetValue(token, out string constant) ? new Expression(ExpressionKind.Constant, 0, false, constant) : Expression.Symbol(token);
+                var args = new List<Expression> { this.Sum() };
+                while (this.Accept(","))
+                    args.Add(this.Sum());
+                this.Expect(")");
+                if (token == "sqrt" && args.Count == 1)
                     return Expression.Pow(args[0], Expression.Number(0.5, false));
-                if (name == "pow" && args.Count == 2)
+                if (token == "pow" && args.Count == 2)
                     return Expression.Pow(args[0], args[1]);
-                if ((args.Count == 1 && EvaluationBase.IsFunction(name)) || (args.Count == 2 && (name == "log" || name == "atan")))
-                    return Expression.Function(name, args.ToArray());
-                throw new FormatException("Unknown function " + name + " with " + args.Count + " arguments.");
+                if ((args.Count == 1 && EvaluationBase.IsFunction(token)) || (args.Count == 2 && (token == "log" || token == "atan")))
+                    return new Expression(ExpressionKind.Function, 0, false, token, args.ToArray());
+                throw new FormatException("Unknown function " + token + " with " + args.Count + " arguments.");
             }
 
-            private Expression Number()
+            private bool Accept(string token)
             {
-                int start = this.position;
-                this.SkipDigits();
-                if (this.position < this.text.Length && this.text[this.position] == '.')
-                {
-                    this.position++;
-                    this.SkipDigits();
-                }
-                int mantissa = this.position;
-                if (this.position < this.text.Length && char.ToLowerInvariant(this.text[this.position]) == 'e')
-                {
-                    this.position++;
-                    if (this.position < this.text.Length && (this.text[this.position] == '+' || this.text[this.position] == '-'))
-                        this.position++;
-                    if (this.SkipDigits() == 0)
-                        this.position = mantissa;
-                }
-                string number = this.text.Substring(start, this.position - start);
-                return Expression.Number(double.Parse(number, NumberStyles.Float, CultureInfo.InvariantCulture), this.position > mantissa || number.Contains('.'));
-            }
-
-            private int SkipDigits()
-            {
-                int start = this.position;
-                while (this.position < this.text.Length && char.IsAsciiDigit(this.text[this.position]))
-                    this.position++;
-                return this.position - start;
-            }
-
-            private bool Accept(char c)
-            {
-                this.SkipSpace();
-                if (this.position >= this.text.Length || this.text[this.position] != c)
+                if (this.position >= this.tokens.Length || this.tokens[this.position] != token)
                     return false;
                 this.position++;
                 return true;
             }
 
-            private void SkipSpace()
+            private void Expect(string token)
             {
-                while (this.position < this.text.Length && char.IsWhiteSpace(this.text[this.position]))
-                    this.position++;
+                if (!this.Accept(token))
+                    throw this.Unexpected();
             }
 
-            private Exception Error()
+            private FormatException Unexpected()
             {
-                return new FormatException("Cannot parse \"" + this.text + "\" at position " + this.position + ".");
+                return new FormatException(this.position < this.tokens.Length ? "Unexpected \"" + this.tokens[this.position] + "\" in formula." : "Unexpected end of formula.");
             }
         }
     }

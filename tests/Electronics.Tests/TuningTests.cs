@@ -28,18 +28,18 @@ namespace Peltania.Electronics.Tests
             r1.EvaluateVariable();
             Assert.Equal(0.5, S11(diagram), 6);
 
-            // Tuning moves the value the parts see; the default is the value before tuning.
+            // Tuning moves the value the parts see; a reset goes back to the default.
             r1.IsTuned = true;
-            r1.Value = 50;
-            Assert.Equal(1.0 / 3, S11(diagram), 6);
+            r1.Value = 150;
+            Assert.Equal(0.6, S11(diagram), 6);
             diagram.ResetToDefaultValueCommand.Execute(null);
             Assert.Equal(100, r1.Value.Real);
-            Assert.Equal(0.5, S11(diagram), 6);
 
             r1.Value = 50;
             diagram.SetAsDefaultValueCommand.Execute(null);
             r1.Value = 150;
             diagram.ResetToDefaultValueCommand.Execute(null);
+            Assert.Equal(50, r1.Value.Real);
             Assert.Equal(1.0 / 3, S11(diagram), 6);
 
             // Removing the variable stops its tuning.

@@ -1,0 +1,125 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Numerics;
+using Xunit;
+
+namespace Peltania.Electronics.Tests
+{
+    /// <summary>
+    /// The component library: the catalogue files, part values and Y matrices from attribute
+    /// expressions, the microstrip line's two-way calculation and design variables.
+    /// </summary>
+    public class LibraryTests
+    {
+        private const string Model =
+            "<Definitions xmlns:xsi=\"http://www.w3.org/2001/XMLSchema-instance\">" +
+            "<Uoms><Uom><Name>Ohm</Name><Unit>Ω</Unit></Uom></Uoms>" +
+            "<Attributes><Attribute><Name>Zs</Name><Expression>3</Expression><Uom><Name>Ohm</Name><Unit>Ω</Unit></Uom></Attribute>" +
+            "<Attribute><Name>Rs</Name><Expression>2</Expression><Uom><Name>Ohm</Name><Unit>Ω</Unit></Uom></Attribute></Attributes>" +
+            "<Components>" +
+            "<ElectronicObject xsi:type=\"Component\"><Name>Resistor</Name><Category><Name>Lumped</Name></Category><Abbreviation>X</Abbreviation></ElectronicObject>" +
+            "<ElectronicObject xsi:type=\"Component\"><Name>Thermistor</Name><Category><Name>Lumped</Name></Category><Abbreviation>TH</Abbreviation>" +
+            "<NodeDirections><double>0</double><double>180</double></NodeDirections>" +
+            "<Attributes><Attribute><Name>R</Name><Expression>1E3</Expression><Uom><Name>Ohm</Name><Unit>Ω</Unit></Uom></Attribute></Attributes></ElectronicObject>" +
+            "</Components></Definitions>";
+
+        [Fact]
+        public void CatalogueLoadsDefinitionsThePdkFileAndExtraModels()
+        {
+            CircuitManager manager = new CircuitManager();
+            var parts = manager.Definitions.ElectronicObjectCollection;
+            Assert.Equal("P", parts["Port"].Abbreviation);
+            Assert.IsType<Ground>(parts["Ground"]);
+            Assert.IsType<TLConnect>(parts["MS_Tee"]);
+            Assert.IsType<DataItem>(parts["Touchstone"]);
+            Assert.True(((TL)parts["MS_Line"]).CanAnalysis());
+            string pdk = Path.Combine(Environment.GetEnvironmentVariable("XDG_DATA_HOME"), "Peltania", "PDKlib", "User", "PDKDefinitions.xml");
+            Assert.True(File.Exists(pdk));
+            Assert.NotNull(manager.PdkDefinitions.ElectronicObjectCollection);
+
+            // The first definition of a name wins; equal units and attributes are not added twice,
+            // and new attributes come in name order.
+            string file = Path.Combine(TestSetup.NewFolder(), "extra.fpm");
+            File.WriteAllText(file, Model);
+            int uoms = manager.Definitions.Uoms.Count;
+            manager.LoadComponents(file);
+            manager.LoadComponents(file);
+            Assert.Equal("R", parts["Resistor"].Abbreviation);
+            Assert.Equal("Ω", ((Component)parts["Thermistor"]).Attributes[0].Uom.Unit);
+            Assert.Equal(uoms, manager.Definitions.Uoms.Count);
+            Assert.Equal(new[] { "Rs", "Zs" }, manager.Definitions.Attributes.Select(a => a.Name));
+            Assert.Equal("2", manager.Definitions.AttributeCollection["Rs"].Expression);
+        }
+
+        [Fact]
+        public void PartValuesAndYMatrixTextComeFromTheAttributeExpressions()
+        {
+            HFDiagram diagram = new HFDiagram();
+            Component capacitor = (Component)Circuits.Place(diagram, "Capacitor", 0).Component;
+            capacitor.Attributes[0].Expression = "2*1E-12";
+
+            capacitor.Calculate();
+            capacitor.Calculate(1e9);
+
+            Assert.Equal(2e-12, capacitor.Attributes[0].Value.Real);
+            Complex y = ExpressionHelper.EvaluateExpression(capacitor.YMatrixValue[0][0], 1e9);
+            Assert.Equal(2 * Math.PI * 1e9 * 2e-12, y.Imaginary, 9);
+            Assert.Equal(-y, ExpressionHelper.EvaluateExpression(capacitor.YMatrixValue[1][0], 1e9));
+        }
+
+        [Fact]
+        public void MicrostripLineSolvesWidthAndLengthFromImpedanceAndElectricalLengthAndBack()
+        {
+            HFDiagram diagram = new HFDiagram();
+            diagram.Settings.MicrostripHeight = 0.0016;
+            diagram.Settings.MicrostripDielectric = 4.4;
+            TL line = (TL)Circuits.Place(diagram, "MS_Line", 0).Component;
+            Assert.Equal(diagram.Settings.Microstrips, line.Variables.Select(v => v.ComplexValue.Real));
+
+            // 50 ohm and 90 degrees at 1 GHz on 1.6 mm FR4.
+            line.SetFocus(3);
+            line.Attributes[3].Expression = "50";
+            line.CalculateAt(3);
+            Assert.Equal(3.059e-3, line.Attributes[1].Value.Real, 6);
+            Assert.Equal(41.07e-3, line.Attributes[2].Value.Real, 5);
+
+            // Shorter line: electrical length and impedance follow from the solved width.
+            line.SetFocus(2);
+            line.Attributes[2].Expression = "0.02";
+            line.CalculateAt(2);
+            Assert.Equal(43.83, line.Attributes[4].Value.Real, 2);
+            Assert.Equal(50.23, line.Attributes[3].Value.Real, 2);
+
+            // A high impedance takes the narrow-strip branch of the synthesis.
+            line.SetFocus(3);
+            line.Attributes[3].Expression = "100";
+            line.CalculateAt(3);
+            Assert.Equal(0.709e-3, line.Attributes[1].Value.Real, 6);
+        }
+
+        [Fact]
+        public void DesignVariableFeedsAPartAndCannotBeRemovedWhileInUse()
+        {
+            HFDiagram diagram = new HFDiagram();
+            Component resistor = (Component)Circuits.Place(diagram, "Resistor", 0).Component;
+            diagram.AddVariable();
+            Variable variable = diagram.Variables[0];
+            variable.Name = "Rv";
+            variable.Expression = "25";
+            variable.EvaluateVariable();
+            resistor.Attributes[0].Expression = "2*Rv";
+
+            diagram.CalculateComponents();
+            Assert.Equal(50, resistor.Attributes[0].Value.Real);
+
+            diagram.RemoveVariable(0);
+            Assert.Single(diagram.Variables);
+            Assert.Equal(MessageType.Warning, diagram.LastMessage.Type);
+
+            resistor.Attributes[0].Expression = "50";
+            diagram.RemoveVariable(0);
+            Assert.Empty(diagram.Variables);
+        }
+    }
+}

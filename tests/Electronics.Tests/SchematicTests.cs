@@ -1,0 +1,112 @@
+using System.IO;
+using System.Linq;
+using Xunit;
+
+namespace Peltania.Electronics.Tests
+{
+    /// <summary>
+    /// Placing and wiring parts on the analysis diagram, and saving and loading designs.
+    /// </summary>
+    public class SchematicTests
+    {
+        private static string[] Nets(CircuitDiagram diagram)
+        {
+            diagram.FormCommonNodes();
+            return diagram.CommonNodes.Select(n => string.Join(",", n.Symbols.Select(s => s.Label).OrderBy(l => l))).OrderBy(n => n).ToArray();
+        }
+
+        private static string[] Wires(CircuitDiagram diagram)
+        {
+            return diagram.Wires.Select(w => w.Start.Parent.Label + " " + w.Start.Position + "-" + w.End.Parent.Label + " " + w.End.Position).OrderBy(w => w).ToArray();
+        }
+
+        /// <summary>
+        /// As the editor wires: the first pin clicked becomes FromNode, the second ends a wire
+        /// routed by the diagram's pathfinder.
+        /// </summary>
+        private static void Connect(CircuitDiagram diagram, Symbol from, int fromPin, Symbol to, int toPin)
+        {
+            diagram.FromNode = from.InternalNodes[fromPin];
+            diagram.AddWire(new Wire { Pathfinder = diagram.Pathfinder, Start = diagram.FromNode, End = to.InternalNodes[toPin] });
+        }
+
+        [Fact]
+        public void PlacedPartsAreNumberedWiredIntoNetsAndRemoved()
+        {
+            HFDiagram diagram = new HFDiagram();
+            Symbol r1 = Circuits.Place(diagram, "Resistor", 0);
+            Symbol r2 = Circuits.Place(diagram, "Resistor", 90, 90);
+            Symbol r3 = Circuits.Place(diagram, "Resistor", 90, 0);
+            Assert.Equal(new[] { "R1", "R2", "R3" }, diagram.Symbols.Select(s => s.Label));
+            Assert.Equal(new[] { "36,18", "0,18" }, r1.InternalNodes.Select(n => n.Position.ToString()));
+
+            Connect(diagram, r1, 0, r2, 1);
+            WirePath[] paths = diagram.Wires.Single().Paths.ToArray();
+            Assert.Equal(54 + 90, paths.Sum(p => p.Length));
+            Assert.All(paths, p => Assert.True(p.IsHorizontal || p.X1 == p.X2));
+            string[] points = paths.SelectMany(p => new[] { new Position(p.X1, p.Y1).ToString(), new Position(p.X2, p.Y2).ToString() }).ToArray();
+            Assert.Contains("36,18", points);
+            Assert.Contains("90,108", points);
+
+            // R3's pin is nearer to R1's pin than to R2's, so its wire taps the net there.
+            Connect(diagram, r3, 1, r2, 1);
+            Assert.Equal(new[] { "R1 36,18-R2 90,108", "R3 90,18-R1 36,18" }, Wires(diagram));
+            Assert.Contains("R1,R2,R3", Nets(diagram));
+
+            diagram.AddToSelections(r2);
+            diagram.RemoveComponent();
+            Assert.Equal(new[] { "R1", "R3" }, diagram.Symbols.Select(s => s.Label));
+            Assert.Equal(new[] { "R3 90,18-R1 36,18" }, Wires(diagram));
+            Assert.Contains("R1,R3", Nets(diagram));
+            Assert.Equal("R2", Circuits.Place(diagram, "Resistor", 90, 90).Label);
+        }
+
+        [Fact]
+        public void SavedDesignLoadsBackFromZipAndPlainXml()
+        {
+            HFDiagram diagram = Circuits.Series();
+            diagram.Settings.MicrostripDielectric = 4.4;
+            Circuits.Place(diagram, "MS_Line", 0, 180);
+            diagram.AddVariable();
+            diagram.Variables[0].Name = "Rv";
+            diagram.Variables[0].Expression = "25";
+            ((Component)diagram.Symbols[1].Component).Attributes[0].Expression = "2*Rv";
+            diagram.Settings.SmithFrequencies.Add(new ScientificDouble(1e9));
+            diagram.Settings.NoiseParameters.Single().Value.Add(new NoiseParameter { Frequency = 1e9, dB = 1.5 });
+            string folder = TestSetup.NewFolder();
+            string[] wires = Wires(diagram);
+            diagram.SaveToFile(Path.Combine(folder, "plain.fpx"));
+            diagram.Save(Path.Combine(folder, "zipped.fpx"));
+
+            foreach (string file in new[] { "plain.fpx", "zipped.fpx" })
+            {
+                CircuitDiagram loaded = CircuitDiagram.Load(Path.Combine(folder, file));
+                Assert.IsType<HFDiagram>(loaded);
+                Assert.Equal(new[] { "P1", "R1", "P2", "MLIN1" }, loaded.Symbols.Select(s => s.Label));
+                Assert.Equal(wires, Wires(loaded));
+                Assert.Equal(50, ((Component)loaded.Symbols[1].Component).Attributes[0].Value.Real);
+                Assert.Equal(50, ((TL)loaded.Symbols[3].Component).Attributes[3].Value.Real);
+                Assert.Equal(4.4, loaded.Settings.MicrostripDielectric);
+                var noise = loaded.Settings.NoiseParameters.Single();
+                Assert.Equal(1e9, noise.Key.Value);
+                Assert.Equal(1.5, noise.Value.Single().dB);
+            }
+        }
+
+        [Fact]
+        public void NewUserShuntResistorBetweenTwoPortsSurvivesSaveAndLoad()
+        {
+            HFDiagram diagram = Circuits.Shunt();
+            string file = Path.Combine(TestSetup.NewFolder(), "shunt.fpx");
+            string[] wires = Wires(diagram), nets = Nets(diagram);
+
+            diagram.Save(file);
+            CircuitDiagram loaded = CircuitDiagram.Load(file);
+
+            Assert.Equal(new[] { "P1", "R1", "G1", "P2" }, loaded.Symbols.Select(s => s.Label));
+            Assert.Equal(wires, Wires(loaded));
+            Assert.Equal(nets, Nets(loaded));
+            Assert.Equal(50, ((Component)loaded.Symbols[1].Component).Attributes[0].Value.Real);
+        }
+    }
+}
