@@ -19,9 +19,14 @@ namespace Peltania.Electronics.Tests
             return symbol;
         }
 
+        /// <summary>
+        /// As the editor wires: the first pin clicked becomes FromNode, the second ends a wire
+        /// routed by the diagram's pathfinder.
+        /// </summary>
         public static void Wire(CircuitDiagram diagram, Symbol from, int fromPin, Symbol to, int toPin)
         {
-            diagram.AddWire(new Wire { Start = from.InternalNodes[fromPin], End = to.InternalNodes[toPin] });
+            diagram.FromNode = from.InternalNodes[fromPin];
+            diagram.AddWire(new Wire { Pathfinder = diagram.Pathfinder, Start = diagram.FromNode, End = to.InternalNodes[toPin] });
         }
 
         /// <summary>

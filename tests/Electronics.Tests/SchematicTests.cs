@@ -20,16 +20,6 @@ namespace Peltania.Electronics.Tests
             return diagram.Wires.Select(w => w.Start.Parent.Label + " " + w.Start.Position + "-" + w.End.Parent.Label + " " + w.End.Position).OrderBy(w => w).ToArray();
         }
 
-        /// <summary>
-        /// As the editor wires: the first pin clicked becomes FromNode, the second ends a wire
-        /// routed by the diagram's pathfinder.
-        /// </summary>
-        private static void Connect(CircuitDiagram diagram, Symbol from, int fromPin, Symbol to, int toPin)
-        {
-            diagram.FromNode = from.InternalNodes[fromPin];
-            diagram.AddWire(new Wire { Pathfinder = diagram.Pathfinder, Start = diagram.FromNode, End = to.InternalNodes[toPin] });
-        }
-
         [Fact]
         public void PlacedPartsAreNumberedWiredIntoNetsAndRemoved()
         {
@@ -40,7 +30,7 @@ namespace Peltania.Electronics.Tests
             Assert.Equal(new[] { "R1", "R2", "R3" }, diagram.Symbols.Select(s => s.Label));
             Assert.Equal(new[] { "36,18", "0,18" }, r1.InternalNodes.Select(n => n.Position.ToString()));
 
-            Connect(diagram, r1, 0, r2, 1);
+            Circuits.Wire(diagram, r1, 0, r2, 1);
             WirePath[] paths = diagram.Wires.Single().Paths.ToArray();
             Assert.Equal(54 + 90, paths.Sum(p => p.Length));
             Assert.All(paths, p => Assert.True(p.IsHorizontal || p.X1 == p.X2));
@@ -49,7 +39,7 @@ namespace Peltania.Electronics.Tests
             Assert.Contains("90,108", points);
 
             // R3's pin is nearer to R1's pin than to R2's, so its wire taps the net there.
-            Connect(diagram, r3, 1, r2, 1);
+            Circuits.Wire(diagram, r3, 1, r2, 1);
             Assert.Equal(new[] { "R1 36,18-R2 90,108", "R3 90,18-R1 36,18" }, Wires(diagram));
             Assert.Contains("R1,R2,R3", Nets(diagram));
 
