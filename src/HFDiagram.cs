@@ -242,13 +242,16 @@ namespace Peltania.Electronics
                 double f = settingsField.MinFrequency + k * step;
                 FormMatrix(f);
                 InitialCalculator(f);
-                DataPoint[] points = calculator.GetDataPoints(ports, f);
+                // Group delay forms the matrix again at f + δ through this diagram, which
+                // replaces calculator, so this point keeps its own.
+                Calculator current = calculator;
+                DataPoint[] points = current.GetDataPoints(ports, f);
                 for (int i = 0; i < points.Length; i++)
                 {
                     if (series.Count == i)
                         series.Add(new List<DataPoint>());
                     if (yAxis == YAxis.Time && chartTypeSelection != ChartType.LinearChart)
-                        points[i] = new DataPoint(f, (double)calculator.CalculateSingleGDelay(GetLabel(i), yAxis, f, this), points[i].Z);
+                        points[i] = new DataPoint(f, (double)current.CalculateSingleGDelay(GetLabel(i), yAxis, f, this), points[i].Z);
                     series[i].Add(points[i]);
                 }
             }
