@@ -39,8 +39,6 @@ namespace Peltania.Electronics
             this.RemoveOperatingPowerGainCommand = new RemoveOperatingPowerGainCommand(this);
             this.AddNoiseParameterCommand = new AddNoiseParameterCommand(this);
             this.RemoveNoiseParameterCommand = new RemoveNoiseParameterCommand(this);
-            // ChartNames follows the ports as they are placed or removed.
-            this.symbolsField.CollectionChanged += (sender, e) => CountPort();
         }
 
         #region Properties
@@ -173,12 +171,13 @@ namespace Peltania.Electronics
         }
 
         /// <summary>
-        /// Starts a Calculator for the current port pair from the last formed matrix.
+        /// Starts a Calculator of the chart's type, or of the type given, for the current port
+        /// pair from the last formed matrix.
         /// </summary>
-        public void InitialCalculator(double f)
+        public void InitialCalculator(double f, ChartType? type = null)
         {
             LinearChartCalculator.LinearyAxis = yAxis;
-            calculator = new Calculator(chartTypeSelection, inputPort, inputImpedance, outputImpedance);
+            calculator = new Calculator(type ?? chartTypeSelection, inputPort, inputImpedance, outputImpedance);
             calculator.A = lastA;
             calculator.B = lastB;
             calculator.C = lastC;
@@ -202,10 +201,12 @@ namespace Peltania.Electronics
         }
 
         /// <summary>
-        /// The phase in degrees of the series at f, from the last initialised calculator.
+        /// The S phase in degrees of the series' port pair at f, from the last formed matrix, as
+        /// the group delay takes it at the first frequency whatever the chart shows.
         /// </summary>
         public object CalculateGroupDelayfh(string series, double f)
         {
+            InitialCalculator(f, ChartType.SParams);
             return calculator.CalculateParam(series, YAxis.Phase, f);
         }
 
@@ -288,6 +289,10 @@ namespace Peltania.Electronics
         {
             precision = CircuitManager.GetPrecision(settingsField.NumberOfPoints, settingsField.MinFrequency, settingsField.MaxFrequency);
             SetVariables();
+            // A transmission line keeps its Y matrix while its formula set stands resolved, so
+            // each analysis resolves it again from the current attributes and variables.
+            foreach (Component component in symbolsField.Select(s => s.Component).OfType<Component>())
+                component.IsFormulaSetResolved = false;
             CountPort();
             CountNode();
         }
@@ -364,7 +369,7 @@ namespace Peltania.Electronics
         }
 
         /// <summary>
-        /// Collects the parts' own errors and missing ports (P1..Pn) or ground; unless silent, each
+        /// Collects the parts' own errors and missing ports (P1..Pn); unless silent, each
         /// is posted as a message.
         /// </summary>
         public override void Validate(bool isSilent)
@@ -379,15 +384,12 @@ namespace Peltania.Electronics
             CountPort();
             if (ports == 0 || Enumerable.Range(1, ports).Any(i => GetPort(i) == null))
                 errors.Add("MissingPort");
-            // With one port the return path is a ground, or the reference of a data item.
-            if (ports == 1 && !symbolsField.Any(s => s.Component is Ground || s.Component is DataItemBase))
-                errors.Add("MissingGround");
             hasError = errors.Count > 0;
             OnPropertyChanged("HasError");
             if (!isSilent)
             {
                 foreach (string error in errors)
-                    messagesField.Add(new Message(MessageType.Error, error));
+                    messagesField.Add(new Message(MessageType.Warning, error));
             }
         }
 

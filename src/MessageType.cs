@@ -7,6 +7,5 @@ namespace Peltania.Electronics
     {
         Info,
         Warning,
-        Error,
     }
 }

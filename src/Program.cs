@@ -6,7 +6,7 @@ namespace Peltania.Electronics
 {
     /// <summary>
     /// Starts the program: checks the licence, then loads a design, validates it and, when an
-    /// output file is named, exports it.
+    /// output file is named and the design has no error, exports it.
     /// </summary>
     public static class Program
     {
@@ -28,9 +28,10 @@ namespace Peltania.Electronics
                 return 2;
             }
 
-            // Load validates the design and posts its errors as messages.
+            // Load validates the design and posts its errors as messages; a design with errors
+            // is not exported.
             HFDiagram diagram = (HFDiagram)CircuitDiagram.Load(args[0]);
-            if (args.Length > 1)
+            if (args.Length > 1 && !diagram.HasError)
             {
                 string extension = Path.GetExtension(args[1]);
                 ExportType type = TouchstoneHelper.IsTouchstone(extension) ? ExportType.Touchstone

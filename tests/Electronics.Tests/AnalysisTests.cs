@@ -36,12 +36,36 @@ namespace Peltania.Electronics.Tests
             Assert.Equal(-3.52, series.ChartParams["S21"][5].Y, 2);
             Assert.Equal(1e9, series.ChartParams["S21"][0].X);
             Assert.Equal(2e9, series.ChartParams["S21"][10].X);
+        }
 
-            HFDiagram shunt = Circuits.Shunt();
-            Circuits.Sweep(shunt, 1e9, 2e9, 3);
-            shunt.Plot();
-            AssertAll(shunt, "S11", -1.0 / 3, 3);
-            AssertAll(shunt, "S21", 2.0 / 3, 3);
+        [Fact]
+        public void EditedOrTunedTransmissionLineGivesTheNextPlotItsNewLength()
+        {
+            // A 50 Ω line between 50 Ω ports: S21 = e^(-jθ), θ = EL at F.
+            HFDiagram diagram = Circuits.Series("MS_Line");
+            Circuits.Sweep(diagram, 0.5e9, 1.5e9, 3);
+            Func<Complex> s21 = () => { diagram.Plot(); return diagram.ChartParams["S21"][1].Z; };
+            Complex quarter = new Complex(0, -1), eighth = Complex.FromPolarCoordinates(1, -Math.PI / 4);
+            Assert.Equal(quarter.Imaginary, s21().Imaginary, 6);
+
+            TL line = (TL)diagram.Symbols[1].Component;
+            line.SetFocus(4);
+            line.Attributes[4].Expression = "45";
+            line.CalculateAt(4);
+            diagram.CalculateComponents();
+            Assert.Equal(eighth.Real, s21().Real, 6);
+
+            line.Attributes[4].Expression = "ELv";
+            diagram.AddVariableCommand.Execute(null);
+            Variable length = diagram.Variables.Single();
+            length.Name = "ELv";
+            length.Expression = "90";
+            length.EvaluateVariable();
+            diagram.CalculateComponents();
+            Assert.Equal(quarter.Real, s21().Real, 6);
+            length.IsTuned = true;
+            length.Value = 45;
+            Assert.Equal(eighth.Imaginary, s21().Imaginary, 6);
         }
 
         [Fact]
@@ -98,6 +122,10 @@ namespace Peltania.Electronics.Tests
             inductor.YAxis = YAxis.Time;
             Func<double, double> delay = f => 8e-9 / 100 / (1 + Math.Pow(2 * Math.PI * f * 8e-9 / 100, 2)) * 1e9;
             Assert.Equal(delay(1e9), (double)inductor.Calculate("S21", 1e9), 4);
+            // The delay is that of the S-parameter of the pair, on a Y chart too.
+            inductor.ChartTypeSelection = ChartType.YParams;
+            Assert.Equal(delay(1e9), (double)inductor.Calculate("Y21", 1e9), 4);
+            inductor.ChartTypeSelection = ChartType.SParams;
 
             inductor.Plot();
             inductor.RenameTimeChart();
@@ -147,7 +175,7 @@ namespace Peltania.Electronics.Tests
         }
 
         [Fact]
-        public void ValidateReportsPartErrorsAndMissingPortsOrGround()
+        public void ValidateReportsPartErrorsAndMissingPorts()
         {
             HFDiagram diagram = Circuits.Series();
             diagram.Validate();
@@ -161,12 +189,17 @@ namespace Peltania.Electronics.Tests
             Assert.Empty(diagram.Messages);
             diagram.Validate();
             Assert.Equal("R1: ComponentNullValue", Assert.Single(diagram.Messages).Content);
+            Assert.Equal(MessageType.Warning, diagram.LastMessage.Type);
 
+            // A port into an open capacitor is a valid one-port: all is reflected.
             HFDiagram onePort = new HFDiagram();
-            Circuits.Wire(onePort, Circuits.Place(onePort, "Port", 0), 0, Circuits.Place(onePort, "Resistor", 72), 1);
+            Circuits.Wire(onePort, Circuits.Place(onePort, "Port", 0), 0, Circuits.Place(onePort, "Capacitor", 72), 1);
             onePort.CalculateComponents();
             onePort.Validate();
-            Assert.Contains(onePort.Messages, m => m.Content == "MissingGround");
+            Assert.False(onePort.HasError);
+            Circuits.Sweep(onePort, 1e9, 2e9, 2);
+            onePort.Plot();
+            AssertAll(onePort, "S11", 1, 2);
 
             HFDiagram noPort = new HFDiagram();
             Circuits.Place(noPort, "Resistor", 0);

@@ -39,6 +39,8 @@ namespace Peltania.Electronics.Tests
             string folder = TestSetup.NewFolder();
             HFDiagram diagram = Circuits.Shunt();
             Circuits.Sweep(diagram, 1e9, 2e9, 3);
+            // As Load does, validation counts the ports the export walks through.
+            diagram.Validate();
             foreach (TouchstoneFormat format in new[] { TouchstoneFormat.DB, TouchstoneFormat.RI })
             {
                 string file = Path.Combine(folder, format + ".s2p");
