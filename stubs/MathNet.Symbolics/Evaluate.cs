@@ -15,22 +15,14 @@ namespace MathNet.Symbolics
     {
         private static readonly Dictionary<string, Func<double, double>> RealFunctions = new Dictionary<string, Func<double, double>>
         {
-            { "abs", Math.Abs }, { "ln", Math.Log }, { "log", Math.Log10 }, { "exp", Math.Exp },
-            { "sin", Math.Sin }, { "cos", Math.Cos }, { "tan", Math.Tan },
-            { "sinh", Math.Sinh }, { "cosh", Math.Cosh }, { "tanh", Math.Tanh },
-            { "asin", Math.Asin }, { "acos", Math.Acos }, { "atan", Math.Atan },
-            { "asinh", Math.Asinh }, { "acosh", Math.Acosh }, { "atanh", Math.Atanh }
+            { "ln", Math.Log }, { "log", Math.Log10 }, { "exp", Math.Exp },
+            { "sin", Math.Sin }, { "cos", Math.Cos }, { "tan", Math.Tan }
         };
 
         private static readonly Dictionary<string, Func<Complex, Complex>> ComplexFunctions = new Dictionary<string, Func<Complex, Complex>>
         {
-            { "abs", z => Complex.Abs(z) }, { "ln", Complex.Log }, { "log", Complex.Log10 }, { "exp", Complex.Exp },
-            { "sin", Complex.Sin }, { "cos", Complex.Cos }, { "tan", Complex.Tan },
-            { "sinh", Complex.Sinh }, { "cosh", Complex.Cosh }, { "tanh", Complex.Tanh },
-            { "asin", Complex.Asin }, { "acos", Complex.Acos }, { "atan", Complex.Atan },
-            { "asinh", z => Complex.Log(z + Complex.Sqrt(z * z + 1)) },
-            { "acosh", z => Complex.Log(z + Complex.Sqrt(z + 1) * Complex.Sqrt(z - 1)) },
-            { "atanh", z => (Complex.Log(1 + z) - Complex.Log(1 - z)) / 2 }
+            { "ln", Complex.Log }, { "log", Complex.Log10 }, { "exp", Complex.Exp },
+            { "sin", Complex.Sin }, { "cos", Complex.Cos }, { "tan", Complex.Tan }
         };
 
         private static readonly Dictionary<string, FloatingPoint> Constants = new Dictionary<string, FloatingPoint>
@@ -38,21 +30,6 @@ namespace MathNet.Symbolics
             { "pi", Math.PI }, { "e", Math.E }, { "j", Complex.ImaginaryOne }, { "Infinity", FloatingPoint.PosInf },
             { "ComplexInfinity", FloatingPoint.ComplexInf }, { "Undefined", FloatingPoint.Undef }
         };
-
-        static EvaluationBase()
-        {
-            // The reciprocal functions: cot(x) is 1/tan(x) and acot(x) is atan(1/x).
-            foreach (string pair in new[] { "cot tan", "sec cos", "csc sin", "coth tanh", "sech cosh", "csch sinh" })
-            {
-                string[] names = pair.Split(' ');
-                Func<double, double> real = RealFunctions[names[1]], realInverse = RealFunctions["a" + names[1]];
-                Func<Complex, Complex> complex = ComplexFunctions[names[1]], complexInverse = ComplexFunctions["a" + names[1]];
-                RealFunctions[names[0]] = x => 1 / real(x);
-                RealFunctions["a" + names[0]] = x => realInverse(1 / x);
-                ComplexFunctions[names[0]] = z => 1 / complex(z);
-                ComplexFunctions["a" + names[0]] = z => complexInverse(1 / z);
-            }
-        }
 
         internal static bool IsFunction(string name)
         {
@@ -78,7 +55,7 @@ namespace MathNet.Symbolics
                 case ExpressionKind.Sum:
                     return e.Args.Select(term => Evaluate(symbols, term)).Aggregate((a, b) => Combine(a, b, (x, y) => x + y, (x, y) => x + y));
                 case ExpressionKind.Function:
-                    return Apply(e.Name, e.Args.Select(arg => Evaluate(symbols, arg)).ToArray());
+                    return Apply(e.Name, Evaluate(symbols, e.Args[0]));
                 case ExpressionKind.Power:
                     if (!e.IsReciprocal)
                         return Power(Evaluate(symbols, e.Args[0]), Evaluate(symbols, e.Args[1]));
@@ -135,20 +112,13 @@ namespace MathNet.Symbolics
             return Combine(a, b, Math.Pow, Complex.Pow);
         }
 
-        private static FloatingPoint Apply(string name, FloatingPoint[] args)
+        private static FloatingPoint Apply(string name, FloatingPoint arg)
         {
-            if (args.Any(arg => arg.IsUndef))
+            if (arg.IsUndef)
                 return FloatingPoint.Undef;
-            if (args.Length == 2 && name == "log")
-            {
-                // log(b, x) is the logarithm of x to base b.
-                return Combine(Apply("ln", new[] { args[1] }), Apply("ln", new[] { args[0] }), (x, y) => x / y, (x, y) => x / y);
-            }
-            if (args.Length == 2)
-                return args.All(arg => arg.IsRealLike) ? Math.Atan2(args[0].Value.Real, args[1].Value.Real) : FloatingPoint.Undef;
-            if (args[0].IsRealLike)
-                return ((FloatingPoint)RealFunctions[name](args[0].Value.Real)).Normalize();
-            return ((FloatingPoint)ComplexFunctions[name](args[0].Value)).Normalize();
+            if (arg.IsRealLike)
+                return ((FloatingPoint)RealFunctions[name](arg.Value.Real)).Normalize();
+            return ((FloatingPoint)ComplexFunctions[name](arg.Value)).Normalize();
         }
     }
 

@@ -155,11 +155,6 @@ namespace MathNet.Symbolics
         {
             return this.Args.Aggregate(System.HashCode.Combine(this.Kind, this.Value, this.Name), System.HashCode.Combine);
         }
-
-        public override string ToString()
-        {
-            return Infix.Format(this);
-        }
     }
 
     /// <summary>

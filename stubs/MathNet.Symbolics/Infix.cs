@@ -20,8 +20,8 @@ namespace MathNet.Symbolics
         /// </summary>
         private static readonly Dictionary<string, string> Reserved = new Dictionary<string, string>
         {
-            { "pi", "pi" }, { "π", "pi" }, { "e", "e" }, { "j", "j" }, { "Infinity", "Infinity" }, { "∞", "Infinity" },
-            { "inf", "Infinity" }, { "oo", "Infinity" }, { "ComplexInfinity", "ComplexInfinity" }, { "Undefined", "Undefined" }
+            { "pi", "pi" }, { "e", "e" }, { "j", "j" }, { "Infinity", "Infinity" }, { "∞", "Infinity" },
+            { "ComplexInfinity", "ComplexInfinity" }, { "Undefined", "Undefined" }
         };
 
         public static Expression ParseOrThrow(string text)
@@ -42,7 +42,7 @@ namespace MathNet.Symbolics
                 case ExpressionKind.Constant:
                     return x.Name;
                 case ExpressionKind.Function:
-                    return x.Name + "(" + string.Join(",", x.Args.Select(Format)) + ")";
+                    return x.Name + "(" + Format(x.Args[0]) + ")";
                 case ExpressionKind.Sum:
                     var text = new StringBuilder(Format(x.Args[0]));
                     foreach (Expression term in x.Args.Skip(1))
@@ -154,11 +154,11 @@ namespace MathNet.Symbolics
                 string token = this.tokens[this.position++];
                 if (char.IsAsciiDigit(token[0]) || (token[0] == '.' && token.Length > 1))
                     return Expression.Number(double.Parse(token, NumberStyles.Float, CultureInfo.InvariantCulture), token.IndexOfAny(new[] { '.', 'e', 'E' }) >= 0);
-                if (token == "(" || token == "|")
+                if (token == "(")
                 {
                     Expression inner = this.Sum();
-                    this.Expect(token == "(" ? ")" : "|");
-                    return token == "(" ? inner : new Expression(ExpressionKind.Function, 0, false, "abs", inner);
+                    this.Expect(")");
+                    return inner;
                 }
                 if (!char.IsLetter(token[0]) && token[0] != '_' && token[0] != '∞')
                 {
@@ -167,17 +167,13 @@ namespace MathNet.Symbolics
                 }
                 if (!this.Accept("("))
                     return Reserved.TryGetValue(token, out string constant) ? new Expression(ExpressionKind.Constant, 0, false, constant) : Expression.Symbol(token);
-                var args = new List<Expression> { this.Sum() };
-                while (this.Accept(","))
-                    args.Add(this.Sum());
+                Expression arg = this.Sum();
                 this.Expect(")");
-                if (token == "sqrt" && args.Count == 1)
-                    return Expression.Pow(args[0], Expression.Number(0.5, false));
-                if (token == "pow" && args.Count == 2)
-                    return Expression.Pow(args[0], args[1]);
-                if ((args.Count == 1 && EvaluationBase.IsFunction(token)) || (args.Count == 2 && (token == "log" || token == "atan")))
-                    return new Expression(ExpressionKind.Function, 0, false, token, args.ToArray());
-                throw new FormatException("Unknown function " + token + " with " + args.Count + " arguments.");
+                if (token == "sqrt")
+                    return Expression.Pow(arg, Expression.Number(0.5, false));
+                if (EvaluationBase.IsFunction(token))
+                    return new Expression(ExpressionKind.Function, 0, false, token, arg);
+                throw new FormatException("Unknown function " + token + ".");
             }
 
             private bool Accept(string token)

@@ -3,6 +3,7 @@
 // Downloader.GetToken. It serves <folder>/artifacts.zip over plain http on 127.0.0.1.
 // Usage: UpdateServer <folder> [port (8080)] [token (YOUR_PRIVATE_TOKEN)]
 using System;
+using System.Globalization;
 using System.IO;
 using System.Net;
 using System.Text;
@@ -15,6 +16,10 @@ namespace Peltania.Electronics.Stubs
     /// </summary>
     public sealed class UpdateServer : IDisposable
     {
+        // The one release served: the artifacts of job "build" on branch "release" of project 0.
+        private const string Project = "0";
+        private const string Branch = "release";
+        private const string Job = "build";
         private readonly HttpListener listener = new HttpListener();
         private readonly string zip;
         private readonly string token;
@@ -65,38 +70,56 @@ namespace Peltania.Electronics.Stubs
                 {
                     return; // stopped
                 }
-                string path = context.Request.Url.AbsolutePath;
-                int status = 200;
-                byte[] body;
-                if (path == "/Token")
+                try
                 {
-                    // The sign-in service refuses every grant.
-                    status = 400;
-                    body = Encoding.UTF8.GetBytes("{\"error\":\"invalid_grant\"}");
+                    this.Answer(context);
                 }
-                else if (context.Request.Headers["PRIVATE-TOKEN"] != this.token)
+                catch (Exception)
                 {
-                    status = 401;
-                    body = Encoding.UTF8.GetBytes("{\"message\":\"401 Unauthorized\"}");
+                    // A client that went away or a request that could not be answered ends only
+                    // that request.
+                    context.Response.Abort();
                 }
-                else if (path.EndsWith("/pipelines"))
-                {
-                    body = Encoding.UTF8.GetBytes(File.Exists(this.zip) ? "[{\"updated_at\":\""
-                        + File.GetLastWriteTimeUtc(this.zip).ToString("yyyy-MM-ddTHH:mm:ss.fffZ") + "\"}]" : "[]");
-                }
-                else if (path.EndsWith("/download") && File.Exists(this.zip))
-                {
-                    body = File.ReadAllBytes(this.zip);
-                }
-                else
-                {
-                    status = 404;
-                    body = Encoding.UTF8.GetBytes("{\"message\":\"404 Not Found\"}");
-                }
-                context.Response.StatusCode = status;
-                context.Response.OutputStream.Write(body, 0, body.Length);
-                context.Response.Close();
             }
+        }
+
+        private void Answer(HttpListenerContext context)
+        {
+            HttpListenerRequest request = context.Request;
+            string path = request.Url.AbsolutePath;
+            string project = "/api/v4/projects/" + Project;
+            int status = 200;
+            byte[] body;
+            if (request.HttpMethod == "POST" && path == "/Token")
+            {
+                // The sign-in service refuses every grant.
+                status = 400;
+                body = Encoding.UTF8.GetBytes("{\"error\":\"invalid_grant\"}");
+            }
+            else if (request.HttpMethod != "GET"
+                || !(path == project + "/pipelines" && request.QueryString["ref"] == Branch)
+                && !(path == project + "/jobs/artifacts/" + Branch + "/download" && request.QueryString["job"] == Job && File.Exists(this.zip)))
+            {
+                status = 404;
+                body = Encoding.UTF8.GetBytes("{\"message\":\"404 Not Found\"}");
+            }
+            else if (request.Headers["PRIVATE-TOKEN"] != this.token)
+            {
+                status = 401;
+                body = Encoding.UTF8.GetBytes("{\"message\":\"401 Unauthorized\"}");
+            }
+            else if (path.EndsWith("/pipelines"))
+            {
+                body = Encoding.UTF8.GetBytes(File.Exists(this.zip) ? "[{\"updated_at\":\""
+                    + File.GetLastWriteTimeUtc(this.zip).ToString("yyyy-MM-ddTHH:mm:ss.fffZ", CultureInfo.InvariantCulture) + "\"}]" : "[]");
+            }
+            else
+            {
+                body = File.ReadAllBytes(this.zip);
+            }
+            context.Response.StatusCode = status;
+            context.Response.OutputStream.Write(body, 0, body.Length);
+            context.Response.Close();
         }
     }
 }

@@ -107,6 +107,7 @@ namespace Peltania.Electronics.Tests
             Assert.All(s21, p => Assert.Equal(0.6667, p.Z.Magnitude, 4));
             PDKItem packaged = new CircuitManager().PdkDefinitions.Components.Cast<PDKItem>().Single(c => c.Name == "PAD50");
             Assert.Equal(model, packaged.FileName);
+            Assert.Equal(2, packaged.Ports);
 
             pdk.DeleteSymbol(packaged);
             Assert.False(File.Exists(model));

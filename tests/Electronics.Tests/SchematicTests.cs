@@ -57,6 +57,7 @@ namespace Peltania.Electronics.Tests
             HFDiagram diagram = Circuits.Series();
             diagram.Settings.MicrostripDielectric = 4.4;
             Circuits.Place(diagram, "MS_Line", 0, 180);
+            Circuits.Place(diagram, "Ground", 180, 180);
             diagram.AddVariable();
             diagram.Variables[0].Name = "Rv";
             diagram.Variables[0].Expression = "25";
@@ -64,7 +65,7 @@ namespace Peltania.Electronics.Tests
             diagram.Settings.SmithFrequencies.Add(new ScientificDouble(1e9));
             diagram.Settings.NoiseParameters.Single().Value.Add(new NoiseParameter { Frequency = 1e9, dB = 1.5 });
             string folder = TestSetup.NewFolder();
-            string[] wires = Wires(diagram);
+            string[] wires = Wires(diagram), nets = Nets(diagram);
             diagram.SaveToFile(Path.Combine(folder, "plain.fpx"));
             diagram.Save(Path.Combine(folder, "zipped.fpx"));
 
@@ -72,8 +73,9 @@ namespace Peltania.Electronics.Tests
             {
                 CircuitDiagram loaded = CircuitDiagram.Load(Path.Combine(folder, file));
                 Assert.IsType<HFDiagram>(loaded);
-                Assert.Equal(new[] { "P1", "R1", "P2", "MLIN1" }, loaded.Symbols.Select(s => s.Label));
+                Assert.Equal(new[] { "P1", "R1", "P2", "MLIN1", "G1" }, loaded.Symbols.Select(s => s.Label));
                 Assert.Equal(wires, Wires(loaded));
+                Assert.Equal(nets, Nets(loaded));
                 Assert.Equal(50, ((Component)loaded.Symbols[1].Component).Attributes[0].Value.Real);
                 Assert.Equal(50, ((TL)loaded.Symbols[3].Component).Attributes[3].Value.Real);
                 Assert.Equal(4.4, loaded.Settings.MicrostripDielectric);
@@ -81,22 +83,6 @@ namespace Peltania.Electronics.Tests
                 Assert.Equal(1e9, noise.Key.Value);
                 Assert.Equal(1.5, noise.Value.Single().dB);
             }
-        }
-
-        [Fact]
-        public void NewUserShuntResistorBetweenTwoPortsSurvivesSaveAndLoad()
-        {
-            HFDiagram diagram = Circuits.Shunt();
-            string file = Path.Combine(TestSetup.NewFolder(), "shunt.fpx");
-            string[] wires = Wires(diagram), nets = Nets(diagram);
-
-            diagram.Save(file);
-            CircuitDiagram loaded = CircuitDiagram.Load(file);
-
-            Assert.Equal(new[] { "P1", "R1", "G1", "P2" }, loaded.Symbols.Select(s => s.Label));
-            Assert.Equal(wires, Wires(loaded));
-            Assert.Equal(nets, Nets(loaded));
-            Assert.Equal(50, ((Component)loaded.Symbols[1].Component).Attributes[0].Value.Real);
         }
     }
 }

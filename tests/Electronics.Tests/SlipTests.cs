@@ -1,14 +1,12 @@
 using System;
-using System.IO;
-using System.Linq;
 using System.Numerics;
-using System.Xml.Linq;
 using Xunit;
 
 namespace Peltania.Electronics.Tests
 {
     /// <summary>
-    /// One test per slip mended for issue 7; each fails on the code before its mend.
+    /// One test per slip mended for issue 7; each fails on the code before its mend (the PDK
+    /// port number is checked where a design is packaged, in ExportTests).
     /// </summary>
     public class SlipTests
     {
@@ -73,18 +71,6 @@ namespace Peltania.Electronics.Tests
             Component clone = (Component)part.Clone();
 
             Assert.Equal(new Complex(-2, 1), clone.Attributes[0].Variables[0].ComplexValue);
-        }
-
-        [Fact]
-        public void PdkWriterWritesThePortNumber()
-        {
-            string path = Path.Combine(TestSetup.NewFolder(), "PDKDefinitions.xml");
-            XDocument doc = new XDocument(new XElement("Definitions", new XElement("Components")));
-
-            XMLWriterHelper.PDKXmlWriter(doc, Guid.NewGuid(), 18, 18, path, "model.s2p", 2, "Amp", "PDK", "M 0,0", "", new double[] { 0, 180 },
-                true, 1e-3, 2e-3, 0, "", "", "", "", "");
-
-            Assert.Equal("2", XDocument.Load(path).Descendants("Ports").Single().Value);
         }
     }
 }
