@@ -45,8 +45,8 @@ namespace Peltania.Electronics
         public PDKManager(HFDiagram diagram)
         {
             this.diagram = diagram;
-            // A fresh CircuitManager is what supplies PdkDefinitions, so lookups see the catalogue
-            // as it was when this manager was built.
+            // A fresh CircuitManager is what supplies PdkDefinitions; Package and DeleteSymbol
+            // rebuild it after saving, so lookups see the catalogue as last written.
             this.manager = new CircuitManager();
         }
 
@@ -149,9 +149,11 @@ namespace Peltania.Electronics
             }
             finally
             {
-                // Runs on every exit, so a warning is posted even when every check passes, with an
-                // empty message in that case.
-                diagram.Messages.Add(new Message(MessageType.Warning, message));
+                // Runs on every exit and posts the warning of the check that failed, if any.
+                if (message != string.Empty)
+                {
+                    diagram.Messages.Add(new Message(MessageType.Warning, message));
+                }
             }
         }
 
@@ -189,9 +191,8 @@ namespace Peltania.Electronics
 
             #region Copy GERBER
             string gerberFile = LOCATION + Path.GetFileName(item.GerberFile);
-            // Checks the source path against stored entries, which hold destination paths, while
-            // the copy goes to gerberFile.
-            if (!string.IsNullOrEmpty(item.GerberFile) && !ContainsGerber(item.GerberFile))
+            // Stored entries hold destination paths, so the destination is what is looked up.
+            if (!string.IsNullOrEmpty(item.GerberFile) && !ContainsGerber(gerberFile))
             {
                 File.Copy(item.GerberFile, gerberFile);
             }
@@ -228,6 +229,7 @@ namespace Peltania.Electronics
                                             item.Abbreviation, item.Category.Name, item.Symbol, item.Icon, item.NodeDirections.ToArray(),
                                             isRect, width, length, diameter, item.URL, item.Engineer, item.Description,
                                             gerberFile, DateTime.Now.ToString("g"));
+            manager = new CircuitManager();
 
             diagram.Messages.Add(new Message(MessageType.Info, "PDKSymbol: " + item.Abbreviation + " packaged successfully"));
             return validation;

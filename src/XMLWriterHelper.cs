@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Linq;
 using System.Xml;
 using System.Numerics;
@@ -205,9 +206,8 @@ namespace Peltania.Electronics
         //To write the custome PDK item into xml format
         public static void PDKXmlWriter(XDocument xDoc, Guid guid, int blockWidth, int blockHeight, string xmlpath, string saveModelPath, int portNumber, string customName, string category, string graphicPath, string iconPath, double[] nodeDirections, bool isRectangular, double width, double length, double diameter, string url, string enginneerName, string description, string gerberPath, string dateCreated)
         {
-            // Directions become text in the current culture, so a comma decimal separator can
-            // appear.
-            string[] NodeDirections = Array.ConvertAll(nodeDirections, item => item.ToString());
+            // Directions become invariant text, which the XML serializer reads back.
+            string[] NodeDirections = Array.ConvertAll(nodeDirections, item => item.ToString(CultureInfo.InvariantCulture));
 
             XNamespace xsi = "http://www.w3.org/2001/XMLSchema-instance";
             // The xsi:type attribute marks the entry as a PDKItem when read back by the

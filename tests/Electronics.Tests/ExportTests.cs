@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
@@ -97,10 +98,27 @@ namespace Peltania.Electronics.Tests
             HFDiagram diagram = Circuits.Series();
             Circuits.Sweep(diagram, 1e9, 2e9, 3);
             PDKManager pdk = new PDKManager(diagram);
-            PDKItem item = new PDKItem { Abbreviation = "PAD50", Category = new Category { Name = "Custom" }, FileName = "pad50.s2p", Ports = 2 };
+            string gerber = Path.Combine(TestSetup.NewFolder(), "pad50.gbr");
+            File.WriteAllText(gerber, "M02*");
+            PDKItem item = new PDKItem { Abbreviation = "PAD50", Category = new Category { Name = "Custom" }, FileName = "pad50.s2p", Ports = 2, GerberFile = gerber };
             item.NodeDirections.Add(180);
             item.NodeDirections.Add(0);
             Assert.True(pdk.Package(item, true, true, 0.001, 0.002, 0));
+            // The same manager now knows the part, and a second part may share its Gerber file
+            // and have a fractional pin direction under a comma culture.
+            Assert.True(pdk.Validate(item));
+            PDKItem twin = new PDKItem { Abbreviation = "PAD50B", Category = item.Category, FileName = "pad50b.s2p", Ports = 2, GerberFile = gerber };
+            twin.NodeDirections.Add(202.5);
+            twin.NodeDirections.Add(22.5);
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                Assert.True(pdk.Package(twin, true, true, 0.001, 0.002, 0));
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = CultureInfo.InvariantCulture;
+            }
 
             string model = PDKManager.LOCATION + "pad50.s2p";
             var s21 = new TouchstoneHelper().ImportTouchstone(model).Single(p => p.Key == "S21").Value;
