@@ -758,13 +758,15 @@ namespace Peltania.Electronics
             {
                 // Equals on the collection is reference equality, so assigning the same instance
                 // is ignored, while a different collection with identical contents still notifies.
-                // The CollectionChanged subscription made in Initialize stays on the collection it
-                // was attached to.
+                // The CollectionChanged subscription moves to the new collection, which drives the
+                // noise entries from then on.
                 if (smithFrequenciesField != null)
                 {
                     if (!smithFrequenciesField.Equals(value))
                     {
+                        this.smithFrequenciesField.CollectionChanged -= SmithFrequenciesField_CollectionChanged;
                         this.smithFrequenciesField = value;
+                        this.smithFrequenciesField.CollectionChanged += SmithFrequenciesField_CollectionChanged;
 
                         OnPropertyChanged("SmithFrequencies");
                     }
@@ -772,6 +774,7 @@ namespace Peltania.Electronics
                 else
                 {
                     smithFrequenciesField = value;
+                    smithFrequenciesField.CollectionChanged += SmithFrequenciesField_CollectionChanged;
 
                     OnPropertyChanged("SmithFrequencies");
                 }
@@ -894,7 +897,8 @@ namespace Peltania.Electronics
 
         /// <summary>
         /// Only the first item of NewItems or OldItems is handled. This matches single-item Add and
-        /// Remove calls on ObservableCollection. Replace, Move and Reset only set Modified.
+        /// Remove calls on ObservableCollection. Reset (Clear) drops every noise entry; Replace and
+        /// Move only set Modified.
         /// </summary>
         private void SmithFrequenciesField_CollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
         {
@@ -912,10 +916,17 @@ namespace Peltania.Electronics
             {
                 var frequency = e.OldItems[0] as ScientificDouble;
 
-                // Removal matches on Value, not on the object. Every noise entry whose key has an
-                // equal numeric value is dropped, even if it came from a different
-                // ScientificDouble instance.
-                RemoveNoiseParameter(frequency);
+                // Removal matches on Value, not on the object. Frequencies of equal value share
+                // one noise entry, so it is dropped only when no remaining frequency has that
+                // value; then every entry whose key has an equal numeric value goes.
+                if (!smithFrequenciesField.Contains(frequency))
+                {
+                    RemoveNoiseParameter(frequency);
+                }
+            }
+            else if (e.Action == NotifyCollectionChangedAction.Reset)
+            {
+                noiseParameters.Clear();
             }
 
             Modified = true;
@@ -941,8 +952,8 @@ namespace Peltania.Electronics
         /// <summary>
         /// Each property's message list is reused when one exists. It is cleared, refilled and
         /// stored back, so bound views holding that list see the current messages. ErrorsChanged is
-        /// raised only when a property ends up with errors. Returns true if any microstrip value
-        /// failed.
+        /// raised for every property checked, so a cleared error also reaches the view. Returns
+        /// true if any microstrip value failed.
         /// </summary>
         public bool ValidateMicrostrip()
         {
@@ -965,10 +976,10 @@ namespace Peltania.Electronics
             }
 
             errors[nameof(MicrostripHeight)] = errorsForName;
+            OnPropertyErrorsChanged(nameof(MicrostripHeight));
             if (errorsForName.Count > 0)
             {
                 hasError = true;
-                OnPropertyErrorsChanged(nameof(MicrostripHeight));
             }
 
             if (!errors.TryGetValue(nameof(MicrostripThickness), out errorsForName))
@@ -986,10 +997,10 @@ namespace Peltania.Electronics
             }
 
             errors[nameof(MicrostripThickness)] = errorsForName;
+            OnPropertyErrorsChanged(nameof(MicrostripThickness));
             if (errorsForName.Count > 0)
             {
                 hasError = true;
-                OnPropertyErrorsChanged(nameof(MicrostripThickness));
             }
 
             if (!errors.TryGetValue(nameof(MicrostripConductivity), out errorsForName))
@@ -1007,10 +1018,10 @@ namespace Peltania.Electronics
             }
 
             errors[nameof(MicrostripConductivity)] = errorsForName;
+            OnPropertyErrorsChanged(nameof(MicrostripConductivity));
             if (errorsForName.Count > 0)
             {
                 hasError = true;
-                OnPropertyErrorsChanged(nameof(MicrostripConductivity));
             }
 
             if (!errors.TryGetValue(nameof(MicrostripDielectric), out errorsForName))
@@ -1035,10 +1046,10 @@ namespace Peltania.Electronics
             }
 
             errors[nameof(MicrostripDielectric)] = errorsForName;
+            OnPropertyErrorsChanged(nameof(MicrostripDielectric));
             if (errorsForName.Count > 0)
             {
                 hasError = true;
-                OnPropertyErrorsChanged(nameof(MicrostripDielectric));
             }
 
             if (!errors.TryGetValue(nameof(MicrostripTangent), out errorsForName))
@@ -1056,10 +1067,10 @@ namespace Peltania.Electronics
             }
 
             errors[nameof(MicrostripTangent)] = errorsForName;
+            OnPropertyErrorsChanged(nameof(MicrostripTangent));
             if (errorsForName.Count > 0)
             {
                 hasError = true;
-                OnPropertyErrorsChanged(nameof(MicrostripTangent));
             }
 
             return hasError;
@@ -1085,10 +1096,10 @@ namespace Peltania.Electronics
             }
 
             errors[nameof(StriplineHeight)] = errorsForName;
+            OnPropertyErrorsChanged(nameof(StriplineHeight));
             if (errorsForName.Count > 0)
             {
                 hasError = true;
-                OnPropertyErrorsChanged(nameof(StriplineHeight));
             }
 
             if (!errors.TryGetValue(nameof(StriplineThickness), out errorsForName))
@@ -1120,10 +1131,10 @@ namespace Peltania.Electronics
             }
 
             errors[nameof(StriplineThickness)] = errorsForName;
+            OnPropertyErrorsChanged(nameof(StriplineThickness));
             if (errorsForName.Count > 0)
             {
                 hasError = true;
-                OnPropertyErrorsChanged(nameof(StriplineThickness));
             }
 
             if (!errors.TryGetValue(nameof(StriplineCavity), out errorsForName))
@@ -1150,10 +1161,10 @@ namespace Peltania.Electronics
             }
 
             errors[nameof(StriplineCavity)] = errorsForName;
+            OnPropertyErrorsChanged(nameof(StriplineCavity));
             if (errorsForName.Count > 0)
             {
                 hasError = true;
-                OnPropertyErrorsChanged(nameof(StriplineCavity));
             }
 
             if (!errors.TryGetValue(nameof(StriplineConductivity), out errorsForName))
@@ -1171,10 +1182,10 @@ namespace Peltania.Electronics
             }
 
             errors[nameof(StriplineConductivity)] = errorsForName;
+            OnPropertyErrorsChanged(nameof(StriplineConductivity));
             if (errorsForName.Count > 0)
             {
                 hasError = true;
-                OnPropertyErrorsChanged(nameof(StriplineConductivity));
             }
 
             if (!errors.TryGetValue(nameof(StriplineDielectric), out errorsForName))
@@ -1197,10 +1208,10 @@ namespace Peltania.Electronics
             }
 
             errors[nameof(StriplineDielectric)] = errorsForName;
+            OnPropertyErrorsChanged(nameof(StriplineDielectric));
             if (errorsForName.Count > 0)
             {
                 hasError = true;
-                OnPropertyErrorsChanged(nameof(StriplineDielectric));
             }
 
             if (!errors.TryGetValue(nameof(StriplineTangent), out errorsForName))
@@ -1218,10 +1229,10 @@ namespace Peltania.Electronics
             }
 
             errors[nameof(StriplineTangent)] = errorsForName;
+            OnPropertyErrorsChanged(nameof(StriplineTangent));
             if (errorsForName.Count > 0)
             {
                 hasError = true;
-                OnPropertyErrorsChanged(nameof(StriplineTangent));
             }
 
             return hasError;
@@ -1247,10 +1258,10 @@ namespace Peltania.Electronics
             }
 
             errors[nameof(SSLHeight)] = errorsForName;
+            OnPropertyErrorsChanged(nameof(SSLHeight));
             if (errorsForName.Count > 0)
             {
                 hasError = true;
-                OnPropertyErrorsChanged(nameof(SSLHeight));
             }
 
             if (!errors.TryGetValue(nameof(SSLThickness), out errorsForName))
@@ -1279,10 +1290,10 @@ namespace Peltania.Electronics
             }
 
             errors[nameof(SSLThickness)] = errorsForName;
+            OnPropertyErrorsChanged(nameof(SSLThickness));
             if (errorsForName.Count > 0)
             {
                 hasError = true;
-                OnPropertyErrorsChanged(nameof(SSLThickness));
             }
 
             if (!errors.TryGetValue(nameof(SSLCavity), out errorsForName))
@@ -1306,10 +1317,10 @@ namespace Peltania.Electronics
             }
 
             errors[nameof(SSLCavity)] = errorsForName;
+            OnPropertyErrorsChanged(nameof(SSLCavity));
             if (errorsForName.Count > 0)
             {
                 hasError = true;
-                OnPropertyErrorsChanged(nameof(SSLCavity));
             }
 
             if (!errors.TryGetValue(nameof(SSLConductivity), out errorsForName))
@@ -1327,10 +1338,10 @@ namespace Peltania.Electronics
             }
 
             errors[nameof(SSLConductivity)] = errorsForName;
+            OnPropertyErrorsChanged(nameof(SSLConductivity));
             if (errorsForName.Count > 0)
             {
                 hasError = true;
-                OnPropertyErrorsChanged(nameof(SSLConductivity));
             }
 
             if (!errors.TryGetValue(nameof(SSLDielectric), out errorsForName))
@@ -1353,10 +1364,10 @@ namespace Peltania.Electronics
             }
 
             errors[nameof(SSLDielectric)] = errorsForName;
+            OnPropertyErrorsChanged(nameof(SSLDielectric));
             if (errorsForName.Count > 0)
             {
                 hasError = true;
-                OnPropertyErrorsChanged(nameof(SSLDielectric));
             }
 
             if (!errors.TryGetValue(nameof(SSLTangent), out errorsForName))
@@ -1374,10 +1385,10 @@ namespace Peltania.Electronics
             }
 
             errors[nameof(SSLTangent)] = errorsForName;
+            OnPropertyErrorsChanged(nameof(SSLTangent));
             if (errorsForName.Count > 0)
             {
                 hasError = true;
-                OnPropertyErrorsChanged(nameof(SSLTangent));
             }
 
             return hasError;
@@ -1414,10 +1425,10 @@ namespace Peltania.Electronics
             }
 
             errors[nameof(RectangularThickness)] = errorsForName;
+            OnPropertyErrorsChanged(nameof(RectangularThickness));
             if (errorsForName.Count > 0)
             {
                 hasError = true;
-                OnPropertyErrorsChanged(nameof(RectangularThickness));
             }
 
             if (!errors.TryGetValue(nameof(RectangularCavity), out errorsForName))
@@ -1441,10 +1452,10 @@ namespace Peltania.Electronics
             }
 
             errors[nameof(RectangularCavity)] = errorsForName;
+            OnPropertyErrorsChanged(nameof(RectangularCavity));
             if (errorsForName.Count > 0)
             {
                 hasError = true;
-                OnPropertyErrorsChanged(nameof(RectangularCavity));
             }
 
             if (!errors.TryGetValue(nameof(RectangularConductivity), out errorsForName))
@@ -1462,10 +1473,10 @@ namespace Peltania.Electronics
             }
 
             errors[nameof(RectangularConductivity)] = errorsForName;
+            OnPropertyErrorsChanged(nameof(RectangularConductivity));
             if (errorsForName.Count > 0)
             {
                 hasError = true;
-                OnPropertyErrorsChanged(nameof(RectangularConductivity));
             }
 
             if (!errors.TryGetValue(nameof(RectangularDielectric), out errorsForName))
@@ -1488,10 +1499,10 @@ namespace Peltania.Electronics
             }
 
             errors[nameof(RectangularDielectric)] = errorsForName;
+            OnPropertyErrorsChanged(nameof(RectangularDielectric));
             if (errorsForName.Count > 0)
             {
                 hasError = true;
-                OnPropertyErrorsChanged(nameof(RectangularDielectric));
             }
 
             return hasError;

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Collections.ObjectModel;
 using System.Linq;
 using System.Numerics;
 using MathNet.Numerics.LinearAlgebra;
@@ -37,10 +38,9 @@ namespace Peltania.Electronics.Tests
         public void SettingsValidationFlagsBadLineValues(string property, double value, string errorKey)
         {
             Settings settings = new Settings();
-            if (property != null)
-            {
-                typeof(Settings).GetProperty(property).SetValue(settings, value);
-            }
+            var info = property == null ? null : typeof(Settings).GetProperty(property);
+            object good = info?.GetValue(settings);
+            info?.SetValue(settings, value);
 
             settings.Validate();
 
@@ -48,6 +48,14 @@ namespace Peltania.Electronics.Tests
             if (errorKey != null)
             {
                 Assert.NotEmpty(settings.GetErrors(errorKey).Cast<string>());
+
+                // Once the value is fixed, the view hears that the error is gone.
+                var changed = new List<string>();
+                settings.ErrorsChanged += (sender, e) => changed.Add(e.PropertyName);
+                info.SetValue(settings, good);
+                settings.Validate();
+                Assert.False(settings.HasErrors);
+                Assert.Contains(errorKey, changed);
             }
         }
 
@@ -63,6 +71,21 @@ namespace Peltania.Electronics.Tests
 
             settings.SmithFrequencies.Remove(f1);
             Assert.Equal(new[] { f2 }, settings.NoiseParameters.Select(p => p.Key));
+
+            // A second frequency of equal value shares the entry, which stays while one remains.
+            settings.SmithFrequencies.Add(new ScientificDouble(2e9));
+            settings.SmithFrequencies.Remove(f2);
+            Assert.Equal(new[] { f2 }, settings.NoiseParameters.Select(p => p.Key));
+
+            settings.SmithFrequencies.Clear();
+            Assert.Empty(settings.NoiseParameters);
+
+            // A new collection drives the noise entries from then on.
+            settings.SmithFrequencies = new ObservableCollection<ScientificDouble>();
+            settings.Modified = false;
+            settings.SmithFrequencies.Add(f1);
+            Assert.Equal(new[] { f1 }, settings.NoiseParameters.Select(p => p.Key));
+            Assert.True(settings.Modified);
         }
 
         [Fact]
