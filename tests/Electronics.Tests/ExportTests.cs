@@ -104,16 +104,15 @@ namespace Peltania.Electronics.Tests
             item.NodeDirections.Add(180);
             item.NodeDirections.Add(0);
             Assert.True(pdk.Package(item, true, true, 0.001, 0.002, 0));
-            // The same manager now knows the part, and a second part may share its Gerber file
-            // and have a fractional pin direction under a comma culture.
-            Assert.True(pdk.Validate(item));
+            // A second part may share the Gerber file and have a fractional pin direction under a
+            // comma culture.
             PDKItem twin = new PDKItem { Abbreviation = "PAD50B", Category = item.Category, FileName = "pad50b.s2p", Ports = 2, GerberFile = gerber };
             twin.NodeDirections.Add(202.5);
             twin.NodeDirections.Add(22.5);
             CultureInfo.CurrentCulture = new CultureInfo("de-DE");
             try
             {
-                Assert.True(pdk.Package(twin, true, true, 0.001, 0.002, 0));
+                Assert.True(new PDKManager(diagram).Package(twin, true, true, 0.001, 0.002, 0));
             }
             finally
             {

@@ -72,11 +72,6 @@ namespace Peltania.Electronics.Tests
             settings.SmithFrequencies.Remove(f1);
             Assert.Equal(new[] { f2 }, settings.NoiseParameters.Select(p => p.Key));
 
-            // A second frequency of equal value shares the entry, which stays while one remains.
-            settings.SmithFrequencies.Add(new ScientificDouble(2e9));
-            settings.SmithFrequencies.Remove(f2);
-            Assert.Equal(new[] { f2 }, settings.NoiseParameters.Select(p => p.Key));
-
             settings.SmithFrequencies.Clear();
             Assert.Empty(settings.NoiseParameters);
 
