@@ -91,13 +91,16 @@ namespace Peltania.Electronics
                 if (documents == null)
                 {
                     documents = value;
+                    documents.CollectionChanged += Documents_CollectionChanged;
                     OnPropertyChanged("Documents");
                 }
                 else
                 {
                     if (!documents.Equals(value))
                     {
+                        documents.CollectionChanged -= Documents_CollectionChanged;
                         documents = value;
+                        documents.CollectionChanged += Documents_CollectionChanged;
                         OnPropertyChanged("Documents");
                     }
 
@@ -113,8 +116,8 @@ namespace Peltania.Electronics
         public HelpManager()
         {
             documents = new ObservableCollection<HelpDocument>();
-            // Replacing Documents through the setter leaves this handler on the old collection, so
-            // View stops tracking additions to the new one.
+            // Replacing Documents through the setter moves this handler to the new collection, so
+            // View tracks additions to the new one.
             documents.CollectionChanged += Documents_CollectionChanged;
             view = new ObservableCollection<HelpDocument>();
             filterHelpCommand = new FilterHelpCommand(this);
@@ -136,13 +139,17 @@ namespace Peltania.Electronics
         {
             if (e.Action == NotifyCollectionChangedAction.Add)
             {
-                // Only the first item of each change is mirrored, and Reset or Replace actions are
-                // not reflected in View.
+                // Only the first item of each change is mirrored, and Replace actions are not
+                // reflected in View.
                 view.Add(e.NewItems[0] as HelpDocument);
             }
             else if (e.Action == NotifyCollectionChangedAction.Remove)
             {
                 view.Remove(e.OldItems[0] as HelpDocument);
+            }
+            else if (e.Action == NotifyCollectionChangedAction.Reset)
+            {
+                view.Clear();
             }
         }
 

@@ -174,9 +174,7 @@ namespace Peltania.Electronics
             PDKItem cpy = base.Clone() as PDKItem;
 
             cpy.Engineer = this.Engineer;
-            // Only the file name of the Gerber path is carried into the copy. For example,
-            // "boards\\amp.gbr" becomes "amp.gbr".
-            cpy.GerberFile = Path.GetFileName(this.GerberFile);
+            cpy.GerberFile = this.GerberFile;
             cpy.URL = this.URL;
             cpy.Description = this.Description;
             cpy.DateCreated = this.DateCreated;

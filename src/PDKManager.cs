@@ -191,10 +191,11 @@ namespace Peltania.Electronics
 
             #region Copy GERBER
             string gerberFile = LOCATION + Path.GetFileName(item.GerberFile);
-            // Stored entries hold destination paths, so the destination is what is looked up.
+            // Stored entries hold destination paths, so the destination is what is looked up; a
+            // file that no entry holds is left over from a deleted part and is replaced.
             if (!string.IsNullOrEmpty(item.GerberFile) && !ContainsGerber(gerberFile))
             {
-                File.Copy(item.GerberFile, gerberFile);
+                File.Copy(item.GerberFile, gerberFile, true);
             }
             #endregion
 

@@ -129,6 +129,11 @@ namespace Peltania.Electronics.Tests
             pdk.DeleteSymbol(packaged);
             Assert.False(File.Exists(model));
             Assert.DoesNotContain(new CircuitManager().PdkDefinitions.Components, c => c.Name == "PAD50");
+
+            // Deleting the last part that holds the Gerber file leaves the file, and packaging
+            // the part again replaces it.
+            pdk.DeleteSymbol(new CircuitManager().PdkDefinitions.Components.Cast<PDKItem>().Single(c => c.Name == "PAD50B"));
+            Assert.True(pdk.Package(item, true, true, 0.001, 0.002, 0));
         }
     }
 }
