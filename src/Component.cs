@@ -423,9 +423,9 @@ namespace Peltania.Electronics
                     // The operand may hold {n} placeholders, which are filled from the attribute
                     // values before evaluation.
                     string condition = string.Format(conditionString[0].Trim(), values);
-                    // Parsed with the current culture, so the decimal separator follows the
-                    // machine settings.
-                    double value = System.Convert.ToDouble(conditionString[2].Trim());
+                    // Parsed with the invariant culture, as the formulas are written with a
+                    // decimal point whatever the machine settings.
+                    double value = System.Convert.ToDouble(conditionString[2].Trim(), System.Globalization.CultureInfo.InvariantCulture);
                     FloatingPoint defaultFP = ExpressionHelper.Evaluate(variables, condition);
                     // An undefined or infinite operand is not compared; the main expression is
                     // used.
@@ -687,7 +687,7 @@ namespace Peltania.Electronics
                         if (v[i].Variable.Equals(match.Value))
                         {
                             string value = ExpressionHelper.ComplexToString(v[i].ComplexValue);
-                            newExpression = newExpression.Replace(v[i].Variable, value);
+                            newExpression = ExpressionHelper.ReplaceIdentifier(newExpression, v[i].Variable, value);
                         }
                     }
                 }
@@ -811,7 +811,8 @@ namespace Peltania.Electronics
                 }
             }
 
-            // Allocated with the same size as the expression matrix, all cells zero.
+            // Allocated with the same size as the expression matrix, and filled with the value of
+            // each cell at f.
             yMatrix = Matrix<Complex>.Build.Dense(rowCount, colCount);
 
             for (int row = 0; row < rowCount; row++)
@@ -819,6 +820,7 @@ namespace Peltania.Electronics
                 {
                     Expression e = Infix.ParseOrThrow(ReplaceVariable(yMatrixValue[row][col]));
                     yMatrixValue[row][col] = Infix.FormatStrict(e);
+                    yMatrix[row, col] = ExpressionHelper.EvaluateExpression(yMatrixValue[row][col], f);
                 }
         }
 
@@ -844,9 +846,10 @@ namespace Peltania.Electronics
                 return;
             }
             // Rotates the directions until the first one is at least 180, counting the steps. For
-            // example, [0, 90, 180, 270] becomes [180, 270, 0, 90] with offset 2.
+            // example, [0, 90, 180, 270] becomes [180, 270, 0, 90] with offset 2. When every
+            // direction is below 180, one full turn leaves the order as it was.
             int offset = 0;
-            while (directions[0] < 180)
+            while (directions[0] < 180 && offset < directions.Count)
             {
                 offset++;
                 directions.Add(directions[0]);
@@ -1020,6 +1023,11 @@ namespace Peltania.Electronics
                 {
                     result = fp.ComplexValue;
                 }
+            }
+            else if (string.IsNullOrEmpty(rawExpression))
+            {
+                // A plain value with neither formula nor expression is kept as it is.
+                result = attributesField[index].Value;
             }
             else
             {

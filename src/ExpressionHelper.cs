@@ -2,6 +2,7 @@ using MathNet.Symbolics;
 using Meta.Numerics.Functions;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Numerics;
 using System.Text.RegularExpressions;
@@ -124,6 +125,15 @@ namespace Peltania.Electronics
             return result;
         }
 
+        /// <summary>
+        /// Puts value in place of each whole identifier name, so "s" is replaced in "2*s" but not
+        /// inside "sqrt" or "s1".
+        /// </summary>
+        public static string ReplaceIdentifier(string expression, string name, string value)
+        {
+            return Regex.Replace(expression, @"\b" + Regex.Escape(name) + @"\b", match => value);
+        }
+
         public static string AppendExpression(string expression)
         {
             return string.Format(" + ({0})", expression);
@@ -193,7 +203,8 @@ namespace Peltania.Electronics
                         foreach (Group group in match.Groups)
                         {
                             // The exponent text keeps its letter and sign, such as "E3", "E+3" or
-                            // "E-3", and is replaced everywhere it occurs in the result.
+                            // "E-3", and is replaced everywhere it occurs in the result, but not
+                            // inside a longer exponent such as "E30".
                             var start = 0;
                             var buffer = "*";
                             var tmp = group.Value.Split('+');
@@ -218,7 +229,7 @@ namespace Peltania.Electronics
                                 buffer += ")";
 
                             }
-                            result = result.Replace(group.Value, buffer);
+                            result = Regex.Replace(result, Regex.Escape(group.Value) + "(?![0-9])", buffer);
                         }
                     }
                 }
@@ -263,7 +274,8 @@ namespace Peltania.Electronics
 
         /// <summary>
         /// Real and imaginary parts are wrapped in parentheses with j as the imaginary unit, so a
-        /// negative or exponent-form part stays one operand.
+        /// negative or exponent-form part stays one operand. Numbers are written with a decimal
+        /// point whatever the culture, as the parser reads them.
         /// </summary>
         public static String ComplexToString(Complex complex)
         {
@@ -271,11 +283,11 @@ namespace Peltania.Electronics
             if (complex.Equals(Complex.Zero))
                 result = "0";
             else if (complex.Real == 0) //its imaginary
-                result = "(" + ReplaceScientificNotation(complex.Imaginary.ToString()) + ")*j";
+                result = "(" + ReplaceScientificNotation(complex.Imaginary.ToString(CultureInfo.InvariantCulture)) + ")*j";
             else if (complex.Imaginary == 0)
-                result = "(" + ReplaceScientificNotation(complex.Real.ToString()) + ")";
+                result = "(" + ReplaceScientificNotation(complex.Real.ToString(CultureInfo.InvariantCulture)) + ")";
             else 
-                result = "((" + ReplaceScientificNotation(complex.Real.ToString()) + ") + (" + ReplaceScientificNotation(complex.Imaginary.ToString()) + ")*j)";
+                result = "((" + ReplaceScientificNotation(complex.Real.ToString(CultureInfo.InvariantCulture)) + ") + (" + ReplaceScientificNotation(complex.Imaginary.ToString(CultureInfo.InvariantCulture)) + ")*j)";
             return result;
         }
 
@@ -290,11 +302,11 @@ namespace Peltania.Electronics
             if (complex.Equals(Complex.Zero))
                 result = Expression.Zero;
             else if (complex.Real == 0) //its imaginary
-                result = Expression.Symbol(ReplaceScientificNotation(complex.Imaginary.ToString())) * j;
+                result = Expression.Symbol(ReplaceScientificNotation(complex.Imaginary.ToString(CultureInfo.InvariantCulture))) * j;
             else if (complex.Imaginary == 0)
-                result = Expression.Symbol(ReplaceScientificNotation(complex.Real.ToString()));
+                result = Expression.Symbol(ReplaceScientificNotation(complex.Real.ToString(CultureInfo.InvariantCulture)));
             else
-                result = Expression.Symbol(ReplaceScientificNotation(complex.Real.ToString())) + Expression.Symbol(ReplaceScientificNotation(complex.Imaginary.ToString())) * j;
+                result = Expression.Symbol(ReplaceScientificNotation(complex.Real.ToString(CultureInfo.InvariantCulture))) + Expression.Symbol(ReplaceScientificNotation(complex.Imaginary.ToString(CultureInfo.InvariantCulture))) * j;
             return result;
         }
 
@@ -487,6 +499,10 @@ namespace Peltania.Electronics
             {
                 exp = SolveSimpleRoot(variable, equation);
             }
+            // No solution (Undefined) and an equation true for every value (the variable itself)
+            // have no single root, so both give NaN.
+            if (exp.Equals(Expression.Undefined) || exp.Equals(variable))
+                return Complex.NaN;
             // A null variable map is used here, so the solved expression must already be fully
             // numeric.
             FloatingPoint result = MathNet.Symbolics.Evaluate.Evaluate(null,exp);
@@ -651,7 +667,7 @@ namespace Peltania.Electronics
         /// <summary>
         /// Writes a number as "(mantissa)*10^n" with n a multiple of three, for example 4700 gives
         /// "(4.7)*10^3". Values between 1 and 1000 and out-of-range values are returned as plain
-        /// text.
+        /// text. The text is a formula, so it takes a decimal point whatever the culture.
         /// </summary>
         public static string ParseDoubleWithPrefix(double real)
         {
@@ -695,9 +711,9 @@ namespace Peltania.Electronics
 
             if (largeNumber && prefix.Length > 0)
             {
-                return string.Format("({0})*{1}", large, prefix);
+                return string.Format(CultureInfo.InvariantCulture, "({0})*{1}", large, prefix);
             }
-            return real.ToString(); 
+            return real.ToString(CultureInfo.InvariantCulture);
         }
     }
 

@@ -503,8 +503,8 @@ namespace Peltania.Electronics
 
 
         /// <summary>
-        /// Each column of B is found by forward substitution with L against a unit vector. Only L
-        /// is used to build B.
+        /// Each column of B is found by forward substitution with L against a unit vector, then by
+        /// back substitution with U.
         /// </summary>
         public static Matrix<Double> Inverse(Matrix<Double> A)
         {
@@ -536,6 +536,12 @@ namespace Peltania.Electronics
                     double sum = 0;
                     for (int k = 0; k < Br; k++) sum += (L[Br, k] * B[k, Ic]);
                     B[Br, Ic] = (I[Ic][Br, 0] - sum) / L[Br, Br];
+                }
+                for (int Br = size - 2; Br >= 0; Br--)
+                {
+                    double sum = 0;
+                    for (int k = Br + 1; k < size; k++) sum += (U[Br, k] * B[k, Ic]);
+                    B[Br, Ic] = (B[Br, Ic] - sum) / U[Br, Br];
                 }
 
             }

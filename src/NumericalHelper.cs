@@ -144,14 +144,16 @@ namespace Peltania.Electronics
 
             //Steps 6-8
             double c, fc;
+            int steps = 0;
             do
             {
                 c = (a + b2) / 2;
                 fc = (2 * Math.Sqrt((Math.Pow(c1, 2) - 1) / (1 - Math.Pow(c, 2))) * simpson38_Stripline(0, c, 30, c1) / Math.PI - r);
                 ai = c;
                 fi = fc;
-                // The loop stops on residual size, with no iteration limit, so a root the
-                // tolerance never reaches loops forever.
+                // The loop stops on residual size, or after 100 halvings, when the bracket has
+                // shrunk to one double near the steep singularity and the tolerance is out of
+                // reach; the last midpoint is then taken.
                 if (Math.Abs(fi) < 0.00002)
                 {
                     break;
@@ -167,7 +169,7 @@ namespace Peltania.Electronics
                     fb = fc;
                 }
             }
-            while (Math.Abs(fi) >= 0.00002);
+            while (Math.Abs(fi) >= 0.00002 && ++steps < 100);
 
             //Steps 9-15
             return ((2 * (b - t) * Math.Sqrt((Math.Pow(c1, 2) - 1) / (1 - Math.Pow(ai, 2)))) * simpson38_StriplineG(0, 10000, 1000000, c1, ai) / Math.PI);

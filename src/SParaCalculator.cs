@@ -104,11 +104,9 @@ namespace Peltania.Electronics
             }
         }
 
-        /// <summary>
-        /// isOnePort is not stored here; the one-port branches read whatever the base class holds.
-        /// </summary>
         public SParaCalculator(bool isOnePort, System.Numerics.Complex sii, System.Numerics.Complex sij, System.Numerics.Complex sji, System.Numerics.Complex sjj, System.Numerics.Complex z)
         {
+            this.isOnePort = isOnePort;
             this.sii = sii;
             this.sij = sij;
             this.sji = sji;

@@ -1,5 +1,6 @@
 using System;
 using System.ComponentModel;
+using System.Globalization;
 using System.Numerics;
 using System.Text.RegularExpressions;
 using Stat = System.Double;
@@ -82,9 +83,11 @@ namespace Peltania.Electronics
                     {
                         valueString = value;
                         OnPropertyChanged("ValueString");
-                        // The value field is written directly, so Modified is not set by text
-                        // edits.
-                        this.value = ParseSI(valueString);
+                        // The value field is written directly, so the text is not formatted again;
+                        // a text edit that changes the value sets Modified, as Value does.
+                        double parsed = ParseSI(valueString);
+                        modified |= !this.value.Equals(parsed);
+                        this.value = parsed;
                         OnPropertyChanged("Value");
                     }
                 }
@@ -157,21 +160,22 @@ namespace Peltania.Electronics
             double doubleValue = 0.0;
             double unit = 1.0;
             string symbol = string.Empty;
-            // The first run of one or two letters (or '|' or 'µ') is taken as the prefix. "10mV"
-            // matches "mV", which hits default, so the result is 0.
-            Regex rgx = new Regex("[a-zA-Z|µ]{1,2}");
+            // The first letter (or '|' or 'µ'), or "da", is taken as the prefix; an exponent such
+            // as "e-3" is part of the number. The number is the text before the prefix, so a unit
+            // after it is dropped: "10mV" gives 10m.
+            Regex rgx = new Regex("(?![eE][+-]?[0-9])(da|[a-zA-Z|µ])");
             Match m = rgx.Match(value);
             if (m.Success)
             {
                 symbol = m.Value;
-                // Every occurrence of the symbol is removed, not only the matched one.
-                string newValue = value.Replace(symbol, string.Empty);
+                string newValue = value.Substring(0, m.Index);
                 //if the value is just the si magnitude symbol
                 if (newValue.Length == 0)
                     newValue = "0";
                 // A number that fails to parse leaves doubleValue at 0, and no exception is
-                // thrown.
-                double.TryParse(newValue, out doubleValue);
+                // thrown. Commas are gone, so the number is read with a decimal point whatever the
+                // culture.
+                double.TryParse(newValue, NumberStyles.Float, CultureInfo.InvariantCulture, out doubleValue);
                 switch (m.Value)
                 {
                     case "Z": unit = Math.Pow(10, 21); break;
@@ -208,7 +212,7 @@ namespace Peltania.Electronics
                 {
                     try
                     {
-                        doubleValue = Convert.ToDouble(value);
+                        doubleValue = Convert.ToDouble(value, CultureInfo.InvariantCulture);
                     }
                     catch (Exception)
                     {
@@ -222,7 +226,7 @@ namespace Peltania.Electronics
                 // beyond the decimal range (about 7.9e28), such as "5Z" with large numbers, make
                 // ToDecimal throw an OverflowException.
                 double scientificDouble = (double)Convert.ToDecimal(doubleValue * unit);
-                valueString = doubleValue.ToString(DECIMAL_FORMAT) + symbol;
+                valueString = doubleValue.ToString(DECIMAL_FORMAT, CultureInfo.InvariantCulture) + symbol;
                 valueString = valueString.Replace(SPACE, string.Empty);//remove space at the end of the decimal format
                 return scientificDouble;
             }
@@ -279,10 +283,9 @@ namespace Peltania.Electronics
 
                     if (unitSymbol == null)
                     {
-                        unitValue = value / Math.Pow(10, 24);
-                        // Exponents of 24 or more reach here, and symbols has only 8 entries, so
-                        // index 8 throws IndexOutOfRangeException.
-                        unitSymbol = symbols[8];
+                        // Exponents of 21 or more reach here and take the largest prefix, Z.
+                        unitValue = value / Math.Pow(10, 21);
+                        unitSymbol = symbols[7];
                     }
                 }
                 else
@@ -291,8 +294,8 @@ namespace Peltania.Electronics
                     for (int x = 0; x < symbols.Length; x++)
                     {
                         // Negative exponents use the absolute value. For 4.7e-6, |exponent| is 6,
-                        // so x=3, which gives "m" and 4700. The prefix chosen is one step coarser
-                        // than the exponent suggests.
+                        // so x=3, which gives "µ" and 4.7. Exponents -4 and -5 take the coarser
+                        // prefix, so 4.7e-4 gives 0.47m.
                         if (Math.Abs(exponent) < x * 3)
                         {
                             // Exponent 0 also lands in this branch with x=1 and no prefix. This
@@ -306,17 +309,19 @@ namespace Peltania.Electronics
 
                     if (unitSymbol == null)
                     {
-                        unitValue = value * Math.Pow(10, 24);
-                        unitSymbol = symbols[8];
+                        // Exponents of -21 or less reach here and take the smallest prefix, z.
+                        unitValue = value * Math.Pow(10, 21);
+                        unitSymbol = symbols[7];
                     }
                 }
 
-                // Up to five decimals are kept and trailing zeros are dropped.
-                txt = string.Format("{0:0.#####}", unitValue) + unitSymbol;
+                // Up to five decimals are kept and trailing zeros are dropped. The point is written
+                // whatever the culture, so that ParseSI reads the text back.
+                txt = string.Format(CultureInfo.InvariantCulture, "{0:0.#####}", unitValue) + unitSymbol;
             }
             else
             {
-                txt = string.Format("{0:0.#####}", unitValue) + unitSymbol;
+                txt = string.Format(CultureInfo.InvariantCulture, "{0:0.#####}", unitValue) + unitSymbol;
             }
 
             return txt;

@@ -73,8 +73,7 @@ namespace Peltania.Electronics
         }
 
         /// <summary>
-        /// Only null, zero rows or zero columns return true here, because Equals on arrays compares
-        /// references and a freshly built all-"0" matrix never matches.
+        /// Null, zero rows, zero columns and a matrix whose cells are all "0" count as empty.
         /// </summary>
         public static bool IsNullOrEmpty(string[][] matrix)
         {
@@ -87,7 +86,7 @@ namespace Peltania.Electronics
             if (col == 0) return true;
 
             string[][] initial = Initial(row, col);
-            if (matrix.Equals(initial))
+            if (matrix.SelectMany(row => row).SequenceEqual(initial.SelectMany(row => row)))
                 return true;
 
             return false;
@@ -328,8 +327,8 @@ namespace Peltania.Electronics
         }
 
         /// <summary>
-        /// Loops until no unknown's text contains "x"; if no pass replaces an unknown this never
-        /// ends, and xExpressions must be set before the call.
+        /// Loops until no unknown's text contains "x", and throws when a pass replaces no unknown;
+        /// xExpressions must be set before the call.
         /// </summary>
         public void Solve()
         {
@@ -340,7 +339,10 @@ namespace Peltania.Electronics
             while (!HasSolved())
             {
                 appliedEquations = ReplaceEquations();
+                List<Expression> before = xExpressions.ToList();
                 FindSingleVariable(appliedEquations);
+                if (xExpressions.SequenceEqual(before))
+                    throw new Exception("Unable to solve the system");
             }
         }
 
@@ -618,9 +620,8 @@ namespace Peltania.Electronics
 
         public static string[][] SwapColumn(string[][] matrix, int from, int to)
         {
-            // The buffer is as long as row to, so this assumes the row count is no greater than
-            // that row's length, which holds for square matrices.
-            var fromRows = new string[matrix[to].Length];
+            // The buffer holds one cell of column to for each row.
+            var fromRows = new string[matrix.Count()];
 
             // temp => from
             for (int i = 0; i < matrix.Count(); i++)

@@ -158,7 +158,7 @@ namespace Peltania.Electronics
 					// strings, so inputs must have as many entries as the highest placeholder
 					// index plus one, or string.Format throws.
 					newPairExpression = string.Format(fmt, inputs);
-					FloatingPoint varVal = 0.0;
+					FloatingPoint varVal = FloatingPoint.Undef;
 					try
 					{
 						varVal = ExpressionHelper.Evaluate(local, newPairExpression);
@@ -167,8 +167,8 @@ namespace Peltania.Electronics
 					{
 					}
 
-					// On a parse or evaluation failure the pair keeps val = 0 and its stored value
-					// is left untouched.
+					// When the formula fails to parse, or its result is undefined or infinite, the
+					// pair keeps val = 0 and its stored value is left untouched.
 					if (!ExpressionHelper.IsUndefinedOrInfinity(varVal))
 					{
 						val = varVal.ComplexValue;
@@ -253,9 +253,8 @@ namespace Peltania.Electronics
 					if (item.Success && listVariable[i].Variable.Equals(item.Value))
 					{
 						string newValue = ExpressionHelper.ComplexToString(listVariable[i].ComplexValue);
-						// Replace works on the whole string, so each match of the name rewrites
-						// every occurrence of it in result.
-						result = result.Replace(listVariable[i].Variable, newValue);
+						// Each match of the name rewrites every whole occurrence of it in result.
+						result = ExpressionHelper.ReplaceIdentifier(result, listVariable[i].Variable, newValue);
 					}
 				}
 			}
@@ -724,7 +723,7 @@ namespace Peltania.Electronics
 								varField[j] = Attributes[j].Expression;
 							}
 							intermediate = string.Format(intermediate, varField);
-							FloatingPoint varVal = 0.0;
+							FloatingPoint varVal = FloatingPoint.Undef;
 							try
 							{
 								varVal = ExpressionHelper.Evaluate(local, intermediate);

@@ -83,9 +83,14 @@ namespace Peltania.Electronics
             return true;
         }
 
+        public override int GetHashCode()
+        {
+            return HashCode.Combine(this.nameField, this.unitField);
+        }
+
         public int CompareTo(object obj)
         {
-            return Name.CompareTo((obj as Uom).Name);
+            return string.Compare(Name, (obj as Uom).Name);
         }
     }
 }

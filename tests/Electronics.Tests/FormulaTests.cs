@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Threading.Tasks;
 using MathNet.Symbolics;
 using Xunit;
 
@@ -34,6 +35,9 @@ namespace Peltania.Electronics.Tests
             FloatingPoint value = ExpressionHelper.Evaluate(variables, "BisectionS(c)");
 
             Assert.Equal(NumericalHelper.Bisection(2, 1, 3, 1), value.ComplexValue);
+            // A high impedance puts the root so near the singularity at 1 that the bracket
+            // shrinks to one double before the residual reaches the tolerance.
+            Assert.True(Task.Run(() => NumericalHelper.Bisection(2, 1e4, 3, 1)).Wait(60000));
         }
 
         [Fact]
@@ -46,6 +50,14 @@ namespace Peltania.Electronics.Tests
         }
 
         [Fact]
+        public void ParseExpressionExpandsEachExponentWhole()
+        {
+            Expression parsed = Infix.ParseOrThrow(ExpressionHelper.ParseExpression("1E3+2E30"));
+
+            Assert.Equal(2e30, MathNet.Symbolics.Evaluate.Evaluate(null, parsed).RealValue, 1e18);
+        }
+
+        [Fact]
         public void SolverFindsTheRootOfOneUnknown()
         {
             Expression x = Expression.Symbol("x");
@@ -54,6 +66,10 @@ namespace Peltania.Electronics.Tests
 
             Assert.Equal(-2, MathNet.Symbolics.Evaluate.Evaluate(null, root).RealValue);
             Assert.Equal(0.5, ExpressionHelper.SolveOneVariable(x, Infix.ParseOrThrow("1/x + 1/(x-1)")).Real, 1e-12);
+            // A second degree, no solution and every value: no single root.
+            Assert.True(double.IsNaN(ExpressionHelper.SolveOneVariable(x, Infix.ParseOrThrow("x*x-4")).Real));
+            Assert.True(double.IsNaN(ExpressionHelper.SolveOneVariable(x, Infix.ParseOrThrow("1/x")).Real));
+            Assert.True(double.IsNaN(ExpressionHelper.SolveOneVariable(x, Infix.ParseOrThrow("x-x+0*x")).Real));
         }
     }
 }

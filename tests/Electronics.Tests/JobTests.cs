@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Numerics;
 using MathNet.Numerics.LinearAlgebra;
@@ -72,6 +73,25 @@ namespace Peltania.Electronics.Tests
             Assert.Equal("4.7µ", new ScientificDouble().ToSIString(4.7e-6));
             Assert.Equal(4700, CircuitManager.ParseSI("4.7k"));
             Assert.Equal("4.7µ", CircuitManager.ToSIString(4.7e-6));
+            // The largest and smallest prefixes, a unit after the prefix and exponent notation.
+            Assert.Equal("2Z", new ScientificDouble().ToSIString(2e21));
+            Assert.Equal("2z", new ScientificDouble().ToSIString(2e-21));
+            Assert.Equal(0.01, ScientificDouble.ParseSI("10mV"));
+            Assert.Equal(1.5e9, ScientificDouble.ParseSI("1.5GHz"));
+            Assert.Equal(0.001, ScientificDouble.ParseSI("1e-3"));
+            Assert.Equal(1000, ScientificDouble.ParseSI("1E3"));
+            // Where the decimal separator is a comma the text keeps its decimal point.
+            CultureInfo culture = CultureInfo.CurrentCulture;
+            try
+            {
+                CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+                Assert.Equal(4700, ScientificDouble.ParseSI("4.7k"));
+                Assert.Equal("4.7µ", new ScientificDouble().ToSIString(4.7e-6));
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
         }
 
         [Fact]
@@ -120,6 +140,20 @@ namespace Peltania.Electronics.Tests
             AssertMatrix(sm, CircuitManager.ConvertToPara(ToSorted(zData), ChartType.SParams, 2, 50), "S");
             // One port: Z = z(1 + S11) / (1 - S11).
             Assert.Equal(150, new SParaCalculator(true, 0.5, 0, 0, 0, 50).Zii.Real, 1e-9);
+            Assert.Equal(150, new SParaCalculator(true, 0.5, 0.1, 0.1, 0.2, 50).Zii.Real, 1e-9);
+            Assert.Equal(1 / 150.0, new SParaCalculator(true, 0.5, 0.1, 0.1, 0.2, 50).Yii.Real, 1e-12);
+        }
+
+        [Fact]
+        public void RealMatrixInverseAndTextMatrixColumnSwap()
+        {
+            Matrix<double> a = Matrix<double>.Build.DenseOfArray(new double[,] { { 2, 1 }, { 1, 3 } });
+            Assert.True((MathUtil.Inverse(a) * a - Matrix<double>.Build.DenseIdentity(2)).FrobeniusNorm() < 1e-12);
+
+            string[][] text = { new[] { "a", "b", "c" }, new[] { "d", "e", "f" } };
+            StringMatrix.SwapColumn(text, 0, 2);
+            Assert.Equal(new[] { "c", "b", "a" }, text[0]);
+            Assert.Equal(new[] { "f", "e", "d" }, text[1]);
         }
 
         private static SortedList<string, List<DataPoint>> ToSorted(List<KeyValuePair<string, List<DataPoint>>> data)

@@ -1,7 +1,10 @@
 using System;
+using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Numerics;
+using System.Threading.Tasks;
 using Xunit;
 
 namespace Peltania.Electronics.Tests
@@ -48,6 +51,7 @@ namespace Peltania.Electronics.Tests
             Assert.Equal("R", parts["Resistor"].Abbreviation);
             Assert.Equal("Ω", ((Component)parts["Thermistor"]).Attributes[0].Uom.Unit);
             Assert.Equal(uoms, manager.Definitions.Uoms.Count);
+            Assert.Contains(((Component)parts["Thermistor"]).Attributes[0].Uom, new HashSet<Uom>(manager.Definitions.Uoms));
             Assert.Equal(new[] { "Rs", "Zs" }, manager.Definitions.Attributes.Select(a => a.Name));
             Assert.Equal("2", manager.Definitions.AttributeCollection["Rs"].Expression);
         }
@@ -66,6 +70,25 @@ namespace Peltania.Electronics.Tests
             Complex y = ExpressionHelper.EvaluateExpression(capacitor.YMatrixValue[0][0], 1e9);
             Assert.Equal(2 * Math.PI * 1e9 * 2e-12, y.Imaginary, 9);
             Assert.Equal(-y, ExpressionHelper.EvaluateExpression(capacitor.YMatrixValue[1][0], 1e9));
+
+            // With a shorted node the matrix holds the values, also when no node faces 180 or more.
+            capacitor.ShortedNodes.Add(new[] { 0 });
+            capacitor.Calculate(1e9);
+            Assert.Equal(y.Imaginary, capacitor.YMatrix[0, 0].Imaginary, 9);
+            capacitor.NodeDirections[1] = 90;
+            Assert.True(Task.Run(() => capacitor.Calculate(1e9)).Wait(10000));
+
+            // A part variable takes the place of its whole name only, not of the i in pi.
+            capacitor.Variables.Add(new VariableFormula("i", 2, null));
+            capacitor.YMatrixExpression[1][1] = "i*j*2*pi*f*{0}";
+            capacitor.Calculate(1e9);
+            Assert.Equal(2 * y.Imaginary, ExpressionHelper.EvaluateExpression(capacitor.YMatrixValue[1][1], 1e9).Imaginary, 9);
+
+            // A plain value with neither formula nor expression is kept.
+            capacitor.Attributes[0].Expression = null;
+            capacitor.Attributes[0].Value = 3e-12;
+            capacitor.Calculate();
+            Assert.Equal(3e-12, capacitor.Attributes[0].Value.Real);
         }
 
         [Fact]
@@ -96,6 +119,30 @@ namespace Peltania.Electronics.Tests
             line.Attributes[3].Expression = "100";
             line.CalculateAt(3);
             Assert.Equal(0.709e-3, line.Attributes[1].Value.Real, 6);
+
+            // The same where the decimal separator is a comma; a pair formula that does not parse
+            // keeps its stored value.
+            line.Attributes[1].Variables.Add(new VariableFormula("K", 7, new ConditionalExpression { Expression = "2*" }));
+            CultureInfo culture = CultureInfo.CurrentCulture;
+            try
+            {
+                CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+                line.CalculateAt(3);
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
+            Assert.Equal(0.709e-3, line.Attributes[1].Value.Real, 6);
+            Assert.Equal(0.709e-3, ExpressionHelper.EvaluateExpression(line.Attributes[1].Expression).Real, 6);
+            Assert.Equal(7, line.Attributes[1].Variables.Last().ComplexValue);
+
+            // A part variable takes the place of its whole name only, not of the a in tan.
+            line.Variables.Add(new VariableFormula("a", 2, null));
+            line.YMatrixExpression[0][0] = "a*" + line.YMatrixExpression[0][0];
+            line.Calculate(1e9);
+            double tan = Math.Tan(line.Attributes[4].Value.Real * Math.PI / 180);
+            Assert.Equal(-2 / (100 * tan), ExpressionHelper.EvaluateExpression(line.YMatrixValue[0][0], 1e9).Imaginary, 9);
         }
 
         [Fact]
