@@ -86,7 +86,7 @@ namespace Peltania.Electronics
             if (col == 0) return true;
 
             string[][] initial = Initial(row, col);
-            if (matrix.SelectMany(row => row).SequenceEqual(initial.SelectMany(row => row)))
+            if (matrix.SelectMany(cells => cells).SequenceEqual(initial.SelectMany(cells => cells)))
                 return true;
 
             return false;
