@@ -1568,9 +1568,9 @@ namespace Peltania.Electronics
                     }
                 }
 
-                // The sample count comes from the upper-cased first key. A lower-case first key
-                // that has no upper-case twin makes this lookup throw.
-                for (int sample = 0; sample < sender[ckeys.ElementAt(0).ToUpper()].Count; sample++)
+                // The sample count comes from the first key as given; a lower-case series holds
+                // as many points as the one it was copied from.
+                for (int sample = 0; sample < sender[ckeys.ElementAt(0)].Count; sample++)
                 {
                     int pi = 0; // port i
                     int pj = 0; // port j
@@ -1639,9 +1639,7 @@ namespace Peltania.Electronics
                             {
                                 case ChartType.SParams:
                                 case ChartType.SmithChart:
-                                    // The Y-to-S and Z-to-S conversions here pass 50 ohms instead
-                                    // of the impedance argument.
-                                    res = ConvertYParaToSMatrix(ms, 50);
+                                    res = ConvertYParaToSMatrix(ms, impedance);
                                     break;
 
                                 case ChartType.ZParams:
@@ -1656,7 +1654,7 @@ namespace Peltania.Electronics
                             {
                                 case ChartType.SParams:
                                 case ChartType.SmithChart:
-                                    res = ConvertZParaToSMatrix(ms, 50);
+                                    res = ConvertZParaToSMatrix(ms, impedance);
                                     break;
 
                                 case ChartType.YParams:
@@ -1802,9 +1800,7 @@ namespace Peltania.Electronics
                                 {
                                     case ChartType.SParams:
                                     case ChartType.SmithChart:
-                                        // Conversion to S uses 50 ohms here, not the impedance
-                                        // argument. Conversion to Z uses the impedance argument.
-                                        yParaCalculator = new YParaCalculator(isOnePort, y11, y12, y21, y22, 50);
+                                        yParaCalculator = new YParaCalculator(isOnePort, y11, y12, y21, y22, impedance);
                                         paraChartData[0].Value.Add(new DataPoint(x, MathUtil.ToScalar20LogGain(yParaCalculator.Sii), yParaCalculator.Sii));
 
                                         if (isOnePort)
@@ -1857,9 +1853,7 @@ namespace Peltania.Electronics
                                 {
                                     case ChartType.SParams:
                                     case ChartType.SmithChart:
-                                        // As in the Y branch, conversion to S uses 50 ohms and
-                                        // conversion to Y uses the impedance argument.
-                                        zParaCalculator = new ZParaCalculator(isOnePort, z11, z12, z21, z22, 50);
+                                        zParaCalculator = new ZParaCalculator(isOnePort, z11, z12, z21, z22, impedance);
                                         paraChartData[0].Value.Add(new DataPoint(x, MathUtil.ToScalar20LogGain(zParaCalculator.Sii), zParaCalculator.Sii));
 
                                         if (isOnePort)

@@ -118,8 +118,28 @@ namespace Peltania.Electronics.Tests
 
             AssertMatrix(sm, CircuitManager.ConvertToPara(ToSorted(yData), ChartType.SParams, 2, 50), "S");
             AssertMatrix(sm, CircuitManager.ConvertToPara(ToSorted(zData), ChartType.SParams, 2, 50), "S");
+            // A 75 ohm file's Y and Z go back to S at its own 75 ohms.
+            AssertMatrix(sm, CircuitManager.ConvertToPara(ToSorted(CircuitManager.ConvertToPara(sData, ChartType.YParams, 2, 75)), ChartType.SParams, 2, 75), "S");
+            AssertMatrix(sm, CircuitManager.ConvertToPara(ToSorted(CircuitManager.ConvertToPara(sData, ChartType.ZParams, 2, 75)), ChartType.SParams, 2, 75), "S");
             // One port: Z = z(1 + S11) / (1 - S11).
             Assert.Equal(150, new SParaCalculator(true, 0.5, 0, 0, 0, 50).Zii.Real, 1e-9);
+        }
+
+        [Fact]
+        public void ThreePortSConvertsToYAndZAndBackAtTheGivenImpedance()
+        {
+            SortedList<string, List<DataPoint>> sData = new SortedList<string, List<DataPoint>>();
+            for (int i = 1; i <= 3; i++)
+                for (int j = 1; j <= 3; j++)
+                    sData.Add("S" + i + j, new List<DataPoint> { new DataPoint(1e9, 0, new Complex(i == j ? 0.2 : 0, 0)) });
+            // A lower-case DC series without an upper-case twin sorts first.
+            sData.Add("s0dc", sData["S11"]);
+
+            var yData = CircuitManager.ConvertToPara(sData, ChartType.YParams, 3, 75);
+            var zData = CircuitManager.ConvertToPara(sData, ChartType.ZParams, 3, 75);
+            Assert.Equal(0.8 / 1.2 / 75, yData.Single(kv => kv.Key == "Y22").Value.Single().Z.Real, 12);
+            Assert.Equal(0.2, CircuitManager.ConvertToPara(ToSorted(yData), ChartType.SParams, 3, 75).Single(kv => kv.Key == "S22").Value.Single().Z.Real, 12);
+            Assert.Equal(0.2, CircuitManager.ConvertToPara(ToSorted(zData), ChartType.SParams, 3, 75).Single(kv => kv.Key == "S33").Value.Single().Z.Real, 12);
         }
 
         private static SortedList<string, List<DataPoint>> ToSorted(List<KeyValuePair<string, List<DataPoint>>> data)
