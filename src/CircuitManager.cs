@@ -2,6 +2,7 @@ using MathNet.Numerics.LinearAlgebra;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Numerics;
@@ -372,7 +373,7 @@ namespace Peltania.Electronics
 
             // The pattern matches the first run of one or two letters, the micro sign, or a
             // literal '|'. Only that run is treated as the prefix. A two-letter run that is not
-            // "da", such as "kH", falls to the default case and makes the result 0.
+            // "da", such as "kH", falls to the default case and makes the result NaN.
             Match m = new Regex("[a-zA-Z|\xB5]{1,2}").Match(value);
             if (m.Success)
             {
@@ -385,9 +386,9 @@ namespace Peltania.Electronics
                     // A bare prefix such as "k" is read as 0 and not reported as an error.
                     t = "0";
                 }
-                // If TryParse fails, v stays 0, so something like "1.2.3k" quietly gives 0 and
-                // still counts as success.
-                double.TryParse(t, out v);
+                // The number is read with a dot as the decimal point whatever the culture. If it
+                // fails to parse, as "1.2.3k" does, the parse fails.
+                succeed = double.TryParse(t, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out v);
 
                 switch (m.Value)
                 {
@@ -478,14 +479,15 @@ namespace Peltania.Electronics
                 {
                     try
                     {
-                        // This uses the current culture's number format. Text that cannot be
-                        // parsed gives 0 instead of throwing. A null value has already thrown at
-                        // the first Replace.
-                        v = Convert.ToDouble(value);
+                        // This reads a dot as the decimal point whatever the culture. Text that
+                        // cannot be parsed fails the parse instead of throwing. A null value has
+                        // already thrown at the first Replace.
+                        v = Convert.ToDouble(value, CultureInfo.InvariantCulture);
                     }
                     catch (Exception)
                     {
                         v = 0;
+                        succeed = false;
                     }
                 }
             }
@@ -499,17 +501,17 @@ namespace Peltania.Electronics
                 // The grouping spaces in the pattern are removed on the next line, so valueString
                 // holds the plain mantissa with at most the pattern's decimal places, plus the
                 // prefix. For example, "2.5k" gives "2.5k".
-                valueString = v.ToString("### ### ### ### ### ### ### ##0.### ### ### ### ### ### ### ###") + multiplier;
+                valueString = v.ToString("### ### ### ### ### ### ### ##0.### ### ### ### ### ### ### ###", CultureInfo.InvariantCulture) + multiplier;
                 valueString = valueString.Replace(" ", string.Empty);
 
                 return res;
             }
             else
             {
-                // An unknown prefix returns 0 with valueString "0", the same as a real zero, so
-                // callers cannot tell the two apart.
+                // An unknown prefix or a number that fails to parse returns NaN with valueString
+                // "0", so callers can tell it from a real zero.
                 valueString = "0";
-                return 0;
+                return double.NaN;
             }
         }
 
@@ -669,13 +671,13 @@ namespace Peltania.Electronics
                         round += "#";
                     }
 
-                    s = string.Format("{0:0." + round + "}", v) + multipler;
+                    s = string.Format(CultureInfo.InvariantCulture, "{0:0." + round + "}", v) + multipler;
                 }
                 else
                 {
                     // With roundUp of 0 or less, up to 24 decimals are kept, and the integer part
                     // has no grouping.
-                    s = v.ToString("#######################0.########################") + multipler;
+                    s = v.ToString("#######################0.########################", CultureInfo.InvariantCulture) + multipler;
                 }
             }
             else
@@ -691,11 +693,11 @@ namespace Peltania.Electronics
 
                     // This branch is reached only if the "e" text has no exponent part. Here v is
                     // the raw value and the prefix is still null, so nothing is appended.
-                    s = string.Format("{0:0." + round + "}", v) + multipler;
+                    s = string.Format(CultureInfo.InvariantCulture, "{0:0." + round + "}", v) + multipler;
                 }
                 else
                 {
-                    s = v.ToString("#######################0.########################") + multipler;
+                    s = v.ToString("#######################0.########################", CultureInfo.InvariantCulture) + multipler;
                 }
             }
 
@@ -777,9 +779,9 @@ namespace Peltania.Electronics
 
         public static bool IsNumber(string input)
         {
-            // The pattern is not anchored, so any string that contains a digit anywhere passes.
-            // For example, "R1" passes, while "abc" and "" do not. A null input throws.
-            Regex r = new Regex(@"[+-]?(?:[0-9]*\.)?[0-9]+");
+            // The pattern is anchored, so the whole string must be the number. For example, "1.5"
+            // passes, while "R1", "abc" and "" do not. A null input throws.
+            Regex r = new Regex(@"^[+-]?(?:[0-9]*\.)?[0-9]+$");
             return r.Match(input).Success;
         }
 

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using System.Xml.Serialization;
+using System.Globalization;
 using System.IO;
 using System.Numerics;
 using System.Threading.Tasks;
@@ -461,8 +462,9 @@ namespace Peltania.Electronics
         private void SetYMatrixValue(int i, int j, int pointer, List<DataPoint> value, string[][] point)
         {
             var v = value[pointer].Z;
-            // Writes the cell as "(re)+(im)*j", using the current culture's number format.
-            string s = "(" + v.Real.ToString() + ")+(" + v.Imaginary.ToString() + ")*j";
+            // Writes the cell as "(re)+(im)*j", with a dot as the decimal point for the formula
+            // parser.
+            string s = "(" + v.Real.ToString(CultureInfo.InvariantCulture) + ")+(" + v.Imaginary.ToString(CultureInfo.InvariantCulture) + ")*j";
             // Indices in the key start at 1, while the matrix starts at 0.
             point[i - 1][j - 1] = s;
         }
@@ -470,7 +472,7 @@ namespace Peltania.Electronics
         private void ApproxYMatrixValue(int i, int j, string key, double f, string[][] point)
         {
             var v = GetApproximateYMatrix(key, f);
-            string s = "(" + v.Real.ToString() + ")+(" + v.Imaginary.ToString() + ")*j"; ;
+            string s = "(" + v.Real.ToString(CultureInfo.InvariantCulture) + ")+(" + v.Imaginary.ToString(CultureInfo.InvariantCulture) + ")*j"; ;
             point[i - 1][j - 1] = s;
         }
 
@@ -640,7 +642,7 @@ namespace Peltania.Electronics
             var freqUnit = CircuitManager.GetFrequencyUnit(temp, out divisor);
             // The option line uses the first letter of the type, its format and the reference
             // impedance, for example "# GHZ S DB R 50".
-            var tempStr4 = string.Format("# {0} {1} {2} R {3}", freqUnit, sourceTypeField.ToString().ToUpper().Substring(0, 1), formatField.ToString(), impedanceField);
+            var tempStr4 = string.Format(CultureInfo.InvariantCulture, "# {0} {1} {2} R {3}", freqUnit, sourceTypeField.ToString().ToUpper().Substring(0, 1), formatField.ToString(), impedanceField);
             var tempStr5 = string.Format("! {0} Port Network Data from SP1.SP block", portsField);
             var tempList = new List<string>();
 
@@ -669,7 +671,7 @@ namespace Peltania.Electronics
                 int first = 1;
                 int second = 1;
 
-                string str = string.Format("{0}" + splitter, chartParams[key][i].X / divisor);
+                string str = string.Format(CultureInfo.InvariantCulture, "{0}" + splitter, chartParams[key][i].X / divisor);
                 for (int j = 0; j < tempList.Count; j++)
                 {
                     string index1 = string.Empty;
@@ -710,13 +712,13 @@ namespace Peltania.Electronics
                         case TouchstoneFormat.DB:
                             // In DB format the stored Y value is written directly as the
                             // magnitude; the angle still comes from z.
-                            tempString = string.Format(splitter + "{0}" + splitter + "{1}", chartParams[s][i].Y, angle);
+                            tempString = string.Format(CultureInfo.InvariantCulture, splitter + "{0}" + splitter + "{1}", chartParams[s][i].Y, angle);
                             break;
                         case TouchstoneFormat.MA:
-                            tempString = string.Format(splitter + "{0}" + splitter + "{1}", chartParams[s][i].Z.Magnitude, angle);
+                            tempString = string.Format(CultureInfo.InvariantCulture, splitter + "{0}" + splitter + "{1}", chartParams[s][i].Z.Magnitude, angle);
                             break;
                         case TouchstoneFormat.RI:
-                            tempString = string.Format(splitter + "{0}" + splitter + "{1}", chartParams[s][i].Z.Real, chartParams[s][i].Z.Imaginary);
+                            tempString = string.Format(CultureInfo.InvariantCulture, splitter + "{0}" + splitter + "{1}", chartParams[s][i].Z.Real, chartParams[s][i].Z.Imaginary);
                             break;
                     }
                     str += tempString;

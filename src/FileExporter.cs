@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
@@ -133,18 +134,18 @@ namespace Peltania.Electronics
                         string parameters = string.Empty;
                         if (smithBaseCircle is SmithNoiseCircle)
                         {
-                            parameters += (smithBaseCircle as SmithNoiseCircle).Ratio.ToString();
+                            parameters += (smithBaseCircle as SmithNoiseCircle).Ratio.ToString(CultureInfo.InvariantCulture);
                             parameters += "/";
-                            parameters += (smithBaseCircle as SmithNoiseCircle).Opt.Real.ToString();
+                            parameters += (smithBaseCircle as SmithNoiseCircle).Opt.Real.ToString(CultureInfo.InvariantCulture);
                             parameters += "/";
-                            parameters += (smithBaseCircle as SmithNoiseCircle).Opt.Imaginary.ToString();
+                            parameters += (smithBaseCircle as SmithNoiseCircle).Opt.Imaginary.ToString(CultureInfo.InvariantCulture);
                             parameters += "/";
-                            parameters += (smithBaseCircle as SmithNoiseCircle).Fmin.ToString();
+                            parameters += (smithBaseCircle as SmithNoiseCircle).Fmin.ToString(CultureInfo.InvariantCulture);
                             parameters += "/";
-                            parameters += (smithBaseCircle as SmithNoiseCircle).DB.ToString();
+                            parameters += (smithBaseCircle as SmithNoiseCircle).DB.ToString(CultureInfo.InvariantCulture);
                         }
                         else
-                            parameters = smithBaseCircle.DB.ToString() ;
+                            parameters = smithBaseCircle.DB.ToString(CultureInfo.InvariantCulture) ;
                         var key = new KeyValuePair<string, string>(chart, parameters);
                         circleCharts.Add(new KeyValuePair<KeyValuePair<string, string>, List<DataPoint>>(key, tempList));
 
@@ -230,27 +231,27 @@ namespace Peltania.Electronics
                         default:
                             row += "Substrate Height";
                             row += delimiter;
-                            row += diagram.Settings.Microstrips[0].ToString();
+                            row += diagram.Settings.Microstrips[0].ToString(CultureInfo.InvariantCulture);
                             sb.AppendLine(row);
                             row = string.Empty;
                             row += "Conductor Thickness";
                             row += delimiter;
-                            row += diagram.Settings.Microstrips[1].ToString();
+                            row += diagram.Settings.Microstrips[1].ToString(CultureInfo.InvariantCulture);
                             sb.AppendLine(row);
                             row = string.Empty;
                             row += "Conductivity";
                             row += delimiter;
-                            row += diagram.Settings.Microstrips[2].ToString();
+                            row += diagram.Settings.Microstrips[2].ToString(CultureInfo.InvariantCulture);
                             sb.AppendLine(row);
                             row = string.Empty;
                             row += "Substrate Dielectric";
                             row += delimiter;
-                            row += diagram.Settings.Microstrips[3].ToString();
+                            row += diagram.Settings.Microstrips[3].ToString(CultureInfo.InvariantCulture);
                             sb.AppendLine(row);
                             row = string.Empty;
                             row += "Loss Tangent of Substrate";
                             row += delimiter;
-                            row += diagram.Settings.Microstrips[4].ToString();
+                            row += diagram.Settings.Microstrips[4].ToString(CultureInfo.InvariantCulture);
                             sb.AppendLine(row);
                             row = string.Empty;
                             break;
@@ -258,54 +259,54 @@ namespace Peltania.Electronics
                         case "SSL":
                             row += "Substrate Height";
                             row += delimiter;
-                            row += diagram.Settings.Striplines[0].ToString();
+                            row += diagram.Settings.Striplines[0].ToString(CultureInfo.InvariantCulture);
                             sb.AppendLine(row);
                             row = string.Empty;
                             row += "Conductor Thickness";
                             row += delimiter;
-                            row += diagram.Settings.Striplines[1].ToString();
+                            row += diagram.Settings.Striplines[1].ToString(CultureInfo.InvariantCulture);
                             sb.AppendLine(row);
                             row = string.Empty;
                             row += "Cavity Height";
                             row += delimiter;
-                            row += diagram.Settings.Striplines[2].ToString();
+                            row += diagram.Settings.Striplines[2].ToString(CultureInfo.InvariantCulture);
                             sb.AppendLine(row);
                             row = string.Empty;
                             row += "Conductivity";
                             row += delimiter;
-                            row += diagram.Settings.Striplines[3].ToString();
+                            row += diagram.Settings.Striplines[3].ToString(CultureInfo.InvariantCulture);
                             sb.AppendLine(row);
                             row = string.Empty;
                             row += "Substrate Dielectric";
                             row += delimiter;
-                            row += diagram.Settings.Striplines[4].ToString();
+                            row += diagram.Settings.Striplines[4].ToString(CultureInfo.InvariantCulture);
                             sb.AppendLine(row);
                             row = string.Empty;
                             row += "Loss Tangent of Substrate";
                             row += delimiter;
-                            row += diagram.Settings.Striplines[5].ToString();
+                            row += diagram.Settings.Striplines[5].ToString(CultureInfo.InvariantCulture);
                             sb.AppendLine(row);
                             row = string.Empty;
                             break;
                         case "RB":
                             row += "Thickness";
                             row += delimiter;
-                            row += diagram.Settings.Rectangulars[0].ToString();
+                            row += diagram.Settings.Rectangulars[0].ToString(CultureInfo.InvariantCulture);
                             sb.AppendLine(row);
                             row = string.Empty;
                             row += "Cavity Height";
                             row += delimiter;
-                            row += diagram.Settings.Rectangulars[1].ToString();
+                            row += diagram.Settings.Rectangulars[1].ToString(CultureInfo.InvariantCulture);
                             sb.AppendLine(row);
                             row = string.Empty;
                             row += "Conductivity";
                             row += delimiter;
-                            row += diagram.Settings.Rectangulars[2].ToString();
+                            row += diagram.Settings.Rectangulars[2].ToString(CultureInfo.InvariantCulture);
                             sb.AppendLine(row);
                             row = string.Empty;
                             row += "Substrate Dielectric";
                             row += delimiter;
-                            row += diagram.Settings.Rectangulars[3].ToString();
+                            row += diagram.Settings.Rectangulars[3].ToString(CultureInfo.InvariantCulture);
                             sb.AppendLine(row);
                             row = string.Empty;
                             break;
@@ -337,7 +338,7 @@ namespace Peltania.Electronics
             row += delimiter;
             // Step size is the reciprocal of Precision, so the header shows Infinity if Precision
             // is still zero.
-            row += (1/diagram.Precision).ToString();
+            row += (1/diagram.Precision).ToString(CultureInfo.InvariantCulture);
             sb.AppendLine(row);
 
             row = string.Empty;
@@ -347,20 +348,20 @@ namespace Peltania.Electronics
             {
                 row += "Rn/Z0";
                 row += delimiter;
-                row += LinearChartCalculator.RN.ToString();
+                row += LinearChartCalculator.RN.ToString(CultureInfo.InvariantCulture);
                 sb.AppendLine(row);
                 row = string.Empty;
                 row += "Γopt";
                 row += delimiter;
-                row += LinearChartCalculator.GammaOpt.Real.ToString();
+                row += LinearChartCalculator.GammaOpt.Real.ToString(CultureInfo.InvariantCulture);
                 row += delimiter;
                 row += "j";
-                row += LinearChartCalculator.GammaOpt.Imaginary.ToString();
+                row += LinearChartCalculator.GammaOpt.Imaginary.ToString(CultureInfo.InvariantCulture);
                 sb.AppendLine(row);
                 row = string.Empty;
                 row += "Fmin";
                 row += delimiter;
-                row += LinearChartCalculator.Fmin.ToString();
+                row += LinearChartCalculator.Fmin.ToString(CultureInfo.InvariantCulture);
                 sb.AppendLine(row);
                 row = string.Empty;
                 sb.AppendLine("");
@@ -435,33 +436,33 @@ namespace Peltania.Electronics
             string biggestList = temp[0];
             for (int j = 0; j < diagram.ChartParams[biggestList].Count; j++)
             {
-                row = (diagram.ChartParams[biggestList][j].X/ resultDiv).ToString();
+                row = (diagram.ChartParams[biggestList][j].X/ resultDiv).ToString(CultureInfo.InvariantCulture);
                 for (int i = 0; i < temp.Count; i++)
                 {
                     if (row.Length > 0)
                         row += delimiter;
                     if (diagram.YAxis == YAxis.dB)
-                        row += diagram.ChartParams[temp[i]][j].Y.ToString();
+                        row += diagram.ChartParams[temp[i]][j].Y.ToString(CultureInfo.InvariantCulture);
                     else if (diagram.YAxis == YAxis.Magnitude)
-                        row += diagram.ChartParams[temp[i]][j].Z.Magnitude.ToString();
+                        row += diagram.ChartParams[temp[i]][j].Z.Magnitude.ToString(CultureInfo.InvariantCulture);
                     else if (diagram.YAxis == YAxis.Real)
-                        row += diagram.ChartParams[temp[i]][j].Z.Real.ToString();
+                        row += diagram.ChartParams[temp[i]][j].Z.Real.ToString(CultureInfo.InvariantCulture);
                     else if (diagram.YAxis == YAxis.Imaginary)
-                        row += diagram.ChartParams[temp[i]][j].Z.Imaginary.ToString();
+                        row += diagram.ChartParams[temp[i]][j].Z.Imaginary.ToString(CultureInfo.InvariantCulture);
                     else if (diagram.YAxis == YAxis.Phase)
                     {
                         // Complex.Phase is in radians; the file stores degrees.
                         var acutal = diagram.ChartParams[temp[i]][j].Z.Phase * 180 / Math.PI;
-                        row += acutal.ToString();
+                        row += acutal.ToString(CultureInfo.InvariantCulture);
                     }
                     else if (diagram.YAxis == YAxis.KFactor || diagram.YAxis == YAxis.Noise || diagram.YAxis == YAxis.Gain || diagram.YAxis == YAxis.VSWR)
-                        row += diagram.ChartParams[temp[i]][j].Y.ToString();
+                        row += diagram.ChartParams[temp[i]][j].Y.ToString(CultureInfo.InvariantCulture);
                     else if (diagram.YAxis == YAxis.Time)
                     {
                         if (temp[i].Substring(0, 1) == "s")
-                            row += diagram.ChartParams[temp[i]][j].Y.ToString();
+                            row += diagram.ChartParams[temp[i]][j].Y.ToString(CultureInfo.InvariantCulture);
                     }
-                    else row += diagram.ChartParams[temp[i]][j].Y.ToString();
+                    else row += diagram.ChartParams[temp[i]][j].Y.ToString(CultureInfo.InvariantCulture);
 
 
                 }
@@ -506,14 +507,14 @@ namespace Peltania.Electronics
             string biggestList = temp[0];
             for (int j = 0; j < diagram.ChartParams[biggestList].Count; j++)
             {
-                row = (diagram.ChartParams[biggestList][j].X / resultDiv).ToString();
+                row = (diagram.ChartParams[biggestList][j].X / resultDiv).ToString(CultureInfo.InvariantCulture);
                 for (int i = 0; i < temp.Count; i++)
                 {
                     if (row.Length > 0)
                         row += delimiter;
-                    row += string.Format("{0}ㄥ{1}", diagram.ChartParams[temp[i]][j].Magnitude.ToString(), diagram.ChartParams[temp[i]][j].Angle.ToString());
+                    row += string.Format("{0}ㄥ{1}", diagram.ChartParams[temp[i]][j].Magnitude.ToString(CultureInfo.InvariantCulture), diagram.ChartParams[temp[i]][j].Angle.ToString(CultureInfo.InvariantCulture));
                     row += delimiter;
-                    row += string.Format("Z0*({0}+{1}j)", diagram.ChartParams[temp[i]][j].ImpedanceReal.ToString(), diagram.ChartParams[temp[i]][j].ImpedanceImaginary.ToString());
+                    row += string.Format("Z0*({0}+{1}j)", diagram.ChartParams[temp[i]][j].ImpedanceReal.ToString(CultureInfo.InvariantCulture), diagram.ChartParams[temp[i]][j].ImpedanceImaginary.ToString(CultureInfo.InvariantCulture));
 
                 }
                 sb.AppendLine(row);
@@ -623,9 +624,9 @@ namespace Peltania.Electronics
                 {
                     row = (j+1).ToString();
                     row += delimiter;
-                    row += string.Format("{0}ㄥ{1}", circleCharts.Value[j].Magnitude.ToString(), circleCharts.Value[j].Angle.ToString());
+                    row += string.Format("{0}ㄥ{1}", circleCharts.Value[j].Magnitude.ToString(CultureInfo.InvariantCulture), circleCharts.Value[j].Angle.ToString(CultureInfo.InvariantCulture));
                     row += delimiter;
-                    row += string.Format("Z0*({0}+{1}j)", circleCharts.Value[j].ImpedanceReal.ToString(), circleCharts.Value[j].ImpedanceImaginary.ToString());
+                    row += string.Format("Z0*({0}+{1}j)", circleCharts.Value[j].ImpedanceReal.ToString(CultureInfo.InvariantCulture), circleCharts.Value[j].ImpedanceImaginary.ToString(CultureInfo.InvariantCulture));
                     sb.AppendLine(row);
 
 

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Numerics;
@@ -333,7 +334,7 @@ namespace Peltania.Electronics
                                     splitLine[0] = splitLine[0].Replace(".#INF", "");
                                 }
 
-                                if (double.TryParse(splitLine[0], out freq))
+                                if (double.TryParse(splitLine[0], NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out freq))
                                 {
                                     frequencies.Add(freq * power);
                                 }
@@ -411,7 +412,7 @@ namespace Peltania.Electronics
             int divisor = 1;
             string unit = CircuitManager.GetFrequencyUnit(maxFrequency, out divisor);
             // The type letter comes from the enum name's first character, e.g. "SnP" becomes "S".
-            string optionLine = string.Format("# {0} {1} {2} R {3}", unit, this.type.ToString().Substring(0, 1).ToUpper(), format.ToString(), this.diagram.InputImpedance);
+            string optionLine = string.Format(CultureInfo.InvariantCulture, "# {0} {1} {2} R {3}", unit, this.type.ToString().Substring(0, 1).ToUpper(), format.ToString(), this.diagram.InputImpedance);
             string portLine = string.Format("! {0} Port Network Data from SP1.SP block", this.diagram.Ports);
             List<string> keys = new List<string>();
 
@@ -449,7 +450,7 @@ namespace Peltania.Electronics
             {
                 int row = 1;
                 int column = 1;
-                string line = string.Format("{0}", this.diagram.ChartParams[firstKey][p].X / divisor);
+                string line = string.Format(CultureInfo.InvariantCulture, "{0}", this.diagram.ChartParams[firstKey][p].X / divisor);
                 for (int x = 0; x < keys.Count; x++)
                 {
                     string key = string.Empty;
@@ -481,13 +482,13 @@ namespace Peltania.Electronics
                     switch (format)
                     {
                         case TouchstoneFormat.DB:
-                            pair = string.Format(separator + "{0}" + separator + "{1}", this.diagram.ChartParams[key][p].Y, angle);
+                            pair = string.Format(CultureInfo.InvariantCulture, separator + "{0}" + separator + "{1}", this.diagram.ChartParams[key][p].Y, angle);
                             break;
                         case TouchstoneFormat.MA:
-                            pair = string.Format(separator + "{0}" + separator + "{1}", this.diagram.ChartParams[key][p].Z.Magnitude, angle);
+                            pair = string.Format(CultureInfo.InvariantCulture, separator + "{0}" + separator + "{1}", this.diagram.ChartParams[key][p].Z.Magnitude, angle);
                             break;
                         case TouchstoneFormat.RI:
-                            pair = string.Format(separator + "{0}" + separator + "{1}", this.diagram.ChartParams[key][p].Z.Real, this.diagram.ChartParams[key][p].Z.Imaginary);
+                            pair = string.Format(CultureInfo.InvariantCulture, separator + "{0}" + separator + "{1}", this.diagram.ChartParams[key][p].Z.Real, this.diagram.ChartParams[key][p].Z.Imaginary);
                             break;
                     }
 
@@ -615,7 +616,7 @@ namespace Peltania.Electronics
                 Match match = rg.Match(val);
                 if (match.Success)
                 {
-                    impedance = Convert.ToDouble(match.Value);
+                    impedance = Convert.ToDouble(match.Value, CultureInfo.InvariantCulture);
                 }
             }
 
@@ -639,7 +640,7 @@ namespace Peltania.Electronics
                     splitInput[i] = splitInput[i].Replace(".#INF", "");
                 }
 
-                if (double.TryParse(splitInput[i], out value))
+                if (double.TryParse(splitInput[i], NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out value))
                 {
                     returnValues.Add(value);
                 }

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Numerics;
@@ -218,13 +219,31 @@ namespace Peltania.Electronics.Tests
                 "2 0.2 0 0.5 -45 0.3 -30 0.1 90",
             });
             HFDiagram diagram = Circuits.Series("Touchstone", 0);
-            ((DataItemBase)diagram.Symbols[1].Component).ImportTouchstone(file);
+            DataItemBase block = (DataItemBase)diagram.Symbols[1].Component;
+            block.ImportTouchstone(file);
             Circuits.Sweep(diagram, 1e9, 2e9, 2);
             diagram.Plot();
             AssertAll(diagram, "S11", 0.2, 2);
             AssertAll(diagram, "S21", Complex.FromPolarCoordinates(0.5, -Math.PI / 4), 2);
             AssertAll(diagram, "S12", Complex.FromPolarCoordinates(0.3, -Math.PI / 6), 2);
             AssertAll(diagram, "S22", new Complex(0, 0.1), 2);
+
+            // Under a comma-decimal culture the block still reads and writes dot decimals.
+            string copy = Path.Combine(Path.GetDirectoryName(file), "copy.s2p");
+            CultureInfo culture = CultureInfo.CurrentCulture;
+            try
+            {
+                CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+                block.ImportTouchstone(file);
+                diagram.Plot();
+                File.WriteAllText(copy, block.ExportTouchstone(true));
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
+            AssertAll(diagram, "S21", Complex.FromPolarCoordinates(0.5, -Math.PI / 4), 2);
+            Assert.Equal(0.5, new TouchstoneHelper().ImportTouchstone(copy).Single(p => p.Key == "S21").Value[1].Z.Magnitude, 9);
         }
     }
 }

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Numerics;
 using MathNet.Numerics.LinearAlgebra;
@@ -72,6 +73,17 @@ namespace Peltania.Electronics.Tests
             Assert.Equal("4.7µ", new ScientificDouble().ToSIString(4.7e-6));
             Assert.Equal(4700, CircuitManager.ParseSI("4.7k"));
             Assert.Equal("4.7µ", CircuitManager.ToSIString(4.7e-6));
+            CultureInfo culture = CultureInfo.CurrentCulture;
+            try
+            {
+                CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+                Assert.Equal(4700, CircuitManager.ParseSI("4.7k"));
+                Assert.Equal("4.7µ", CircuitManager.ToSIString(4.7e-6));
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
         }
 
         [Fact]
