@@ -106,9 +106,8 @@ namespace Peltania.Electronics
         {
             get
             {
-                // Compares only against the empty string, so a null FileName still counts as
-                // having a file.
-                if (FileName == string.Empty)
+                // A null or empty FileName counts as having no file.
+                if (string.IsNullOrEmpty(FileName))
                     return false;
                 return true;
             }
@@ -322,8 +321,8 @@ namespace Peltania.Electronics
         public override bool Equals(object obj)
         {
             // Objects must be of exactly the same runtime type; a subclass and its base never
-            // compare equal. A null obj throws here.
-            if (!obj.GetType().Equals(GetType()))
+            // compare equal, and nothing equals null.
+            if (obj == null || !obj.GetType().Equals(GetType()))
                 return false;
             if (obj is PDKItem)
                 return base.Equals(obj as PDKItem);
@@ -664,9 +663,9 @@ namespace Peltania.Electronics
             sb.AppendLine("!");
 
             // Row count and frequencies come from the first chart that has data, and other charts
-            // are assumed to have as many points. Throws if no chart has data.
-            string key = tempList[0];
-            for (int i = 0; i < chartParams[key].Count; i++)
+            // are assumed to have as many points. With no chart data only the header is written.
+            string key = tempList.FirstOrDefault();
+            for (int i = 0; key != null && i < chartParams[key].Count; i++)
             {
                 int first = 1;
                 int second = 1;

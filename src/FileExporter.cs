@@ -691,9 +691,8 @@ namespace Peltania.Electronics
                 {
                     // Rebuilt after the possible re-plot so the circles match the current data.
                     PlotCircles();
-                    // ZipArchiveMode.Create starts a new archive and throws if the file already
-                    // exists.
-                    using (ZipArchive archive = ZipFile.Open(fileName, ZipArchiveMode.Create))
+                    // A new archive is written over any file of the same name.
+                    using (ZipArchive archive = new ZipArchive(File.Create(fileName), ZipArchiveMode.Create))
                     {
                         text = WriteSmithSPara(delimiter);
                         //Add each S-Para to the zip FIle

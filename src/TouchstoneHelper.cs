@@ -92,10 +92,9 @@ namespace Peltania.Electronics
         /// <returns>Returns a list of parameters of a touchstone file</returns>
         public List<KeyValuePair<string, List<DataPoint>>> ImportTouchstone(string fileName)
         {
-            // Opens the file for reading only; the overload below closes it through its
-            // StreamReader once parsing finishes.
-            FileStream stream = new FileStream(fileName, FileMode.Open, FileAccess.Read);
-            return this.ImportTouchstone(stream, fileName);
+            // Opens the file for reading only; it is closed once parsing finishes or fails.
+            using (FileStream stream = new FileStream(fileName, FileMode.Open, FileAccess.Read))
+                return this.ImportTouchstone(stream, fileName);
         }
         
         /// <summary>
@@ -151,16 +150,19 @@ namespace Peltania.Electronics
                     {
                         if (!line.StartsWith("!"))
                         {
-                            if (line.StartsWith("#"))
+                            if (line.StartsWith("#") || chartNames.Count == 0)
                             {
-                                // A "#" line without a Hz unit is ignored, so the previous unit,
-                                // type, format and chart list stay in force.
-                                if (!this.IsOptionLine(line))
-                                    continue;
-                                power = this.GetTouchstonePower(line);
-                                this.type = this.GetTouchstoneType(line);
-                                this.format = this.GetTouchstoneFormat(line);
-                                this.impedance = this.GetImpedance(line);
+                                // A file without an option line reads as a bare "#" before its
+                                // first data line, and an option line without a Hz unit takes the
+                                // default GHz, so left-out options take the defaults of
+                                // "# GHz S MA R 50".
+                                string option = line.StartsWith("#") ? line : "#";
+                                if (!this.IsOptionLine(option))
+                                    option = "# GHz " + option.Substring(1);
+                                power = this.GetTouchstonePower(option);
+                                this.type = this.GetTouchstoneType(option);
+                                this.format = this.GetTouchstoneFormat(option);
+                                this.impedance = this.GetImpedance(option);
                                 // Chart names use the current type just parsed from this option
                                 // line, so GetTouchstoneType must run first.
                                 chartNames = this.GetChartNames(powerNum);
@@ -168,7 +170,8 @@ namespace Peltania.Electronics
                                 {
                                     chartParams.Add(new KeyValuePair<string, List<DataPoint>>(chartParameter, new List<DataPoint>()));
                                 }
-                                continue;
+                                if (line.StartsWith("#"))
+                                    continue;
                             }
 
                             // New values are parsed only after the previous line's pairs were
@@ -176,6 +179,11 @@ namespace Peltania.Electronics
                             if (values.Count == 0)
                             {
                                 values = this.GetDataPointValues(line);
+
+                                // Noise data begins where a record's frequency no longer rises
+                                // above the last one read.
+                                if (chartIndex == 0 && values.Count > 0 && chartParams[0].Value.Count > 0 && values[0] * power <= chartParams[0].Value[chartParams[0].Value.Count - 1].X)
+                                    this.isNoise = true;
 
                                 // A lone number at the start of a record is a frequency on its own
                                 // line; its pairs follow on later lines.
@@ -296,7 +304,8 @@ namespace Peltania.Electronics
             // A record holds n*n complex pairs plus one frequency, e.g. 2 ports give 9 tokens and
             // 4 ports give 33.
             int count = powernum * powernum * 2 + 1;
-            int power = 1;
+            // GHz unless an option line names another unit.
+            int power = 1000000000;
             List<double> frequencies = new List<double>();
 
             FileStream stream = new FileStream(filePath, FileMode.Open, FileAccess.Read);
@@ -309,10 +318,9 @@ namespace Peltania.Electronics
                 int paramCount = 0;
                 while (!reader.EndOfStream)
                 {
-                    line = reader.ReadLine();
-                    // Comment lines are tested on the untrimmed line, so an indented "!" line is
-                    // counted as data here.
-                    if (!string.IsNullOrEmpty(line) && line.Trim() != "!" && !line.StartsWith("!"))
+                    // A comment after the numbers is cut off, so it adds no tokens to the count.
+                    line = reader.ReadLine().Split('!')[0];
+                    if (!string.IsNullOrWhiteSpace(line) && line.Trim() != "!" && !line.StartsWith("!"))
                     {
                         //optionLine
                         if (line.StartsWith("#"))
@@ -336,6 +344,9 @@ namespace Peltania.Electronics
 
                                 if (double.TryParse(splitLine[0], NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out freq))
                                 {
+                                    // Noise data begins where the frequency no longer rises.
+                                    if (frequencies.Count > 0 && freq * power <= frequencies[frequencies.Count - 1])
+                                        break;
                                     frequencies.Add(freq * power);
                                 }
 
@@ -444,9 +455,9 @@ namespace Peltania.Electronics
             builder.AppendLine(portLine);
             builder.AppendLine("!");
 
-            // Throws when no chart has data, because keys is then empty.
-            string firstKey = keys[0];
-            for (int p = 0; p < this.diagram.ChartParams[firstKey].Count; p++)
+            // With no chart data only the header lines are written.
+            string firstKey = keys.FirstOrDefault();
+            for (int p = 0; firstKey != null && p < this.diagram.ChartParams[firstKey].Count; p++)
             {
                 int row = 1;
                 int column = 1;
@@ -512,16 +523,15 @@ namespace Peltania.Electronics
         #region Private Methods
         private int GetTouchstonePower(string header)
         {
-            int power = 1;
+            int power = 1000000000;
 
-            // Splitting without removing empty entries means "#  GHz" puts an empty token at index
-            // 1 and falls back to Hz.
-            string[] splitHeader = header.Split(WHITESPACES);
+            // The unit is the first word after the hash, whether spaces or none come between
+            // them; a line without a unit keeps the default GHz.
+            string[] splitHeader = header.Replace("#", string.Empty).Split(WHITESPACES, StringSplitOptions.RemoveEmptyEntries);
 
             if (splitHeader.Length > 0)
             {
-                // Index 1 must exist; a "#" line with no whitespace throws here.
-                switch (splitHeader[1].ToUpper().Replace("HZ", string.Empty))
+                switch (splitHeader[0].ToUpper().Replace("HZ", string.Empty))
                 {
                     case "G":
                         power = 1000000000;
@@ -532,7 +542,7 @@ namespace Peltania.Electronics
                     case "K":
                         power = 1000;
                         break;
-                    default:
+                    case "":
                         power = 1;
                         break;
                 }
@@ -581,7 +591,8 @@ namespace Peltania.Electronics
 
             string[] splitValue = value.Split(WHITESPACES);
 
-            TouchstoneFormat returnValue = TouchstoneFormat.DB;
+            // A line without a format takes the default MA.
+            TouchstoneFormat returnValue = TouchstoneFormat.MA;
 
             int count = -1;
 
@@ -592,9 +603,9 @@ namespace Peltania.Electronics
                     count++;
                 }
 
-                // The third non-empty token names the format; an unknown name makes Enum.Parse
-                // throw.
-                if (count == 2)
+                // The first token after the unit that names a format is the format, so a line that
+                // leaves out the type or the format still reads.
+                if (count > 0 && Enum.GetNames(typeof(TouchstoneFormat)).Contains(val.ToUpperInvariant()))
                 {
                     return returnValue = (TouchstoneFormat)Enum.Parse(typeof(TouchstoneFormat), val, true);
                 }
@@ -627,7 +638,8 @@ namespace Peltania.Electronics
         {
             List<double> returnValues = new List<double>();
 
-            string[] splitInput = input.Split(WHITESPACES, StringSplitOptions.RemoveEmptyEntries);
+            // A comment may follow the numbers on the same line.
+            string[] splitInput = input.Split('!')[0].Split(WHITESPACES, StringSplitOptions.RemoveEmptyEntries);
 
             for (int i = 0; i < splitInput.Length; i++)
             {

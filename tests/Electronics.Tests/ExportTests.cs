@@ -93,6 +93,8 @@ namespace Peltania.Electronics.Tests
             diagram.ChartTypeSelection = ChartType.SmithChart;
             string zip = Path.Combine(folder, "smith.zip");
             Assert.True(diagram.ExportCsv(zip));
+            // Exporting again overwrites the archive.
+            Assert.True(diagram.ExportCsv(zip));
             using (ZipArchive archive = ZipFile.OpenRead(zip))
             {
                 Assert.Equal(new[] { "smith_SParas.csv", "smith_StabilityLoad.csv", "smith_StabilitySource.csv" }, archive.Entries.Select(e => e.Name).OrderBy(n => n));
@@ -115,6 +117,33 @@ namespace Peltania.Electronics.Tests
             Assert.True(diagram.ExportCsv(Path.Combine(folder, "measured.csv")));
             string[] csv = File.ReadAllLines(Path.Combine(folder, "measured.csv"));
             Assert.Equal(new[] { 1, 0.2, 0.3, 0.5, 0.1 }, Row(csv, "1,", ',').Select(v => System.Math.Round(v, 4)));
+        }
+
+        [Fact]
+        public void TouchstoneFileThatLeavesOutOptionsTakesTheDefaults()
+        {
+            string file = Path.Combine(TestSetup.NewFolder(), "measured.s2p");
+            // No option line, no space after "#", extra spaces with no format, and no unit.
+            foreach (string option in new[] { "! measured", "#GHz S MA R 50", "#   GHz S R 50", "# S MA R 50" })
+            {
+                File.WriteAllLines(file, new[] { option, "1 0.2 0 0.5 -45 0.3 -30 0.1 90", " \t", "2 0.2 0 0.5 -45 0.3 -30 0.1 90" });
+                DataPoint s21 = new TouchstoneHelper().ImportTouchstone(file).Single(p => p.Key == "S21").Value[1];
+                Assert.Equal(2e9, s21.X);
+                Assert.Equal(0.5, s21.Z.Magnitude, 9);
+                Assert.Equal(-45, s21.Z.Phase * 180 / System.Math.PI, 9);
+                Assert.Equal(new[] { 1e9, 2e9 }, new TouchstoneHelper().GetTouchstoneFrequency(file));
+            }
+        }
+
+        [Fact]
+        public void TouchstoneFileKeepsTrailingCommentsAndNoiseDataOutOfTheCharts()
+        {
+            string file = Path.Combine(TestSetup.NewFolder(), "transistor.s2p");
+            File.WriteAllLines(file, new[] { "# GHz S MA R 50", "1 0.2 0 0.5 -45 0.3 -30 0.1 90 ! 25 C 3.3 V", "2 0.2 0 0.5 -45 0.3 -30 0.1 90", "1 0.5 0.3 120 0.2", "2 0.6 0.3 130 0.2" });
+            var data = new TouchstoneHelper().ImportTouchstone(file);
+            Assert.All(data, p => Assert.Equal(2, p.Value.Count));
+            Assert.All(data.Single(p => p.Key == "S22").Value, p => Assert.Equal(0.1, p.Z.Imaginary, 9));
+            Assert.Equal(new[] { 1e9, 2e9 }, new TouchstoneHelper().GetTouchstoneFrequency(file));
         }
 
         [Fact]
