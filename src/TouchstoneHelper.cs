@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Numerics;
@@ -91,10 +92,9 @@ namespace Peltania.Electronics
         /// <returns>Returns a list of parameters of a touchstone file</returns>
         public List<KeyValuePair<string, List<DataPoint>>> ImportTouchstone(string fileName)
         {
-            // Opens the file for reading only; the overload below closes it through its
-            // StreamReader once parsing finishes.
-            FileStream stream = new FileStream(fileName, FileMode.Open, FileAccess.Read);
-            return this.ImportTouchstone(stream, fileName);
+            // Opens the file for reading only; it is closed once parsing finishes or fails.
+            using (FileStream stream = new FileStream(fileName, FileMode.Open, FileAccess.Read))
+                return this.ImportTouchstone(stream, fileName);
         }
         
         /// <summary>
@@ -150,16 +150,19 @@ namespace Peltania.Electronics
                     {
                         if (!line.StartsWith("!"))
                         {
-                            if (line.StartsWith("#"))
+                            if (line.StartsWith("#") || chartNames.Count == 0)
                             {
-                                // A "#" line without a Hz unit is ignored, so the previous unit,
-                                // type, format and chart list stay in force.
-                                if (!this.IsOptionLine(line))
-                                    continue;
-                                power = this.GetTouchstonePower(line);
-                                this.type = this.GetTouchstoneType(line);
-                                this.format = this.GetTouchstoneFormat(line);
-                                this.impedance = this.GetImpedance(line);
+                                // A file without an option line reads as a bare "#" before its
+                                // first data line, and an option line without a Hz unit takes the
+                                // default GHz, so left-out options take the defaults of
+                                // "# GHz S MA R 50".
+                                string option = line.StartsWith("#") ? line : "#";
+                                if (!this.IsOptionLine(option))
+                                    option = "# GHz " + option.Substring(1);
+                                power = this.GetTouchstonePower(option);
+                                this.type = this.GetTouchstoneType(option);
+                                this.format = this.GetTouchstoneFormat(option);
+                                this.impedance = this.GetImpedance(option);
                                 // Chart names use the current type just parsed from this option
                                 // line, so GetTouchstoneType must run first.
                                 chartNames = this.GetChartNames(powerNum);
@@ -167,7 +170,8 @@ namespace Peltania.Electronics
                                 {
                                     chartParams.Add(new KeyValuePair<string, List<DataPoint>>(chartParameter, new List<DataPoint>()));
                                 }
-                                continue;
+                                if (line.StartsWith("#"))
+                                    continue;
                             }
 
                             // New values are parsed only after the previous line's pairs were
@@ -175,6 +179,11 @@ namespace Peltania.Electronics
                             if (values.Count == 0)
                             {
                                 values = this.GetDataPointValues(line);
+
+                                // Noise data begins where a record's frequency no longer rises
+                                // above the last one read.
+                                if (chartIndex == 0 && values.Count > 0 && chartParams[0].Value.Count > 0 && values[0] * power <= chartParams[0].Value[chartParams[0].Value.Count - 1].X)
+                                    this.isNoise = true;
 
                                 // A lone number at the start of a record is a frequency on its own
                                 // line; its pairs follow on later lines.
@@ -295,7 +304,8 @@ namespace Peltania.Electronics
             // A record holds n*n complex pairs plus one frequency, e.g. 2 ports give 9 tokens and
             // 4 ports give 33.
             int count = powernum * powernum * 2 + 1;
-            int power = 1;
+            // GHz unless an option line names another unit.
+            int power = 1000000000;
             List<double> frequencies = new List<double>();
 
             FileStream stream = new FileStream(filePath, FileMode.Open, FileAccess.Read);
@@ -308,10 +318,9 @@ namespace Peltania.Electronics
                 int paramCount = 0;
                 while (!reader.EndOfStream)
                 {
-                    line = reader.ReadLine();
-                    // Comment lines are tested on the untrimmed line, so an indented "!" line is
-                    // counted as data here.
-                    if (!string.IsNullOrEmpty(line) && line.Trim() != "!" && !line.StartsWith("!"))
+                    // A comment after the numbers is cut off, so it adds no tokens to the count.
+                    line = reader.ReadLine().Split('!')[0];
+                    if (!string.IsNullOrWhiteSpace(line) && line.Trim() != "!" && !line.StartsWith("!"))
                     {
                         //optionLine
                         if (line.StartsWith("#"))
@@ -333,8 +342,11 @@ namespace Peltania.Electronics
                                     splitLine[0] = splitLine[0].Replace(".#INF", "");
                                 }
 
-                                if (double.TryParse(splitLine[0], out freq))
+                                if (double.TryParse(splitLine[0], NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out freq))
                                 {
+                                    // Noise data begins where the frequency no longer rises.
+                                    if (frequencies.Count > 0 && freq * power <= frequencies[frequencies.Count - 1])
+                                        break;
                                     frequencies.Add(freq * power);
                                 }
 
@@ -411,7 +423,7 @@ namespace Peltania.Electronics
             int divisor = 1;
             string unit = CircuitManager.GetFrequencyUnit(maxFrequency, out divisor);
             // The type letter comes from the enum name's first character, e.g. "SnP" becomes "S".
-            string optionLine = string.Format("# {0} {1} {2} R {3}", unit, this.type.ToString().Substring(0, 1).ToUpper(), format.ToString(), this.diagram.InputImpedance);
+            string optionLine = string.Format(CultureInfo.InvariantCulture, "# {0} {1} {2} R {3}", unit, this.type.ToString().Substring(0, 1).ToUpper(), format.ToString(), this.diagram.InputImpedance);
             string portLine = string.Format("! {0} Port Network Data from SP1.SP block", this.diagram.Ports);
             List<string> keys = new List<string>();
 
@@ -443,13 +455,13 @@ namespace Peltania.Electronics
             builder.AppendLine(portLine);
             builder.AppendLine("!");
 
-            // Throws when no chart has data, because keys is then empty.
-            string firstKey = keys[0];
-            for (int p = 0; p < this.diagram.ChartParams[firstKey].Count; p++)
+            // With no chart data only the header lines are written.
+            string firstKey = keys.FirstOrDefault();
+            for (int p = 0; firstKey != null && p < this.diagram.ChartParams[firstKey].Count; p++)
             {
                 int row = 1;
                 int column = 1;
-                string line = string.Format("{0}", this.diagram.ChartParams[firstKey][p].X / divisor);
+                string line = string.Format(CultureInfo.InvariantCulture, "{0}", this.diagram.ChartParams[firstKey][p].X / divisor);
                 for (int x = 0; x < keys.Count; x++)
                 {
                     string key = string.Empty;
@@ -481,13 +493,13 @@ namespace Peltania.Electronics
                     switch (format)
                     {
                         case TouchstoneFormat.DB:
-                            pair = string.Format(separator + "{0}" + separator + "{1}", this.diagram.ChartParams[key][p].Y, angle);
+                            pair = string.Format(CultureInfo.InvariantCulture, separator + "{0}" + separator + "{1}", this.diagram.ChartParams[key][p].Y, angle);
                             break;
                         case TouchstoneFormat.MA:
-                            pair = string.Format(separator + "{0}" + separator + "{1}", this.diagram.ChartParams[key][p].Z.Magnitude, angle);
+                            pair = string.Format(CultureInfo.InvariantCulture, separator + "{0}" + separator + "{1}", this.diagram.ChartParams[key][p].Z.Magnitude, angle);
                             break;
                         case TouchstoneFormat.RI:
-                            pair = string.Format(separator + "{0}" + separator + "{1}", this.diagram.ChartParams[key][p].Z.Real, this.diagram.ChartParams[key][p].Z.Imaginary);
+                            pair = string.Format(CultureInfo.InvariantCulture, separator + "{0}" + separator + "{1}", this.diagram.ChartParams[key][p].Z.Real, this.diagram.ChartParams[key][p].Z.Imaginary);
                             break;
                     }
 
@@ -511,16 +523,15 @@ namespace Peltania.Electronics
         #region Private Methods
         private int GetTouchstonePower(string header)
         {
-            int power = 1;
+            int power = 1000000000;
 
-            // Splitting without removing empty entries means "#  GHz" puts an empty token at index
-            // 1 and falls back to Hz.
-            string[] splitHeader = header.Split(WHITESPACES);
+            // The unit is the first word after the hash, whether spaces or none come between
+            // them; a line without a unit keeps the default GHz.
+            string[] splitHeader = header.Replace("#", string.Empty).Split(WHITESPACES, StringSplitOptions.RemoveEmptyEntries);
 
             if (splitHeader.Length > 0)
             {
-                // Index 1 must exist; a "#" line with no whitespace throws here.
-                switch (splitHeader[1].ToUpper().Replace("HZ", string.Empty))
+                switch (splitHeader[0].ToUpper().Replace("HZ", string.Empty))
                 {
                     case "G":
                         power = 1000000000;
@@ -531,7 +542,7 @@ namespace Peltania.Electronics
                     case "K":
                         power = 1000;
                         break;
-                    default:
+                    case "":
                         power = 1;
                         break;
                 }
@@ -580,7 +591,8 @@ namespace Peltania.Electronics
 
             string[] splitValue = value.Split(WHITESPACES);
 
-            TouchstoneFormat returnValue = TouchstoneFormat.DB;
+            // A line without a format takes the default MA.
+            TouchstoneFormat returnValue = TouchstoneFormat.MA;
 
             int count = -1;
 
@@ -591,9 +603,9 @@ namespace Peltania.Electronics
                     count++;
                 }
 
-                // The third non-empty token names the format; an unknown name makes Enum.Parse
-                // throw.
-                if (count == 2)
+                // The first token after the unit that names a format is the format, so a line that
+                // leaves out the type or the format still reads.
+                if (count > 0 && Enum.GetNames(typeof(TouchstoneFormat)).Contains(val.ToUpperInvariant()))
                 {
                     return returnValue = (TouchstoneFormat)Enum.Parse(typeof(TouchstoneFormat), val, true);
                 }
@@ -615,7 +627,7 @@ namespace Peltania.Electronics
                 Match match = rg.Match(val);
                 if (match.Success)
                 {
-                    impedance = Convert.ToDouble(match.Value);
+                    impedance = Convert.ToDouble(match.Value, CultureInfo.InvariantCulture);
                 }
             }
 
@@ -626,7 +638,8 @@ namespace Peltania.Electronics
         {
             List<double> returnValues = new List<double>();
 
-            string[] splitInput = input.Split(WHITESPACES, StringSplitOptions.RemoveEmptyEntries);
+            // A comment may follow the numbers on the same line.
+            string[] splitInput = input.Split('!')[0].Split(WHITESPACES, StringSplitOptions.RemoveEmptyEntries);
 
             for (int i = 0; i < splitInput.Length; i++)
             {
@@ -639,7 +652,7 @@ namespace Peltania.Electronics
                     splitInput[i] = splitInput[i].Replace(".#INF", "");
                 }
 
-                if (double.TryParse(splitInput[i], out value))
+                if (double.TryParse(splitInput[i], NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out value))
                 {
                     returnValues.Add(value);
                 }

@@ -35,6 +35,31 @@ namespace Peltania.Electronics.Tests
         }
 
         [Fact]
+        public void TouchstoneAndCsvKeepDotDecimalsUnderACommaCulture()
+        {
+            string folder = TestSetup.NewFolder();
+            HFDiagram diagram = Circuits.Series();
+            Circuits.Sweep(diagram, 1.5e9, 2e9, 11);
+            diagram.Plot();
+            CultureInfo culture = CultureInfo.CurrentCulture;
+            try
+            {
+                CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+                diagram.ExportTouchstone(TouchstoneFormat.MA, Path.Combine(folder, "result.s2p"));
+                Assert.True(diagram.ExportCsv(Path.Combine(folder, "result.csv")));
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
+            var s21 = new TouchstoneHelper().ImportTouchstone(Path.Combine(folder, "result.s2p")).Single(p => p.Key == "S21").Value;
+            Assert.All(s21, p => Assert.Equal(0.6667, p.Z.Magnitude, 4));
+            string[] csv = File.ReadAllLines(Path.Combine(folder, "result.csv"));
+            Assert.Contains("Frequency Range,1.5G,2G", csv);
+            Assert.Equal(new[] { 1.5, -9.54, -3.52, -3.52, -9.54 }, Row(csv, "1.5,", ',').Select(v => System.Math.Round(v, 2)));
+        }
+
+        [Fact]
         public void TouchstoneFormatsAsciiLinearCsvAndSmithZipHoldTheResults()
         {
             string folder = TestSetup.NewFolder();
@@ -68,6 +93,8 @@ namespace Peltania.Electronics.Tests
             diagram.ChartTypeSelection = ChartType.SmithChart;
             string zip = Path.Combine(folder, "smith.zip");
             Assert.True(diagram.ExportCsv(zip));
+            // Exporting again overwrites the archive.
+            Assert.True(diagram.ExportCsv(zip));
             using (ZipArchive archive = ZipFile.OpenRead(zip))
             {
                 Assert.Equal(new[] { "smith_SParas.csv", "smith_StabilityLoad.csv", "smith_StabilitySource.csv" }, archive.Entries.Select(e => e.Name).OrderBy(n => n));
@@ -90,6 +117,33 @@ namespace Peltania.Electronics.Tests
             Assert.True(diagram.ExportCsv(Path.Combine(folder, "measured.csv")));
             string[] csv = File.ReadAllLines(Path.Combine(folder, "measured.csv"));
             Assert.Equal(new[] { 1, 0.2, 0.3, 0.5, 0.1 }, Row(csv, "1,", ',').Select(v => System.Math.Round(v, 4)));
+        }
+
+        [Fact]
+        public void TouchstoneFileThatLeavesOutOptionsTakesTheDefaults()
+        {
+            string file = Path.Combine(TestSetup.NewFolder(), "measured.s2p");
+            // No option line, no space after "#", extra spaces with no format, and no unit.
+            foreach (string option in new[] { "! measured", "#GHz S MA R 50", "#   GHz S R 50", "# S MA R 50" })
+            {
+                File.WriteAllLines(file, new[] { option, "1 0.2 0 0.5 -45 0.3 -30 0.1 90", " \t", "2 0.2 0 0.5 -45 0.3 -30 0.1 90" });
+                DataPoint s21 = new TouchstoneHelper().ImportTouchstone(file).Single(p => p.Key == "S21").Value[1];
+                Assert.Equal(2e9, s21.X);
+                Assert.Equal(0.5, s21.Z.Magnitude, 9);
+                Assert.Equal(-45, s21.Z.Phase * 180 / System.Math.PI, 9);
+                Assert.Equal(new[] { 1e9, 2e9 }, new TouchstoneHelper().GetTouchstoneFrequency(file));
+            }
+        }
+
+        [Fact]
+        public void TouchstoneFileKeepsTrailingCommentsAndNoiseDataOutOfTheCharts()
+        {
+            string file = Path.Combine(TestSetup.NewFolder(), "transistor.s2p");
+            File.WriteAllLines(file, new[] { "# GHz S MA R 50", "1 0.2 0 0.5 -45 0.3 -30 0.1 90 ! 25 C 3.3 V", "2 0.2 0 0.5 -45 0.3 -30 0.1 90", "1 0.5 0.3 120 0.2", "2 0.6 0.3 130 0.2" });
+            var data = new TouchstoneHelper().ImportTouchstone(file);
+            Assert.All(data, p => Assert.Equal(2, p.Value.Count));
+            Assert.All(data.Single(p => p.Key == "S22").Value, p => Assert.Equal(0.1, p.Z.Imaginary, 9));
+            Assert.Equal(new[] { 1e9, 2e9 }, new TouchstoneHelper().GetTouchstoneFrequency(file));
         }
 
         [Fact]
