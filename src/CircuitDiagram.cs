@@ -3118,8 +3118,7 @@ namespace Peltania.Electronics
         }
         public void Save(string fileName)
         {
-            FileStream fileStream = new FileStream(fileName, FileMode.Create);
-            SaveNewFile(fileName, fileStream);
+            SaveNewFile(fileName);
             // Reset runs only after a successful write, so a failed save leaves the modified state
             // as it was.
             Reset();
@@ -3129,13 +3128,14 @@ namespace Peltania.Electronics
         {
             if (isNew)
             {
-                FileStream fileStream = new FileStream(fileName, FileMode.Create);
-                SaveNewFile(fileName, fileStream);
+                SaveNewFile(fileName);
             }
             else
             {
-                FileStream fileStream = new FileStream(fileName, FileMode.Open);
-                SaveExistingFile(fileName, fileStream);
+                using (FileStream fileStream = new FileStream(fileName, FileMode.Open))
+                {
+                    SaveExistingFile(fileName, fileStream);
+                }
             }
             Reset();
         }
@@ -3147,17 +3147,17 @@ namespace Peltania.Electronics
 
         public void AutoSave(string fileName)
         {
-            FileStream fileStream = new FileStream(fileName, FileMode.Create);
-            SaveNewFile(fileName, fileStream);
+            SaveNewFile(fileName);
         }
 
         /// <summary>
         /// The zip is built in a MemoryStream with leaveOpen set, and copied out only after the
         /// archive is disposed, because the archive's directory is written on dispose. It holds one
         /// Touchstone entry per data item, stored under its file name without the path, then the
-        /// diagram XML named after the project file with .fpx replaced by .xml.
+        /// diagram XML named after the project file with .fpx replaced by .xml. The file is only
+        /// created after the new zip is complete in memory, so a failed save leaves it as it was.
         /// </summary>
-        private void SaveNewFile(string fileName, FileStream fileStream)
+        private void SaveNewFile(string fileName)
         {
             FileName = fileName;
             lock (saveLock)
@@ -3193,9 +3193,7 @@ namespace Peltania.Electronics
                         }
                     }
 
-                    // Disposing here closes the caller's stream, so the stream cannot be reused
-                    // after a save.
-                    using (fileStream)
+                    using (FileStream fileStream = new FileStream(fileName, FileMode.Create))
                     {
                         memoryStream.Seek(0, SeekOrigin.Begin);
                         memoryStream.CopyTo(fileStream);

@@ -1174,8 +1174,8 @@ namespace Peltania.Electronics
             // shift in rotationCount so a port index can be mapped onto the matrix row or column.
             // Example: directions {0, 180, 270} shift once to {270, 0, 180}, then once more
             // because 180 still counts, giving rotationCount 2. An empty NodeDirections throws
-            // here, and a list where every direction is above 180 never leaves the loop.
-            while (directions[directions.Count - 1] > 180)
+            // here, and a list where every direction is above 180 stops after one full turn.
+            while (directions[directions.Count - 1] > 180 && rotationCount < size)
             {
                 directions.Insert(0, directions[directions.Count - 1]);
                 directions.RemoveAt(directions.Count - 1);
@@ -1257,7 +1257,7 @@ namespace Peltania.Electronics
 
             // Uses the same direction shift as GetYMatrix so both methods map ports onto the same
             // matrix cells.
-            while (directions[directions.Count - 1] > 180)
+            while (directions[directions.Count - 1] > 180 && rotationCount < size)
             {
                 directions.Insert(0, directions[directions.Count - 1]);
                 directions.RemoveAt(directions.Count - 1);

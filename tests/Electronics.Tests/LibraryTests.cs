@@ -69,6 +69,30 @@ namespace Peltania.Electronics.Tests
         }
 
         [Fact]
+        public void ModelPartWithItsOnlyPinFacingUpIsAnalysed()
+        {
+            string file = Path.Combine(TestSetup.NewFolder(), "load.fpm");
+            File.WriteAllText(file, "<Definitions xmlns:xsi=\"http://www.w3.org/2001/XMLSchema-instance\"><Components>" +
+                "<ElectronicObject xsi:type=\"Component\"><Name>Load</Name><Category><Name>Lumped</Name></Category><Abbreviation>ZL</Abbreviation>" +
+                "<NodeDirections><double>270</double></NodeDirections><BlockWidth>36</BlockWidth><BlockHeight>36</BlockHeight>" +
+                "<YMatrixExpression><ArrayOfString><string>1/{0}</string></ArrayOfString></YMatrixExpression>" +
+                "<Attributes><Attribute><Name>R</Name><Expression>50</Expression><Uom><Name>Ohm</Name><Unit>Ω</Unit></Uom></Attribute></Attributes>" +
+                "</ElectronicObject></Components></Definitions>");
+            CircuitManager manager = new CircuitManager();
+            manager.LoadComponents(file);
+            HFDiagram diagram = new HFDiagram();
+            Symbol load = new Symbol { Component = manager.Definitions.ElectronicObjectCollection["Load"].Clone(), X = 90 };
+            diagram.Elements.Add(load);
+            Circuits.Wire(diagram, Circuits.Place(diagram, "Port", 0), 0, load, 0);
+            diagram.CalculateComponents();
+            Circuits.Sweep(diagram, 1e9, 2e9, 2);
+
+            // A 50 ohm load on the 50 ohm port reflects nothing.
+            Assert.True(System.Threading.Tasks.Task.Run(diagram.Plot).Wait(10000));
+            Assert.Equal(0, diagram.ChartParams["S11"][0].Z.Magnitude, 6);
+        }
+
+        [Fact]
         public void MicrostripLineSolvesWidthAndLengthFromImpedanceAndElectricalLengthAndBack()
         {
             HFDiagram diagram = new HFDiagram();
