@@ -4045,28 +4045,30 @@ namespace Peltania.Electronics
 
                     // Removing a wire drops the child links that existed only through its net. The
                     // net's other wires are taken out and re-added in their original order, so the
-                    // wire-add handler rebuilds links and connections.
-                    for (int i = commonNodes.Count - 1; i >= 0; i--)
+                    // wire-add handler rebuilds links and connections. That handler also rebuilds
+                    // commonNodes, so the nets are walked in a copy taken before.
+                    List<CircuitNode> nets = commonNodes.ToList();
+                    for (int i = nets.Count - 1; i >= 0; i--)
                     {
                         bool hasLink = false;
-                        if (commonNodes[i].Contains(wire.Start))
+                        if (nets[i].Contains(wire.Start))
                         {
                             hasLink = true;
                         }
-                        else if (commonNodes[i].Contains(wire.End))
+                        else if (nets[i].Contains(wire.End))
                         {
                             hasLink = true;
                         }
                         if (hasLink)
                         {
-                            var commonNode = commonNodes[i];
+                            var commonNode = nets[i];
                             foreach (Symbol s in commonNode.Symbols)
                             {
                                 var children = new List<Symbol>();
                                 foreach (Symbol child in s.Children)
                                 {
                                     bool hasRelation = false;
-                                    foreach (CircuitNode node in commonNodes)
+                                    foreach (CircuitNode node in nets)
                                     {
                                         if (node != commonNode && node.Symbols.Contains(s) && node.Symbols.Contains(child))
                                         {
@@ -4101,7 +4103,7 @@ namespace Peltania.Electronics
                             {
                                 elementsField.Add(wiresCollection[j]);
                             }
-                            commonNodes.RemoveAt(i);
+                            nets.RemoveAt(i);
                         }
                     }
                     FormCommonNodes();

@@ -52,6 +52,32 @@ namespace Peltania.Electronics.Tests
         }
 
         [Fact]
+        public void RemovedWireLeavesTheRestOfItsNetAfterATapWasTidiedAway()
+        {
+            HFDiagram diagram = new HFDiagram();
+            Symbol p1 = Circuits.Place(diagram, "Port", 0);
+            Symbol p2 = Circuits.Place(diagram, "Port", 180);
+            Circuits.Wire(diagram, p1, 0, p2, 0);
+            // P3 taps the wire through a free node, which is left with one wire once P1 and P2
+            // are gone, and is then tidied away with it.
+            diagram.FromNode = Circuits.Place(diagram, "Port", 90, 90).InternalNodes[0];
+            diagram.AddWire(new SymbolNode { Position = new Position(90, 9) }, diagram.Wires.Single());
+            Symbol p4 = Circuits.Place(diagram, "Port", 0, 270);
+            Symbol p5 = Circuits.Place(diagram, "Port", 180, 270);
+            Circuits.Wire(diagram, p4, 0, p5, 0);
+            Circuits.Wire(diagram, p5, 0, Circuits.Place(diagram, "Port", 180, 360), 0);
+            diagram.AddToSelections(p1);
+            diagram.AddToSelections(p2);
+            diagram.RemoveComponent();
+            Assert.Equal(new[] { "P4 18,279-P5 198,279", "P5 198,279-P6 198,369" }, Wires(diagram));
+
+            diagram.AddToSelections(diagram.Wires[0]);
+            diagram.RemoveComponent();
+            Assert.Equal(new[] { "P5 198,279-P6 198,369" }, Wires(diagram));
+            Assert.Contains("P5,P6", Nets(diagram));
+        }
+
+        [Fact]
         public void SavedDesignLoadsBackFromZipAndPlainXml()
         {
             HFDiagram diagram = Circuits.Series();
