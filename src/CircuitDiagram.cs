@@ -2729,11 +2729,6 @@ namespace Peltania.Electronics
         public CircuitDiagram Clone()
         {
             CircuitDiagram diagram = new CircuitDiagram();
-            diagram.messagesField = new ObservableCollection<Message>();
-            diagram.elementsField = new ObservableCollection<ElectronicGraphic>();
-            diagram.symbolsField = new ObservableCollection<Symbol>();
-            diagram.commonNodes = new ObservableCollection<CircuitNode>();
-            diagram.wiresField = new ObservableCollection<Wire>();
             diagram.Settings = settingsField;
             diagram.FileName = this.FileName;
             diagram.ChartTypeSelection = chartTypeSelection;

@@ -238,9 +238,14 @@ namespace Peltania.Electronics
             foreach (Symbol s in this.symbols)
             {
                 // Symbols are added to the private field, so the clone's removal cascade sees
-                // them. Its symbol nodes stay empty until the getter rebuilds them from the cloned
-                // wires.
+                // them. The symbol nodes are shared with this node, as the cloned wires share
+                // their ends, so the clone has the same label.
                 retCircuitNode.symbols.Add((s.Clone() as Symbol));
+            }
+
+            foreach (SymbolNode node in this.symbolNodes)
+            {
+                retCircuitNode.symbolNodes.Add(node);
             }
 
             foreach (Wire wire in this.wires)

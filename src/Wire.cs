@@ -181,8 +181,9 @@ namespace Peltania.Electronics {
             Wire wire = new Wire();
             wire.Pathfinder = this.pathfinder;
             wire.Guid = this.Guid;
-            // Start's AddPath returns early while Freeze is set, and that return also clears
-            // Freeze. End's AddPath therefore routes normally before the cloned paths are added.
+            // The new wire's End has no label yet, so Start's AddPath routes nothing and leaves
+            // Freeze set. End's AddPath then clears Freeze without routing, and only the cloned
+            // paths are added.
             wire.Freeze = true;  // Prevents the wire paths from being recalculated on initial copy.
             wire.Start = this.startField;
             wire.End = this.endField;

@@ -78,6 +78,21 @@ namespace Peltania.Electronics.Tests
         }
 
         [Fact]
+        public void ClonedDiagramAndNetKeepTheirPartsWiresAndNodes()
+        {
+            HFDiagram diagram = Circuits.Series();
+            CircuitDiagram clone = diagram.Clone();
+            Assert.Equal(new[] { "P1", "R1", "P2" }, clone.Symbols.Select(s => s.Label));
+            Assert.Equal(Wires(diagram), Wires(clone));
+            Assert.Equal(Nets(diagram), Nets(clone));
+
+            CircuitNode net = diagram.CommonNodes[0];
+            CircuitNode copy = net.Clone();
+            Assert.Equal(net.Label, copy.Label);
+            Assert.True(copy.Contains(net.Wires[0].Start));
+        }
+
+        [Fact]
         public void SavedDesignLoadsBackFromZipAndPlainXml()
         {
             HFDiagram diagram = Circuits.Series();
