@@ -3423,9 +3423,11 @@ namespace Peltania.Electronics
             {
                 index = i + 1;
                 // Ports are looked up by the labels "P1".."Pn", where n is the number of Port
-                // symbols. A missing label makes symbol null.
+                // symbols. A missing label, such as P1 after it was deleted, moves no node.
                 Symbol symbol = symbolsField.
                         Where(f => f.Label.Equals("P" + index.ToString())).FirstOrDefault();
+                if (symbol == null)
+                    continue;
                 for (int j = circuitNodes.Count - 1; j >= 0; j--)
                 {
                     CircuitNode node = circuitNodes[j];

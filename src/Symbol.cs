@@ -790,12 +790,9 @@ namespace Peltania.Electronics
                     }
                     if (count < minimumParameter)
                     {
-                        // This message is added only if an error was already set, and it does not
-                        // set HasError by itself.
-                        if (this.hasError)
-                        {
-                            this.error += "MissingParameter";
-                        }
+                        this.hasError = true;
+                        this.error += "MissingParameter";
+                        return;
                     }
                 }
 
@@ -830,7 +827,7 @@ namespace Peltania.Electronics
                                 return;
                             }
 
-                            if (re.Value.Magnitude < 0)
+                            if (re.Value.Real < 0)
                             {
                                 this.hasError = true;
                                 this.error += "NegativeDimension";
@@ -1081,7 +1078,7 @@ namespace Peltania.Electronics
 
                         if (attribute.Uom.Unit == "m")
                         {
-                            if (attribute.Value.Magnitude < 0)
+                            if (attribute.Value.Real < 0)
                             {
                                 this.hasError = true;
                                 this.error += "NegativeDimension";

@@ -191,6 +191,19 @@ namespace Peltania.Electronics.Tests
             Assert.Equal("R1: ComponentNullValue", Assert.Single(diagram.Messages).Content);
             Assert.Equal(MessageType.Warning, diagram.LastMessage.Type);
 
+            // A tee needs all three widths, and none of them negative.
+            HFDiagram tee = Circuits.Series("MS_Tee", 0);
+            TL part = (TL)tee.Symbols[1].Component;
+            part.Attributes[2].Expression = "0";
+            for (int i = 0; i < 3; i++)
+                part.CalculateAt(i);
+            tee.Validate();
+            Assert.Equal("MTEE1: MissingParameter", tee.LastMessage.Content);
+            part.Attributes[2].Expression = "-0.0024";
+            part.CalculateAt(2);
+            tee.Validate();
+            Assert.Equal("MTEE1: NegativeDimension", tee.LastMessage.Content);
+
             // A port into an open capacitor is a valid one-port: all is reflected.
             HFDiagram onePort = new HFDiagram();
             Circuits.Wire(onePort, Circuits.Place(onePort, "Port", 0), 0, Circuits.Place(onePort, "Capacitor", 72), 1);
@@ -205,6 +218,12 @@ namespace Peltania.Electronics.Tests
             Circuits.Place(noPort, "Resistor", 0);
             noPort.Validate();
             Assert.Contains(noPort.Messages, m => m.Content == "MissingPort");
+
+            // With P1 deleted only P2 is left: the gap is reported and the nodes still counted.
+            diagram.AddToSelections(diagram.Symbols[0]);
+            diagram.RemoveComponent();
+            Assert.Contains(diagram.Messages, m => m.Content == "MissingPort");
+            Assert.Equal(2, diagram.CountNode());
         }
 
         [Fact]
