@@ -351,7 +351,8 @@ namespace Peltania.Electronics
 
         public int CompareTo(object obj)
         {
-            return Name.CompareTo((obj as ElectronicObject).Name) & Guid.CompareTo((obj as ElectronicObject).Guid);
+            int result = Name.CompareTo((obj as ElectronicObject).Name);
+            return result != 0 ? result : Guid.CompareTo((obj as ElectronicObject).Guid);
         }
 
         /// <summary>

@@ -11,14 +11,17 @@ namespace Peltania.Electronics
 		#region Notification Property
 
 		/// <summary>
-		/// Hides the base event, so only subscribers holding a Ground reference get these
-		/// notifications.
+		/// Stands for the base event, so subscribers through the interface also get the
+		/// notifications of the properties Ground inherits.
 		/// </summary>
-		public new event PropertyChangedEventHandler PropertyChanged;
+		public new event PropertyChangedEventHandler PropertyChanged
+		{
+			add { base.PropertyChanged += value; }
+			remove { base.PropertyChanged -= value; }
+		}
 		public new virtual void OnPropertyChanged(string propertyName)
 		{
-			PropertyChangedEventHandler handler = PropertyChanged;
-			if (handler != null) handler(this, new PropertyChangedEventArgs(propertyName));
+			base.OnPropertyChanged(propertyName);
 		}
 		#endregion
 

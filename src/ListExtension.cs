@@ -17,8 +17,8 @@ namespace Peltania.Electronics
 
                     if (((IComparable)A).CompareTo(B) > 0)
                     {
-                        o.Remove(A);
-                        o.Insert(i, A);
+                        o[i - 1] = B;
+                        o[i] = A;
                     }
                 }
             }

@@ -9,12 +9,14 @@ namespace Peltania.Electronics {
     /// whenever Start or End is assigned.
     /// </summary>
     public class Wire : ElectronicGraphic, INotifyPropertyChanged {
-        public event PropertyChangedEventHandler PropertyChanged;
+        // Stands for the base event, so subscribers through the interface also get the
+        // notifications of the properties Wire inherits, such as IsSelected.
+        public event PropertyChangedEventHandler PropertyChanged {
+            add { base.PropertyChanged += value; }
+            remove { base.PropertyChanged -= value; }
+        }
         public virtual void OnPropertyChanged(string propertyName) {
-            PropertyChangedEventHandler handler = PropertyChanged;
-            if (handler != null) {
-                handler(this, new PropertyChangedEventArgs(propertyName));
-            }
+            base.OnPropertyChanged(propertyName);
         }
 
         private bool freeze;

@@ -37,6 +37,9 @@ namespace Peltania.Electronics.Tests
             string pdk = Path.Combine(Environment.GetEnvironmentVariable("XDG_DATA_HOME"), "Peltania", "PDKlib", "User", "PDKDefinitions.xml");
             Assert.True(File.Exists(pdk));
             Assert.NotNull(manager.PdkDefinitions.ElectronicObjectCollection);
+            ElectronicObject[] sorted = { parts["Resistor"], parts["Capacitor"], parts["Port"] };
+            ListExtension.Sort(sorted);
+            Assert.Equal(new[] { "Capacitor", "Port", "Resistor" }, sorted.Select(p => p.Name));
 
             // The first definition of a name wins; equal units and attributes are not added twice,
             // and new attributes come in name order.

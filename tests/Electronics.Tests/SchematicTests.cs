@@ -1,3 +1,5 @@
+using System.Collections.Generic;
+using System.ComponentModel;
 using System.IO;
 using System.Linq;
 using Xunit;
@@ -49,6 +51,18 @@ namespace Peltania.Electronics.Tests
             Assert.Equal(new[] { "R3 90,18-R1 36,18" }, Wires(diagram));
             Assert.Contains("R1,R3", Nets(diagram));
             Assert.Equal("R2", Circuits.Place(diagram, "Resistor", 90, 90).Label);
+        }
+
+        [Fact]
+        public void GroundAndWireTellTheirBindingsOfInheritedChanges()
+        {
+            HFDiagram diagram = Circuits.Shunt();
+            var changed = new List<string>();
+            ((INotifyPropertyChanged)diagram.Symbols[2].Component).PropertyChanged += (s, e) => changed.Add(e.PropertyName);
+            ((INotifyPropertyChanged)diagram.Wires[0]).PropertyChanged += (s, e) => changed.Add(e.PropertyName);
+            diagram.Symbols[2].Component.Label = "GND";
+            diagram.AddToSelections(diagram.Wires[0]);
+            Assert.Equal(new[] { "Label", "IsSelected" }, changed);
         }
 
         [Fact]
