@@ -3635,6 +3635,7 @@ namespace Peltania.Electronics
                     }
                     if (depth < index)
                     {
+                        index = depth;
                         result = temporaryCollection[i];
                     }
                 }

@@ -46,7 +46,13 @@ namespace Peltania.Electronics
         public ObservableCollection<Symbol> Symbols 
         { 
             get { return this.symbols; } 
-            set { this.symbols = value; this.OnPropertyChanged("Symbols"); }
+            set
+            {
+                this.symbols.CollectionChanged -= this.symbols_CollectionChanged;
+                this.symbols = value;
+                this.symbols.CollectionChanged += this.symbols_CollectionChanged;
+                this.OnPropertyChanged("Symbols");
+            }
         }
 
         /// <summary>
@@ -116,7 +122,7 @@ namespace Peltania.Electronics
             this.symbols = new ObservableCollection<Symbol>();
             this.symbolNodes = new ObservableCollection<SymbolNode>();
             // Removing a symbol from Symbols cascades to its symbol nodes and wires through this
-            // handler. Replacing the collection through the setter drops this subscription.
+            // handler. The setter moves the subscription to a new collection.
             this.symbols.CollectionChanged += this.symbols_CollectionChanged;
         }
 
@@ -413,16 +419,18 @@ namespace Peltania.Electronics
         {
             bool isMatch = false;
 
-            // The overlap result is not used to gate the merge. Every wire of the sender is added
-            // regardless.
+            // The sender's wires are added only when the two nodes share a symbol node.
             foreach (SymbolNode node in this.symbolNodes)
             {
                 isMatch |= sender.Contains(node);
             }
 
-            foreach (Wire wire in sender.Wires)
+            if (isMatch)
             {
-                this.Add(wire);
+                foreach (Wire wire in sender.Wires)
+                {
+                    this.Add(wire);
+                }
             }
 
             return this;

@@ -98,14 +98,14 @@ namespace Peltania.Electronics
         }
 
         /// <summary>
-        /// Only moves points keyed by the bare label; the "-in" ring points are not shifted. The
-        /// edit only has effect if Position is a reference type.
+        /// Moves the points keyed by the bare label and the "-in" inner ring that Add(Symbol)
+        /// creates under the same label. The edit only has effect if Position is a reference type.
         /// </summary>
         private void Offset(string name, double x, double y)
         {
             foreach (KeyValuePair<string, Position> pair in this.CoorFlags)
             {
-                if (pair.Key == name)
+                if (pair.Key == name || pair.Key == name + "-in")
                 {
                     pair.Value.X += x;
                     pair.Value.Y += y;
@@ -238,8 +238,10 @@ namespace Peltania.Electronics
 
             double sym_x = symbol.X;
             double sym_y = symbol.Y;
-            double sym_width = symbol.Component.BlockWidth;
-            double sym_height = symbol.Component.BlockHeight;
+            // Height and Width is switched if rotated, as in FindOverlap.
+            bool turned = symbol.Rotation == 90 || symbol.Rotation == 270;
+            double sym_width = turned ? symbol.Component.BlockHeight : symbol.Component.BlockWidth;
+            double sym_height = turned ? symbol.Component.BlockWidth : symbol.Component.BlockHeight;
 
             double rect_width = rect.Value.Width;
             double rect_height = rect.Value.Height;

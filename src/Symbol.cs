@@ -328,7 +328,7 @@ namespace Peltania.Electronics
                         double y = Math.Round((centerPoint.Y + tempY) / MOVE_STEPS) * MOVE_STEPS;
                         p = new Position(x, y);
                     }
-                    else if (q == 1 && tempDegree <= angle)
+                    else if (q == 1 && tempDegree <= 90 - angle)
                     {
                         tempY = componentField.BlockHeight / 2;
                         tempX = (tempY / Math.Cos(tempDegree * Math.PI / 180)) * Math.Sin(tempDegree * Math.PI / 180);
@@ -336,7 +336,7 @@ namespace Peltania.Electronics
                         double y = Math.Round((centerPoint.Y + tempY) / MOVE_STEPS) * MOVE_STEPS;
                         p = new Position(x, y);
                     }
-                    else if (q == 1 && tempDegree > angle)
+                    else if (q == 1 && tempDegree > 90 - angle)
                     {
                         tempX = componentField.BlockWidth / 2;
                         tempY = (tempX / Math.Cos((90 - tempDegree) * Math.PI / 180)) * Math.Sin((90 - tempDegree) * Math.PI / 180);
@@ -360,7 +360,7 @@ namespace Peltania.Electronics
                         double y = Math.Round((centerPoint.Y - tempY) / MOVE_STEPS) * MOVE_STEPS;
                         p = new Position(x, y);
                     }
-                    else if (q == 3 && tempDegree <= angle)
+                    else if (q == 3 && tempDegree <= 90 - angle)
                     {
                         tempY = componentField.BlockHeight / 2;
                         tempX = (tempY / Math.Cos(tempDegree * Math.PI / 180)) * Math.Sin(tempDegree * Math.PI / 180);
@@ -368,7 +368,7 @@ namespace Peltania.Electronics
                         double y = Math.Round((centerPoint.Y - tempY) / MOVE_STEPS) * MOVE_STEPS;
                         p = new Position(x, y);
                     }
-                    else if (q == 3 && tempDegree > angle)
+                    else if (q == 3 && tempDegree > 90 - angle)
                     {
                         tempX = componentField.BlockWidth / 2;
                         tempY = (tempX / Math.Cos((90 - tempDegree) * Math.PI / 180)) * Math.Sin((90 - tempDegree) * Math.PI / 180);
@@ -1144,9 +1144,8 @@ namespace Peltania.Electronics
                 if (w.Start.Label == w.End.Label)
                 {
                     int[] indexes = new int[2] { w.Start.Index, w.End.Index };
-                    // Contains compares array references, so the same index pair can be added more
-                    // than once.
-                    if (!shorted.Contains(indexes))
+                    // Pairs are compared by their indexes, so each pair is added once.
+                    if (!shorted.Any(s => s[0] == indexes[0] && s[1] == indexes[1]))
                     {
                         shorted.Add(indexes);
                     }

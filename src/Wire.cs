@@ -139,8 +139,8 @@ namespace Peltania.Electronics {
         }
 
         /// <summary>
-        /// Direction does not matter: A to B equals B to A. GetHashCode is not based on the nodes,
-        /// so equal wires can hash differently.
+        /// Direction does not matter: A to B equals B to A. GetHashCode combines both nodes the
+        /// same way in either direction, so equal wires hash alike.
         /// </summary>
         public override bool Equals(object obj) {
             bool result = true;
@@ -172,7 +172,7 @@ namespace Peltania.Electronics {
         }
 
         public override int GetHashCode() {
-            return base.GetHashCode();
+            return this.startField.ToString().GetHashCode() ^ this.endField.ToString().GetHashCode();
         }
 
         /// <summary>

@@ -54,6 +54,17 @@ namespace Peltania.Electronics.Tests
         }
 
         [Fact]
+        public void MovedPartTakesItsWholeKeepOutAlong()
+        {
+            HFDiagram diagram = new HFDiagram();
+            Symbol r1 = Circuits.Place(diagram, "Resistor", 0);
+            diagram.Pathfinder.Add(r1);
+            double[] xs = diagram.Pathfinder.CoorFlags.Select(f => f.Value.X + 90).ToArray();
+            diagram.Pathfinder.Offset(r1, 90, 0);
+            Assert.Equal(xs, diagram.Pathfinder.CoorFlags.Select(f => f.Value.X));
+        }
+
+        [Fact]
         public void GroundAndWireTellTheirBindingsOfInheritedChanges()
         {
             HFDiagram diagram = Circuits.Shunt();
