@@ -2729,6 +2729,19 @@ namespace Peltania.Electronics
         public CircuitDiagram Clone()
         {
             CircuitDiagram diagram = new CircuitDiagram();
+            diagram.messagesField = new ObservableCollection<Message>();
+            diagram.elementsField = new ObservableCollection<ElectronicGraphic>();
+            diagram.symbolsField = new ObservableCollection<Symbol>();
+            diagram.commonNodes = new ObservableCollection<CircuitNode>();
+            diagram.wiresField = new ObservableCollection<Wire>();
+            // The new collections take the handlers that the constructor gave the ones they
+            // replace, so added elements reach Symbols and Wires.
+            diagram.messagesField.CollectionChanged += diagram.messagesField_CollectionChanged;
+            diagram.elementsField.CollectionChanged += diagram.elementsField_CollectionChanged;
+            diagram.symbolsField.CollectionChanged += diagram.symbolsField_CollectionChanged;
+            diagram.commonNodes.CollectionChanged += diagram.circuitNodes_CollectionChanged;
+            diagram.wiresField.CollectionChanged += diagram.wiresField_CollectionChanged;
+            Navigator.Symbols = diagram.symbolsField;
             diagram.Settings = settingsField;
             diagram.FileName = this.FileName;
             diagram.ChartTypeSelection = chartTypeSelection;
