@@ -2734,6 +2734,14 @@ namespace Peltania.Electronics
             diagram.symbolsField = new ObservableCollection<Symbol>();
             diagram.commonNodes = new ObservableCollection<CircuitNode>();
             diagram.wiresField = new ObservableCollection<Wire>();
+            // The new collections take the handlers that the constructor gave the ones they
+            // replace, so added elements reach Symbols and Wires.
+            diagram.messagesField.CollectionChanged += diagram.messagesField_CollectionChanged;
+            diagram.elementsField.CollectionChanged += diagram.elementsField_CollectionChanged;
+            diagram.symbolsField.CollectionChanged += diagram.symbolsField_CollectionChanged;
+            diagram.commonNodes.CollectionChanged += diagram.circuitNodes_CollectionChanged;
+            diagram.wiresField.CollectionChanged += diagram.wiresField_CollectionChanged;
+            Navigator.Symbols = diagram.symbolsField;
             diagram.Settings = settingsField;
             diagram.FileName = this.FileName;
             diagram.ChartTypeSelection = chartTypeSelection;
@@ -3118,8 +3126,7 @@ namespace Peltania.Electronics
         }
         public void Save(string fileName)
         {
-            FileStream fileStream = new FileStream(fileName, FileMode.Create);
-            SaveNewFile(fileName, fileStream);
+            SaveNewFile(fileName);
             // Reset runs only after a successful write, so a failed save leaves the modified state
             // as it was.
             Reset();
@@ -3129,13 +3136,14 @@ namespace Peltania.Electronics
         {
             if (isNew)
             {
-                FileStream fileStream = new FileStream(fileName, FileMode.Create);
-                SaveNewFile(fileName, fileStream);
+                SaveNewFile(fileName);
             }
             else
             {
-                FileStream fileStream = new FileStream(fileName, FileMode.Open);
-                SaveExistingFile(fileName, fileStream);
+                using (FileStream fileStream = new FileStream(fileName, FileMode.Open))
+                {
+                    SaveExistingFile(fileName, fileStream);
+                }
             }
             Reset();
         }
@@ -3147,17 +3155,17 @@ namespace Peltania.Electronics
 
         public void AutoSave(string fileName)
         {
-            FileStream fileStream = new FileStream(fileName, FileMode.Create);
-            SaveNewFile(fileName, fileStream);
+            SaveNewFile(fileName);
         }
 
         /// <summary>
         /// The zip is built in a MemoryStream with leaveOpen set, and copied out only after the
         /// archive is disposed, because the archive's directory is written on dispose. It holds one
         /// Touchstone entry per data item, stored under its file name without the path, then the
-        /// diagram XML named after the project file with .fpx replaced by .xml.
+        /// diagram XML named after the project file with .fpx replaced by .xml. The file is only
+        /// created after the new zip is complete in memory, so a failed save leaves it as it was.
         /// </summary>
-        private void SaveNewFile(string fileName, FileStream fileStream)
+        private void SaveNewFile(string fileName)
         {
             FileName = fileName;
             lock (saveLock)
@@ -3193,9 +3201,7 @@ namespace Peltania.Electronics
                         }
                     }
 
-                    // Disposing here closes the caller's stream, so the stream cannot be reused
-                    // after a save.
-                    using (fileStream)
+                    using (FileStream fileStream = new FileStream(fileName, FileMode.Create))
                     {
                         memoryStream.Seek(0, SeekOrigin.Begin);
                         memoryStream.CopyTo(fileStream);
@@ -3430,9 +3436,11 @@ namespace Peltania.Electronics
             {
                 index = i + 1;
                 // Ports are looked up by the labels "P1".."Pn", where n is the number of Port
-                // symbols. A missing label makes symbol null.
+                // symbols. A missing label, such as P1 after it was deleted, moves no node.
                 Symbol symbol = symbolsField.
                         Where(f => f.Label.Equals("P" + index.ToString())).FirstOrDefault();
+                if (symbol == null)
+                    continue;
                 for (int j = circuitNodes.Count - 1; j >= 0; j--)
                 {
                     CircuitNode node = circuitNodes[j];
@@ -3640,6 +3648,7 @@ namespace Peltania.Electronics
                     }
                     if (depth < index)
                     {
+                        index = depth;
                         result = temporaryCollection[i];
                     }
                 }
@@ -4047,28 +4056,30 @@ namespace Peltania.Electronics
 
                     // Removing a wire drops the child links that existed only through its net. The
                     // net's other wires are taken out and re-added in their original order, so the
-                    // wire-add handler rebuilds links and connections.
-                    for (int i = commonNodes.Count - 1; i >= 0; i--)
+                    // wire-add handler rebuilds links and connections. That handler also rebuilds
+                    // commonNodes, so the nets are walked in a copy taken before.
+                    List<CircuitNode> nets = commonNodes.ToList();
+                    for (int i = nets.Count - 1; i >= 0; i--)
                     {
                         bool hasLink = false;
-                        if (commonNodes[i].Contains(wire.Start))
+                        if (nets[i].Contains(wire.Start))
                         {
                             hasLink = true;
                         }
-                        else if (commonNodes[i].Contains(wire.End))
+                        else if (nets[i].Contains(wire.End))
                         {
                             hasLink = true;
                         }
                         if (hasLink)
                         {
-                            var commonNode = commonNodes[i];
+                            var commonNode = nets[i];
                             foreach (Symbol s in commonNode.Symbols)
                             {
                                 var children = new List<Symbol>();
                                 foreach (Symbol child in s.Children)
                                 {
                                     bool hasRelation = false;
-                                    foreach (CircuitNode node in commonNodes)
+                                    foreach (CircuitNode node in nets)
                                     {
                                         if (node != commonNode && node.Symbols.Contains(s) && node.Symbols.Contains(child))
                                         {
@@ -4103,7 +4114,7 @@ namespace Peltania.Electronics
                             {
                                 elementsField.Add(wiresCollection[j]);
                             }
-                            commonNodes.RemoveAt(i);
+                            nets.RemoveAt(i);
                         }
                     }
                     FormCommonNodes();

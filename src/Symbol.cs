@@ -328,7 +328,7 @@ namespace Peltania.Electronics
                         double y = Math.Round((centerPoint.Y + tempY) / MOVE_STEPS) * MOVE_STEPS;
                         p = new Position(x, y);
                     }
-                    else if (q == 1 && tempDegree <= angle)
+                    else if (q == 1 && tempDegree <= 90 - angle)
                     {
                         tempY = componentField.BlockHeight / 2;
                         tempX = (tempY / Math.Cos(tempDegree * Math.PI / 180)) * Math.Sin(tempDegree * Math.PI / 180);
@@ -336,7 +336,7 @@ namespace Peltania.Electronics
                         double y = Math.Round((centerPoint.Y + tempY) / MOVE_STEPS) * MOVE_STEPS;
                         p = new Position(x, y);
                     }
-                    else if (q == 1 && tempDegree > angle)
+                    else if (q == 1 && tempDegree > 90 - angle)
                     {
                         tempX = componentField.BlockWidth / 2;
                         tempY = (tempX / Math.Cos((90 - tempDegree) * Math.PI / 180)) * Math.Sin((90 - tempDegree) * Math.PI / 180);
@@ -360,7 +360,7 @@ namespace Peltania.Electronics
                         double y = Math.Round((centerPoint.Y - tempY) / MOVE_STEPS) * MOVE_STEPS;
                         p = new Position(x, y);
                     }
-                    else if (q == 3 && tempDegree <= angle)
+                    else if (q == 3 && tempDegree <= 90 - angle)
                     {
                         tempY = componentField.BlockHeight / 2;
                         tempX = (tempY / Math.Cos(tempDegree * Math.PI / 180)) * Math.Sin(tempDegree * Math.PI / 180);
@@ -368,7 +368,7 @@ namespace Peltania.Electronics
                         double y = Math.Round((centerPoint.Y - tempY) / MOVE_STEPS) * MOVE_STEPS;
                         p = new Position(x, y);
                     }
-                    else if (q == 3 && tempDegree > angle)
+                    else if (q == 3 && tempDegree > 90 - angle)
                     {
                         tempX = componentField.BlockWidth / 2;
                         tempY = (tempX / Math.Cos((90 - tempDegree) * Math.PI / 180)) * Math.Sin((90 - tempDegree) * Math.PI / 180);
@@ -790,12 +790,9 @@ namespace Peltania.Electronics
                     }
                     if (count < minimumParameter)
                     {
-                        // This message is added only if an error was already set, and it does not
-                        // set HasError by itself.
-                        if (this.hasError)
-                        {
-                            this.error += "MissingParameter";
-                        }
+                        this.hasError = true;
+                        this.error += "MissingParameter";
+                        return;
                     }
                 }
 
@@ -830,7 +827,7 @@ namespace Peltania.Electronics
                                 return;
                             }
 
-                            if (re.Value.Magnitude < 0)
+                            if (re.Value.Real < 0)
                             {
                                 this.hasError = true;
                                 this.error += "NegativeDimension";
@@ -1081,7 +1078,7 @@ namespace Peltania.Electronics
 
                         if (attribute.Uom.Unit == "m")
                         {
-                            if (attribute.Value.Magnitude < 0)
+                            if (attribute.Value.Real < 0)
                             {
                                 this.hasError = true;
                                 this.error += "NegativeDimension";
@@ -1147,9 +1144,8 @@ namespace Peltania.Electronics
                 if (w.Start.Label == w.End.Label)
                 {
                     int[] indexes = new int[2] { w.Start.Index, w.End.Index };
-                    // Contains compares array references, so the same index pair can be added more
-                    // than once.
-                    if (!shorted.Contains(indexes))
+                    // Pairs are compared by their indexes, so each pair is added once.
+                    if (!shorted.Any(s => s[0] == indexes[0] && s[1] == indexes[1]))
                     {
                         shorted.Add(indexes);
                     }
@@ -1174,8 +1170,8 @@ namespace Peltania.Electronics
             // shift in rotationCount so a port index can be mapped onto the matrix row or column.
             // Example: directions {0, 180, 270} shift once to {270, 0, 180}, then once more
             // because 180 still counts, giving rotationCount 2. An empty NodeDirections throws
-            // here, and a list where every direction is above 180 never leaves the loop.
-            while (directions[directions.Count - 1] > 180)
+            // here, and a list where every direction is above 180 stops after one full turn.
+            while (directions[directions.Count - 1] > 180 && rotationCount < size)
             {
                 directions.Insert(0, directions[directions.Count - 1]);
                 directions.RemoveAt(directions.Count - 1);
@@ -1257,7 +1253,7 @@ namespace Peltania.Electronics
 
             // Uses the same direction shift as GetYMatrix so both methods map ports onto the same
             // matrix cells.
-            while (directions[directions.Count - 1] > 180)
+            while (directions[directions.Count - 1] > 180 && rotationCount < size)
             {
                 directions.Insert(0, directions[directions.Count - 1]);
                 directions.RemoveAt(directions.Count - 1);

@@ -9,12 +9,14 @@ namespace Peltania.Electronics {
     /// whenever Start or End is assigned.
     /// </summary>
     public class Wire : ElectronicGraphic, INotifyPropertyChanged {
-        public event PropertyChangedEventHandler PropertyChanged;
+        // Stands for the base event, so subscribers through the interface also get the
+        // notifications of the properties Wire inherits, such as IsSelected.
+        public event PropertyChangedEventHandler PropertyChanged {
+            add { base.PropertyChanged += value; }
+            remove { base.PropertyChanged -= value; }
+        }
         public virtual void OnPropertyChanged(string propertyName) {
-            PropertyChangedEventHandler handler = PropertyChanged;
-            if (handler != null) {
-                handler(this, new PropertyChangedEventArgs(propertyName));
-            }
+            base.OnPropertyChanged(propertyName);
         }
 
         private bool freeze;
@@ -137,8 +139,8 @@ namespace Peltania.Electronics {
         }
 
         /// <summary>
-        /// Direction does not matter: A to B equals B to A. GetHashCode is not based on the nodes,
-        /// so equal wires can hash differently.
+        /// Direction does not matter: A to B equals B to A. GetHashCode combines both nodes the
+        /// same way in either direction, so equal wires hash alike.
         /// </summary>
         public override bool Equals(object obj) {
             bool result = true;
@@ -170,7 +172,7 @@ namespace Peltania.Electronics {
         }
 
         public override int GetHashCode() {
-            return base.GetHashCode();
+            return this.startField.ToString().GetHashCode() ^ this.endField.ToString().GetHashCode();
         }
 
         /// <summary>
@@ -181,8 +183,9 @@ namespace Peltania.Electronics {
             Wire wire = new Wire();
             wire.Pathfinder = this.pathfinder;
             wire.Guid = this.Guid;
-            // Start's AddPath returns early while Freeze is set, and that return also clears
-            // Freeze. End's AddPath therefore routes normally before the cloned paths are added.
+            // The new wire's End has no label yet, so Start's AddPath routes nothing and leaves
+            // Freeze set. End's AddPath then clears Freeze without routing, and only the cloned
+            // paths are added.
             wire.Freeze = true;  // Prevents the wire paths from being recalculated on initial copy.
             wire.Start = this.startField;
             wire.End = this.endField;

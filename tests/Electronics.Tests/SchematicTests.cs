@@ -1,3 +1,5 @@
+using System.Collections.Generic;
+using System.ComponentModel;
 using System.IO;
 using System.Linq;
 using Xunit;
@@ -52,6 +54,70 @@ namespace Peltania.Electronics.Tests
         }
 
         [Fact]
+        public void MovedPartTakesItsWholeKeepOutAlong()
+        {
+            HFDiagram diagram = new HFDiagram();
+            Symbol r1 = Circuits.Place(diagram, "Resistor", 0);
+            diagram.Pathfinder.Add(r1);
+            double[] xs = diagram.Pathfinder.CoorFlags.Select(f => f.Value.X + 90).ToArray();
+            diagram.Pathfinder.Offset(r1, 90, 0);
+            Assert.Equal(xs, diagram.Pathfinder.CoorFlags.Select(f => f.Value.X));
+        }
+
+        [Fact]
+        public void GroundAndWireTellTheirBindingsOfInheritedChanges()
+        {
+            HFDiagram diagram = Circuits.Shunt();
+            var changed = new List<string>();
+            ((INotifyPropertyChanged)diagram.Symbols[2].Component).PropertyChanged += (s, e) => changed.Add(e.PropertyName);
+            ((INotifyPropertyChanged)diagram.Wires[0]).PropertyChanged += (s, e) => changed.Add(e.PropertyName);
+            diagram.Symbols[2].Component.Label = "GND";
+            diagram.AddToSelections(diagram.Wires[0]);
+            Assert.Equal(new[] { "Label", "IsSelected" }, changed);
+        }
+
+        [Fact]
+        public void RemovedWireLeavesTheRestOfItsNetAfterATapWasTidiedAway()
+        {
+            HFDiagram diagram = new HFDiagram();
+            Symbol p1 = Circuits.Place(diagram, "Port", 0);
+            Symbol p2 = Circuits.Place(diagram, "Port", 180);
+            Circuits.Wire(diagram, p1, 0, p2, 0);
+            // P3 taps the wire through a free node, which is left with one wire once P1 and P2
+            // are gone, and is then tidied away with it.
+            diagram.FromNode = Circuits.Place(diagram, "Port", 90, 90).InternalNodes[0];
+            diagram.AddWire(new SymbolNode { Position = new Position(90, 9) }, diagram.Wires.Single());
+            Symbol p4 = Circuits.Place(diagram, "Port", 0, 270);
+            Symbol p5 = Circuits.Place(diagram, "Port", 180, 270);
+            Circuits.Wire(diagram, p4, 0, p5, 0);
+            Circuits.Wire(diagram, p5, 0, Circuits.Place(diagram, "Port", 180, 360), 0);
+            diagram.AddToSelections(p1);
+            diagram.AddToSelections(p2);
+            diagram.RemoveComponent();
+            Assert.Equal(new[] { "P4 18,279-P5 198,279", "P5 198,279-P6 198,369" }, Wires(diagram));
+
+            diagram.AddToSelections(diagram.Wires[0]);
+            diagram.RemoveComponent();
+            Assert.Equal(new[] { "P5 198,279-P6 198,369" }, Wires(diagram));
+            Assert.Contains("P5,P6", Nets(diagram));
+        }
+
+        [Fact]
+        public void ClonedDiagramAndNetKeepTheirPartsWiresAndNodes()
+        {
+            HFDiagram diagram = Circuits.Series();
+            CircuitDiagram clone = diagram.Clone();
+            Assert.Equal(new[] { "P1", "R1", "P2" }, clone.Symbols.Select(s => s.Label));
+            Assert.Equal(Wires(diagram), Wires(clone));
+            Assert.Equal(Nets(diagram), Nets(clone));
+
+            CircuitNode net = diagram.CommonNodes[0];
+            CircuitNode copy = net.Clone();
+            Assert.Equal(net.Label, copy.Label);
+            Assert.True(copy.Contains(net.Wires[0].Start));
+        }
+
+        [Fact]
         public void SavedDesignLoadsBackFromZipAndPlainXml()
         {
             HFDiagram diagram = Circuits.Series();
@@ -83,6 +149,13 @@ namespace Peltania.Electronics.Tests
                 Assert.Equal(1e9, noise.Key.Value);
                 Assert.Equal(1.5, noise.Value.Single().dB);
             }
+
+            // A save that fails while it exports a data block leaves the saved design as it was.
+            string empty = Path.Combine(folder, "empty.s2p");
+            File.WriteAllText(empty, "# GHz S MA R 50\n");
+            ((DataItemBase)Circuits.Place(diagram, "Touchstone", 0, 270).Component).ImportTouchstone(empty);
+            Assert.ThrowsAny<System.Exception>(() => diagram.Save(Path.Combine(folder, "zipped.fpx")));
+            Assert.Equal(wires, Wires(CircuitDiagram.Load(Path.Combine(folder, "zipped.fpx"))));
         }
     }
 }
