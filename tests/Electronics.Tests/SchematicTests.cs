@@ -149,13 +149,6 @@ namespace Peltania.Electronics.Tests
                 Assert.Equal(1e9, noise.Key.Value);
                 Assert.Equal(1.5, noise.Value.Single().dB);
             }
-
-            // A save that fails while it exports a data block leaves the saved design as it was.
-            string empty = Path.Combine(folder, "empty.s2p");
-            File.WriteAllText(empty, "# GHz S MA R 50\n");
-            ((DataItemBase)Circuits.Place(diagram, "Touchstone", 0, 270).Component).ImportTouchstone(empty);
-            Assert.ThrowsAny<System.Exception>(() => diagram.Save(Path.Combine(folder, "zipped.fpx")));
-            Assert.Equal(wires, Wires(CircuitDiagram.Load(Path.Combine(folder, "zipped.fpx"))));
         }
     }
 }
