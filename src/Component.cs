@@ -1074,18 +1074,18 @@ namespace Peltania.Electronics
             get { return variablesField; }
         }
 
-        public event PropertyChangedEventHandler PropertyChanged;
         /// <summary>
-        /// The handler is copied to a local first, so a subscriber removed between the null check
-        /// and the call does not cause a null call.
+        /// Stands for the base event, so subscribers through the interface also get the
+        /// notifications of the properties a part inherits, such as Label.
         /// </summary>
+        public event PropertyChangedEventHandler PropertyChanged
+        {
+            add { base.PropertyChanged += value; }
+            remove { base.PropertyChanged -= value; }
+        }
         public virtual void OnPropertyChanged(string propertyName)
         {
-            PropertyChangedEventHandler handler = PropertyChanged;
-            if (handler != null)
-            {
-                handler(this, new PropertyChangedEventArgs(propertyName));
-            }
+            base.OnPropertyChanged(propertyName);
         }
     }
 }

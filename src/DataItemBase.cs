@@ -740,7 +740,15 @@ namespace Peltania.Electronics
         /// <summary>
         /// The event will be raised when any property value of the current object was changed.
         /// </summary>
-        public event PropertyChangedEventHandler PropertyChanged;
+        /// <remarks>
+        /// Stands for the base event, so subscribers through the interface also get the
+        /// notifications of the properties a data item inherits.
+        /// </remarks>
+        public event PropertyChangedEventHandler PropertyChanged
+        {
+            add { base.PropertyChanged += value; }
+            remove { base.PropertyChanged -= value; }
+        }
 
         /// <summary>
         /// The method will raised the PropertyChanged event.
@@ -748,13 +756,7 @@ namespace Peltania.Electronics
         /// <param name="propertyName">The name of the property that was changed.</param>
         public virtual void OnPropertyChanged(string propertyName)
         {
-            // A local copy guards against the handler being removed between the null check and the
-            // call.
-            PropertyChangedEventHandler handler = PropertyChanged;
-            if (handler != null)
-            {
-                handler(this, new PropertyChangedEventArgs(propertyName));
-            }
+            base.OnPropertyChanged(propertyName);
         }
 
         #endregion

@@ -48,14 +48,17 @@ namespace Peltania.Electronics
 		#region Notification Property
 
 		/// <summary>
-		/// Hides the base event, so handlers attached through a Component or interface reference do
-		/// not receive the notifications raised by this class.
+		/// Stands for the base event, so handlers attached through a Component or interface
+		/// reference receive the notifications raised by this class and by its bases.
 		/// </summary>
-		public new event PropertyChangedEventHandler PropertyChanged;
+		public new event PropertyChangedEventHandler PropertyChanged
+		{
+			add { base.PropertyChanged += value; }
+			remove { base.PropertyChanged -= value; }
+		}
 		public new virtual void OnPropertyChanged(string propertyName)
 		{
-			PropertyChangedEventHandler handler = PropertyChanged;
-			if (handler != null) handler(this, new PropertyChangedEventArgs(propertyName));
+			base.OnPropertyChanged(propertyName);
 		}
 		#endregion
 		//end notification

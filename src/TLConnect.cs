@@ -39,11 +39,16 @@ namespace Peltania.Electronics
 
 		#region Notification Property
 
-		public new event PropertyChangedEventHandler PropertyChanged;
+		// Stands for the base event, so subscribers through the interface also get the
+		// notifications of the properties this part inherits.
+		public new event PropertyChangedEventHandler PropertyChanged
+		{
+			add { base.PropertyChanged += value; }
+			remove { base.PropertyChanged -= value; }
+		}
 		public new virtual void OnPropertyChanged(string propertyName)
 		{
-			PropertyChangedEventHandler handler = PropertyChanged;
-			if (handler != null) handler(this, new PropertyChangedEventArgs(propertyName));
+			base.OnPropertyChanged(propertyName);
 		}
 		#endregion
 		//end notification

@@ -65,7 +65,7 @@ namespace Peltania.Electronics.Tests
         }
 
         [Fact]
-        public void GroundAndWireTellTheirBindingsOfInheritedChanges()
+        public void PartsAndWiresTellTheirBindingsOfInheritedChanges()
         {
             HFDiagram diagram = Circuits.Shunt();
             var changed = new List<string>();
@@ -73,7 +73,13 @@ namespace Peltania.Electronics.Tests
             ((INotifyPropertyChanged)diagram.Wires[0]).PropertyChanged += (s, e) => changed.Add(e.PropertyName);
             diagram.Symbols[2].Component.Label = "GND";
             diagram.AddToSelections(diagram.Wires[0]);
-            Assert.Equal(new[] { "Label", "IsSelected" }, changed);
+            foreach (string part in new[] { "Port", "Resistor", "MS_Line", "MS_Tee", "Touchstone" })
+            {
+                ElectronicObject component = Circuits.Place(diagram, part, 0, 360).Component;
+                ((INotifyPropertyChanged)component).PropertyChanged += (s, e) => changed.Add(e.PropertyName);
+                component.Label = part;
+            }
+            Assert.Equal(new[] { "Label", "IsSelected", "Label", "Label", "Label", "Label", "Label" }, changed);
         }
 
         [Fact]
