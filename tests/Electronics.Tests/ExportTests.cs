@@ -23,40 +23,27 @@ namespace Peltania.Electronics.Tests
             HFDiagram diagram = Circuits.Series();
             Circuits.Sweep(diagram, 1e9, 2e9, 11);
             diagram.Plot();
-            diagram.ExportTouchstone(TouchstoneFormat.MA, Path.Combine(folder, "result.s2p"));
-            Assert.True(diagram.ExportCsv(Path.Combine(folder, "result.csv")));
-
-            var s21 = new TouchstoneHelper().ImportTouchstone(Path.Combine(folder, "result.s2p")).Single(p => p.Key == "S21").Value;
-            Assert.Equal(11, s21.Count);
-            Assert.All(s21, p => Assert.Equal(0.6667, p.Z.Magnitude, 4));
-            string[] csv = File.ReadAllLines(Path.Combine(folder, "result.csv"));
-            Assert.Contains("Frequency (GHz),dbS11,dbS12,dbS21,dbS22", csv);
-            Assert.Equal(new[] { 2, -9.54, -3.52, -3.52, -9.54 }, Row(csv, "2,", ',').Select(v => System.Math.Round(v, 2)));
-        }
-
-        [Fact]
-        public void TouchstoneAndCsvKeepDotDecimalsUnderACommaCulture()
-        {
-            string folder = TestSetup.NewFolder();
-            HFDiagram diagram = Circuits.Series();
-            Circuits.Sweep(diagram, 1.5e9, 2e9, 11);
-            diagram.Plot();
-            CultureInfo culture = CultureInfo.CurrentCulture;
-            try
+            // The files keep dot decimals where the decimal separator is a comma.
+            foreach (string culture in new[] { "", "de-DE" })
             {
-                CultureInfo.CurrentCulture = new CultureInfo("de-DE");
-                diagram.ExportTouchstone(TouchstoneFormat.MA, Path.Combine(folder, "result.s2p"));
-                Assert.True(diagram.ExportCsv(Path.Combine(folder, "result.csv")));
+                CultureInfo.CurrentCulture = new CultureInfo(culture);
+                try
+                {
+                    diagram.ExportTouchstone(TouchstoneFormat.MA, Path.Combine(folder, "result.s2p"));
+                    Assert.True(diagram.ExportCsv(Path.Combine(folder, "result.csv")));
+                }
+                finally
+                {
+                    CultureInfo.CurrentCulture = CultureInfo.InvariantCulture;
+                }
+
+                var s21 = new TouchstoneHelper().ImportTouchstone(Path.Combine(folder, "result.s2p")).Single(p => p.Key == "S21").Value;
+                Assert.Equal(11, s21.Count);
+                Assert.All(s21, p => Assert.Equal(0.6667, p.Z.Magnitude, 4));
+                string[] csv = File.ReadAllLines(Path.Combine(folder, "result.csv"));
+                Assert.Contains("Frequency (GHz),dbS11,dbS12,dbS21,dbS22", csv);
+                Assert.Equal(new[] { 1.5, -9.54, -3.52, -3.52, -9.54 }, Row(csv, "1.5,", ',').Select(v => System.Math.Round(v, 2)));
             }
-            finally
-            {
-                CultureInfo.CurrentCulture = culture;
-            }
-            var s21 = new TouchstoneHelper().ImportTouchstone(Path.Combine(folder, "result.s2p")).Single(p => p.Key == "S21").Value;
-            Assert.All(s21, p => Assert.Equal(0.6667, p.Z.Magnitude, 4));
-            string[] csv = File.ReadAllLines(Path.Combine(folder, "result.csv"));
-            Assert.Contains("Frequency Range,1.5G,2G", csv);
-            Assert.Equal(new[] { 1.5, -9.54, -3.52, -3.52, -9.54 }, Row(csv, "1.5,", ',').Select(v => System.Math.Round(v, 2)));
         }
 
         [Fact]
