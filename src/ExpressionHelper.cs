@@ -373,7 +373,7 @@ namespace Peltania.Electronics
             if (!custom)
             {
                 // Parse errors propagate to the caller. Evaluation errors are swallowed and the
-                // result stays 0.
+                // result is undefined.
                 Expression expression = MathNet.Symbolics.Infix.ParseOrThrow(formula);
                 try
                 { 
@@ -381,7 +381,7 @@ namespace Peltania.Electronics
                 }
                 catch (Exception)
                 {
-
+                    result = FloatingPoint.Undef;
                 }
             }
             return result;

@@ -318,8 +318,9 @@ namespace Peltania.Electronics
                 int paramCount = 0;
                 while (!reader.EndOfStream)
                 {
-                    // A comment after the numbers is cut off, so it adds no tokens to the count.
-                    line = reader.ReadLine().Split('!')[0];
+                    // A comment after the numbers is cut off, so it adds no tokens to the count, and
+                    // the line is trimmed, so an indented option line is still read.
+                    line = reader.ReadLine().Split('!')[0].Trim();
                     if (!string.IsNullOrWhiteSpace(line) && line.Trim() != "!" && !line.StartsWith("!"))
                     {
                         //optionLine
@@ -399,12 +400,13 @@ namespace Peltania.Electronics
         /// <summary>
         /// Matches a string if an option line is found in the .s2p file
         /// </summary>
-        /// <param name="line">line to match with the pattern: (Hz|hz|HZ|hZ).+(Hz|hz|HZ|hZ).+\d+</param>
+        /// <param name="line">line to match with the pattern: (Hz|hz|HZ|hZ).*(Hz|hz|HZ|hZ).*\d+</param>
         /// <returns>true if the line is an option line</returns>
         public bool IsOptionLine(string line)
         {
-            // Either alternative only needs "Hz" in any case followed by at least one character.
-            Regex rg = new Regex(@"((Hz|hz|HZ|hZ).+|(Hz|hz|HZ|hZ).+\d+)");
+            // Either alternative only needs "Hz" in any case, so a line that gives the unit alone
+            // is an option line too.
+            Regex rg = new Regex(@"((Hz|hz|HZ|hZ).*|(Hz|hz|HZ|hZ).*\d+)");
             return rg.Match(line).Success;
         }
 

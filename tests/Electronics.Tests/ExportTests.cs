@@ -110,15 +110,16 @@ namespace Peltania.Electronics.Tests
         public void TouchstoneFileThatLeavesOutOptionsTakesTheDefaults()
         {
             string file = Path.Combine(TestSetup.NewFolder(), "measured.s2p");
-            // No option line, no space after "#", extra spaces with no format, and no unit.
-            foreach (string option in new[] { "! measured", "#GHz S MA R 50", "#   GHz S R 50", "# S MA R 50" })
+            // No option line, no space after "#", extra spaces with no format, no unit, a unit
+            // alone, and an indented line.
+            foreach (var (option, unit) in new[] { ("! measured", 1e9), ("#GHz S MA R 50", 1e9), ("#   GHz S R 50", 1e9), ("# S MA R 50", 1e9), ("#MHz", 1e6), ("  # kHz S MA R 50", 1e3) })
             {
                 File.WriteAllLines(file, new[] { option, "1 0.2 0 0.5 -45 0.3 -30 0.1 90", " \t", "2 0.2 0 0.5 -45 0.3 -30 0.1 90" });
                 DataPoint s21 = new TouchstoneHelper().ImportTouchstone(file).Single(p => p.Key == "S21").Value[1];
-                Assert.Equal(2e9, s21.X);
+                Assert.Equal(2 * unit, s21.X);
                 Assert.Equal(0.5, s21.Z.Magnitude, 9);
                 Assert.Equal(-45, s21.Z.Phase * 180 / System.Math.PI, 9);
-                Assert.Equal(new[] { 1e9, 2e9 }, new TouchstoneHelper().GetTouchstoneFrequency(file));
+                Assert.Equal(new[] { unit, 2 * unit }, new TouchstoneHelper().GetTouchstoneFrequency(file));
             }
         }
 

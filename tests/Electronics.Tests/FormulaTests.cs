@@ -41,11 +41,11 @@ namespace Peltania.Electronics.Tests
         }
 
         [Fact]
-        public void UnknownVariableGivesZeroButBadSyntaxThrows()
+        public void UnknownVariableGivesUndefinedButBadSyntaxThrows()
         {
             var variables = new Dictionary<string, FloatingPoint> { { "f", 1e9 } };
 
-            Assert.Equal(0, ExpressionHelper.Evaluate(variables, "2*W1+f").RealValue);
+            Assert.True(ExpressionHelper.Evaluate(variables, "2*W1+f").IsUndef);
             Assert.ThrowsAny<Exception>(() => ExpressionHelper.Evaluate(variables, "2W1+f"));
         }
 

@@ -148,7 +148,8 @@ namespace Peltania.Electronics.Tests
             Assert.Equal(0.709e-3, line.Attributes[1].Value.Real, 6);
 
             // The same where the decimal separator is a comma; a pair formula that does not parse
-            // keeps its stored value.
+            // or evaluate keeps its stored value.
+            line.Attributes[1].Variables.Add(new VariableFormula("Q", 5, new ConditionalExpression { Expression = "2*nowhere" }));
             line.Attributes[1].Variables.Add(new VariableFormula("K", 7, new ConditionalExpression { Expression = "2*" }));
             CultureInfo culture = CultureInfo.CurrentCulture;
             try
@@ -162,7 +163,7 @@ namespace Peltania.Electronics.Tests
             }
             Assert.Equal(0.709e-3, line.Attributes[1].Value.Real, 6);
             Assert.Equal(0.709e-3, ExpressionHelper.EvaluateExpression(line.Attributes[1].Expression).Real, 6);
-            Assert.Equal(7, line.Attributes[1].Variables.Last().ComplexValue);
+            Assert.Equal(new Complex[] { 5, 7 }, line.Attributes[1].Variables.Skip(line.Attributes[1].Variables.Count - 2).Select(v => v.ComplexValue));
 
             // A part variable takes the place of its whole name only, not of the a in tan.
             line.Variables.Add(new VariableFormula("a", 2, null));
