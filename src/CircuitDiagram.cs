@@ -2870,11 +2870,11 @@ namespace Peltania.Electronics
                     // moved 9 units, so that their centre stays put.
                     if (symbol is NodeSymbol)
                     {
-                        if (symbol.Component.BlockWidth != System.Convert.ToInt32(18) && symbol.Component.BlockHeight != System.Convert.ToInt32(18))
+                        if (symbol.Component.BlockWidth != System.Convert.ToInt32(Constants.GRID) && symbol.Component.BlockHeight != System.Convert.ToInt32(Constants.GRID))
                         {
                             (symbol.Component as FreeNode).Symbol = "M 6, 3 a 3, 3 0 1, 1 6, 0 a 3, 3 0 1, 1 -6, 0";
-                            (symbol.Component as FreeNode).BlockWidth = System.Convert.ToInt32(18);
-                            (symbol.Component as FreeNode).BlockHeight = System.Convert.ToInt32(18);
+                            (symbol.Component as FreeNode).BlockWidth = System.Convert.ToInt32(Constants.GRID);
+                            (symbol.Component as FreeNode).BlockHeight = System.Convert.ToInt32(Constants.GRID);
                             symbol.X += 9;
                             symbol.Y += 9;
                         }
@@ -3073,8 +3073,8 @@ namespace Peltania.Electronics
                     if (symbol is NodeSymbol && symbol.Component.BlockWidth == 0 && symbol.Component.BlockHeight == 0)
                     {
                         (symbol.Component as FreeNode).Symbol = "M 6, 3 a 3, 3 0 1, 1 6, 0 a 3, 3 0 1, 1 -6, 0";
-                        (symbol.Component as FreeNode).BlockWidth = System.Convert.ToInt32(18);
-                        (symbol.Component as FreeNode).BlockHeight = System.Convert.ToInt32(18);
+                        (symbol.Component as FreeNode).BlockWidth = System.Convert.ToInt32(Constants.GRID);
+                        (symbol.Component as FreeNode).BlockHeight = System.Convert.ToInt32(Constants.GRID);
                         symbol.X += 9;
                         symbol.Y += 9;
                     }
