@@ -1229,20 +1229,18 @@ namespace Peltania.Electronics
         private string GetNewLabel()
         {
             string label = "A";
-            while (FindComponentByLabel(label) > 0)
+            while (CountComponentsWithLabel(label) > 0)
             {
                 char c = Convert.ToChar(label);
                 label = ((char)(c + 1)).ToString();
             }
             return label;
         }
-        private int FindComponentByLabel(string label)
+        private int CountComponentsWithLabel(string label)
         {
-            int count = symbolsField.
+            return symbolsField.
                 Where(f => f.Component.Label == label).
                 Count();
-
-            return count;
         }
         /// <summary>
         /// Gets symbol from symbols collection by the label of its component
@@ -1383,12 +1381,11 @@ namespace Peltania.Electronics
         /// </summary>
         private bool ContainsNode(List<CircuitNode> collection, CircuitNode node)
         {
-            bool isNotEqual = true;
             bool result = false;
             foreach (CircuitNode n in collection)
             {
                 if (n.Label.Equals(node.Label))
-                    result |= isNotEqual;
+                    result = true;
             }
             return result;
         }
