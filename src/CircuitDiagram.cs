@@ -1435,7 +1435,7 @@ namespace Peltania.Electronics
             {
                 if (!(symbol.Component is Port || symbol.Component is Ground))
                 {
-                    List<SymbolNode> nodes = IsEdgeNode(symbol, collection);
+                    List<SymbolNode> nodes = GetUnsharedNodes(symbol, collection);
 
                     foreach (var n in nodes)
                     {
@@ -1449,11 +1449,11 @@ namespace Peltania.Electronics
         }
 
         /// <summary>
-        /// Test for symbols with FloatingPoint nodes
+        /// Returns the first node of a wired symbol that no common node holds, or null
         /// </summary>
         /// <param name="symbol"></param>
         /// <returns></returns>
-        private SymbolNode IsEdgeNode(Symbol symbol)
+        private SymbolNode GetUnsharedNode(Symbol symbol)
         {
             if (symbol.ConnectedWires.Count == 0)
                 return null;
@@ -1473,7 +1473,7 @@ namespace Peltania.Electronics
             return null;
         }
 
-        private List<SymbolNode> IsEdgeNode(Symbol symbol, List<CircuitNode> nodes)
+        private List<SymbolNode> GetUnsharedNodes(Symbol symbol, List<CircuitNode> nodes)
         {
             var result = new List<SymbolNode>();
             if (symbol.ConnectedWires.Count == 0)
@@ -3549,7 +3549,7 @@ namespace Peltania.Electronics
                 if (!(symbol.Component is Port || symbol.Component is Ground))
                 {
 
-                    SymbolNode node = IsEdgeNode(symbol);
+                    SymbolNode node = GetUnsharedNode(symbol);
                     if (node != null)
                     {
                         CircuitNode newNode = new CircuitNode();
