@@ -905,7 +905,7 @@ namespace Peltania.Electronics
                 Wire wire = e.NewItems[0] as Wire;
                 foreach (Symbol symbol in symbolsField)
                 {
-                    bool sharedNode = false;
+                    bool isConnected = false;
                     foreach (SymbolNode node in symbol.InternalNodes)
                     {
                         if (node.Equals(wire.Start))
@@ -913,7 +913,7 @@ namespace Peltania.Electronics
                             if (!symbol.ConnectedWires.Any(f => f.Label.Equals(wire.Label)))
                             {
                                 symbol.ConnectedWires.Add(wire);
-                                sharedNode = true;
+                                isConnected = true;
                             }
                         }
                         if (node.Equals(wire.End))
@@ -921,10 +921,10 @@ namespace Peltania.Electronics
                             if (!symbol.ConnectedWires.Any(f => f.Label.Equals(wire.Label)))
                             {
                                 symbol.ConnectedWires.Add(wire);
-                                sharedNode = true;
+                                isConnected = true;
                             }
                         }
-                        if (sharedNode)
+                        if (isConnected)
                         {
                             string label = wire.Start.Label;
                             if (!symbol.Component.Label.Equals(label))
@@ -966,12 +966,12 @@ namespace Peltania.Electronics
                 // wire and never with itself.
                 for (int i = 0; i < wiresField.Count - 1; i++)
                 {
-                    Wire wi = wiresField[i];
-                    string[] ab = CircuitManager.GetSharedNeighbors(wire, wi);
-                    if (ab.Length >= 2)
+                    Wire otherWire = wiresField[i];
+                    string[] neighborLabels = CircuitManager.GetSharedNeighbors(wire, otherWire);
+                    if (neighborLabels.Length >= 2)
                     {
-                        string label = ab[1];
-                        Symbol parent = GetSymbolByLabel(ab[0]);
+                        string label = neighborLabels[1];
+                        Symbol parent = GetSymbolByLabel(neighborLabels[0]);
                         if (parent != null)
                         {
                             Symbol child = GetSymbolByLabel(label);
@@ -3391,15 +3391,15 @@ namespace Peltania.Electronics
 
             foreach (CircuitNode node in commonNodes)
             {
-                bool isZero = false;
+                bool isGround = false;
                 foreach (Symbol symbol in node.Symbols)
                 {
                     if (symbol.Component is Ground)
                     {
-                        isZero = true;
+                        isGround = true;
                     }
                 }
-                if (!isZero)
+                if (!isGround)
                     circuitNodes.Add(node);
             }
             CircuitNode temp = new CircuitNode();
@@ -3675,10 +3675,10 @@ namespace Peltania.Electronics
         /// </summary>
         public void ConvertToTree()
         {
-            Symbol pzero = GetSymbolByAbbreviation("P1");//root node
-            if (pzero == null) return;
-            tree = new TreeNode<Symbol>(pzero);
-            foreach (Symbol s in pzero.Children)
+            Symbol port1 = GetSymbolByAbbreviation("P1");//root node
+            if (port1 == null) return;
+            tree = new TreeNode<Symbol>(port1);
+            foreach (Symbol s in port1.Children)
             {
                 if (!CircuitManager.ContainsTreeNode(tree, s))
                 {
