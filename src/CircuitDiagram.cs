@@ -1337,19 +1337,19 @@ namespace Peltania.Electronics
         /// merge with the last target that overlapped. A node with no overlap is kept as it is.
         /// Results are de-duplicated by Label, so the returned list is never longer than the input.
         /// </summary>
-        private List<CircuitNode> SimplifyNodes(List<CircuitNode> sender)
+        private List<CircuitNode> SimplifyNodes(List<CircuitNode> nodes)
         {
             var temporaryCollection = new List<CircuitNode>();
-            for (int i = 0; i < sender.Count; i++)
+            for (int i = 0; i < nodes.Count; i++)
             {
                 bool isShared = false;
                 CircuitNode temporaryNode = null;
-                CircuitNode source = sender[i];
-                for (int j = 0; j < sender.Count; j++)
+                CircuitNode source = nodes[i];
+                for (int j = 0; j < nodes.Count; j++)
                 {
                     if (j != i)
                     {
-                        CircuitNode target = sender[j];
+                        CircuitNode target = nodes[j];
                         bool contained = source.Contains(target);
                         if (contained)
                         {
@@ -1985,16 +1985,16 @@ namespace Peltania.Electronics
             SymbolNode nodeEnd = wire.End;
             if (wire.Start.Parent is NodeSymbol)
             {
-                foreach (Wire node in (wire.Start.Parent as NodeSymbol).ConnectedWires)
+                foreach (Wire linkedWire in (wire.Start.Parent as NodeSymbol).ConnectedWires)
                 {
-                    if (!(node.Start.Parent is NodeSymbol))
+                    if (!(linkedWire.Start.Parent is NodeSymbol))
                     {
-                        nodeStart = node.Start.Parent.InternalNodes[node.Start.Index];
+                        nodeStart = linkedWire.Start.Parent.InternalNodes[linkedWire.Start.Index];
                         break;
                     }
-                    if (!(node.End.Parent is NodeSymbol))
+                    if (!(linkedWire.End.Parent is NodeSymbol))
                     {
-                        nodeStart = node.End.Parent.InternalNodes[node.End.Index];
+                        nodeStart = linkedWire.End.Parent.InternalNodes[linkedWire.End.Index];
                         break;
                     }
                 }
@@ -2002,16 +2002,16 @@ namespace Peltania.Electronics
 
             if (wire.End.Parent is NodeSymbol)
             {
-                foreach (Wire node in (wire.End.Parent as NodeSymbol).ConnectedWires)
+                foreach (Wire linkedWire in (wire.End.Parent as NodeSymbol).ConnectedWires)
                 {
-                    if (!(node.Start.Parent is NodeSymbol))
+                    if (!(linkedWire.Start.Parent is NodeSymbol))
                     {
-                        nodeEnd = node.Start.Parent.InternalNodes[node.Start.Index];
+                        nodeEnd = linkedWire.Start.Parent.InternalNodes[linkedWire.Start.Index];
                         break;
                     }
-                    if (!(node.End.Parent is NodeSymbol))
+                    if (!(linkedWire.End.Parent is NodeSymbol))
                     {
-                        nodeEnd = node.End.Parent.InternalNodes[node.End.Index];
+                        nodeEnd = linkedWire.End.Parent.InternalNodes[linkedWire.End.Index];
                         break;
                     }
                 }
@@ -3496,21 +3496,21 @@ namespace Peltania.Electronics
             for (int i = 0; i < wiresField.Count; i++)
             {
                 bool isBare = true;
-                Wire circuit = wiresField[i];
+                Wire wire = wiresField[i];
                 for (int j = 0; j < wiresField.Count; j++)
                 {
                     if (j != i)
                     {
-                        Wire node = wiresField[j];
-                        SymbolNode sharedNode = circuit.GetSharedNode(node);
+                        Wire otherWire = wiresField[j];
+                        SymbolNode sharedNode = wire.GetSharedNode(otherWire);
 
                         if (sharedNode != null)
                         {
                             isBare = false;
                             var newLink = new CircuitNode();
                             newLink.Add(sharedNode);
-                            newLink.Add(circuit);
-                            newLink.Add(node);
+                            newLink.Add(wire);
+                            newLink.Add(otherWire);
                             if (!commonNodes.Contains(newLink))
                             {
                                 commonNodes.Add(newLink);
@@ -3521,7 +3521,7 @@ namespace Peltania.Electronics
                 if (isBare)
                 {
                     var bareNode = new CircuitNode();
-                    bareNode.Add(circuit);
+                    bareNode.Add(wire);
                     if (!commonNodes.Contains(bareNode))
                     {
                         commonNodes.Add(bareNode);
