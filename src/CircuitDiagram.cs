@@ -2212,10 +2212,10 @@ namespace Peltania.Electronics
         public Wire FormShortestPath(Wire sender)
         {
             SymbolNode toNode = sender.End;
-            CircuitNode shortcutNode = GetShortcutNode(toNode);
-            CircuitNode targetNode = GetShortcutNode(fromNode);
-            bool toNodeShortcut = !string.IsNullOrEmpty(shortcutNode.Label);
-            bool fromNodeShortcut = !string.IsNullOrEmpty(targetNode.Label);
+            CircuitNode toNet = GetShortcutNode(toNode);
+            CircuitNode fromNet = GetShortcutNode(fromNode);
+            bool toNodeShortcut = !string.IsNullOrEmpty(toNet.Label);
+            bool fromNodeShortcut = !string.IsNullOrEmpty(fromNet.Label);
 
             if (toNodeShortcut || fromNodeShortcut)
             {
@@ -2233,17 +2233,17 @@ namespace Peltania.Electronics
                     X = fromNode.Position.X,
                     Y = fromNode.Position.Y,
                 };
-                Wire tempWire = null;
-                Wire tempWire1 = null;
+                Wire toNetWire = null;
+                Wire fromNetWire = null;
                 if (toNodeShortcut)
                 {
-                    for (int i = 0; i < shortcutNode.Wires.Count; i++)
+                    for (int i = 0; i < toNet.Wires.Count; i++)
                     {
                         double deltaX;
                         double deltaX2;
                         double deltaY;
                         double deltaY2;
-                        foreach (var path in shortcutNode.Wires[i].Paths)
+                        foreach (var path in toNet.Wires[i].Paths)
                         {
                             deltaX = Math.Abs(fromNode.Position.X - path.X1);
                             deltaX2 = Math.Abs(fromNode.Position.X - path.X2);
@@ -2267,7 +2267,7 @@ namespace Peltania.Electronics
                                         newPoint.X = path.X1;
                                         newPoint.Y = j;
                                         newMax = max1;
-                                        tempWire = shortcutNode.Wires[i];
+                                        toNetWire = toNet.Wires[i];
                                     }
 
                                 }
@@ -2294,7 +2294,7 @@ namespace Peltania.Electronics
                                             newPoint.Y = path.Y1;
                                             newPoint.X = j;
                                             newMax = max1;
-                                            tempWire = shortcutNode.Wires[i];
+                                            toNetWire = toNet.Wires[i];
                                         }
 
                                     }
@@ -2308,13 +2308,13 @@ namespace Peltania.Electronics
                     // The second search restarts from the direct distance and measures from the
                     // point found by the first search, not from toNode.
                     newMax = max;
-                    for (int i = 0; i < targetNode.Wires.Count; i++)
+                    for (int i = 0; i < fromNet.Wires.Count; i++)
                     {
                         double deltaX;
                         double deltaX2;
                         double deltaY;
                         double deltaY2;
-                        foreach (var path in targetNode.Wires[i].Paths)
+                        foreach (var path in fromNet.Wires[i].Paths)
                         {
                             deltaX = Math.Abs(newPoint.X - path.X1);
                             deltaX2 = Math.Abs(newPoint.X - path.X2);
@@ -2336,7 +2336,7 @@ namespace Peltania.Electronics
                                         newPoint1.X = path.X1;
                                         newPoint1.Y = j;
                                         newMax = max1;
-                                        tempWire1 = targetNode.Wires[i];
+                                        fromNetWire = fromNet.Wires[i];
                                     }
                                 }
                             }
@@ -2360,7 +2360,7 @@ namespace Peltania.Electronics
                                             newPoint1.Y = path.Y1;
                                             newPoint1.X = j;
                                             newMax = max1;
-                                            tempWire1 = targetNode.Wires[i];
+                                            fromNetWire = fromNet.Wires[i];
                                         }
                                     }
                                 }
@@ -2368,8 +2368,6 @@ namespace Peltania.Electronics
                         }
                     }
                 }
-                Wire wire = tempWire;
-                Wire wire1 = tempWire1;
                 // Both searches landed on the same point, so the two ends join through the
                 // existing nets and no separate wire is needed. sender is nulled so that AddWire
                 // adds nothing.
@@ -2377,11 +2375,11 @@ namespace Peltania.Electronics
                 {
                     // Only the from-side net matched. Its wire is replaced by two wires that each
                     // run from one of its ends to toNode.
-                    if (wire == null && wire1 != null)
+                    if (toNetWire == null && fromNetWire != null)
                     {
                         foreach (Wire w in wiresField)
                         {
-                            if (w.ToString() == wire1.ToString())
+                            if (w.ToString() == fromNetWire.ToString())
                             {
                                 Wire wx = new Wire { Pathfinder = pathfinder, Start = w.Start, End = toNode };
                                 Wire wx2 = new Wire { Pathfinder = pathfinder, Start = w.End, End = toNode };
@@ -2392,11 +2390,11 @@ namespace Peltania.Electronics
                             }
                         }
                     }
-                    else if (wire != null && wire1 == null)
+                    else if (toNetWire != null && fromNetWire == null)
                     {
                         foreach (Wire w in wiresField)
                         {
-                            if (w.ToString() == wire.ToString())
+                            if (w.ToString() == toNetWire.ToString())
                             {
                                 Wire wx = new Wire { Pathfinder = pathfinder, Start = w.Start, End = fromNode };
                                 Wire wx2 = new Wire { Pathfinder = pathfinder, Start = w.End, End = fromNode };
@@ -2425,9 +2423,9 @@ namespace Peltania.Electronics
 
                         this.Pathfinder.Add(nodeSymbol);
 
-                        SegmentWire(wire, nodeSymbol.FirstInternalNode);
+                        SegmentWire(toNetWire, nodeSymbol.FirstInternalNode);
 
-                        SegmentWire(wire1, nodeSymbol.FirstInternalNode);
+                        SegmentWire(fromNetWire, nodeSymbol.FirstInternalNode);
 
                     }
                     sender = null;
@@ -2436,7 +2434,7 @@ namespace Peltania.Electronics
                 {
                     Wire newWire = new Wire { Pathfinder = pathfinder };
 
-                    if (wire != null)
+                    if (toNetWire != null)
                     {
                         NodeSymbol nodeSymbol = new NodeSymbol
                         {
@@ -2468,7 +2466,7 @@ namespace Peltania.Electronics
                             {
                                 elementsField.Add(nodeSymbol);
                                 this.Pathfinder.Add(nodeSymbol);
-                                SegmentWire(wire, nodeSymbol.FirstInternalNode);
+                                SegmentWire(toNetWire, nodeSymbol.FirstInternalNode);
                                 newWire.End = nodeSymbol.FirstInternalNode;
                             }
                             else
@@ -2481,7 +2479,7 @@ namespace Peltania.Electronics
                     {
                         newWire.End = toNode;
                     }
-                    if (wire1 != null)
+                    if (fromNetWire != null)
                     {
                         NodeSymbol nodeSymbol = new NodeSymbol
                         {
@@ -2508,7 +2506,7 @@ namespace Peltania.Electronics
                             {
                                 elementsField.Add(nodeSymbol);
                                 this.Pathfinder.Add(nodeSymbol);
-                                SegmentWire(wire1, nodeSymbol.FirstInternalNode);
+                                SegmentWire(fromNetWire, nodeSymbol.FirstInternalNode);
                                 newWire.Start = nodeSymbol.FirstInternalNode;
                             }
                             else
