@@ -3631,19 +3631,19 @@ namespace Peltania.Electronics
             if (result == null)
             {
                 Symbol port1 = GetSymbolByAbbreviation("P1");
-                int index = 0;
+                int bestDepth = 0;
                 for (int i = 0; i < temporaryCollection.Count; i++)
                 {
                     int depth = -1;
                     GetDepth(port1, temporaryCollection[i], ref depth);
-                    if (index == 0)
+                    if (bestDepth == 0)
                     {
-                        index = depth;
+                        bestDepth = depth;
                         result = temporaryCollection[i];
                     }
-                    if (depth < index)
+                    if (depth < bestDepth)
                     {
-                        index = depth;
+                        bestDepth = depth;
                         result = temporaryCollection[i];
                     }
                 }
@@ -3910,37 +3910,36 @@ namespace Peltania.Electronics
                         }
                     }
                     //First find the nodes which contains the removed symbol node.
-                    var symbol1 = symbol as Symbol;
+                    var removedSymbol = symbol as Symbol;
                     List<KeyValuePair<string, CircuitNode>> containers = new List<KeyValuePair<string, CircuitNode>>();
                     foreach (CircuitNode node in commonNodes)
                     {
                         List<int> symbolsNodes = new List<int>();
-                        for (int i = 0; i < symbol1.InternalNodes.Count; i++)
+                        for (int i = 0; i < removedSymbol.InternalNodes.Count; i++)
                         {
-                            if (node.Contains(symbol1.InternalNodes[i]))
+                            if (node.Contains(removedSymbol.InternalNodes[i]))
                             {
                                 symbolsNodes.Add(i);
                             }
                         }
                         // Removing the symbol from each net's Symbols keeps the Count >= 2 test
                         // below about the parts that remain.
-                        node.Symbols.Remove(symbol1);
+                        node.Symbols.Remove(removedSymbol);
                         foreach (int index in symbolsNodes)
                         {
-                            var temporary = new KeyValuePair<string, CircuitNode>(symbol1.InternalNodes[index].ToString(), node);
-                            containers.Add(temporary);
+                            containers.Add(new KeyValuePair<string, CircuitNode>(removedSymbol.InternalNodes[index].ToString(), node));
                         }
 
                     }
                     if (!(symbol is NodeSymbol))
                     {
-                        var wires1 = symbol1.ConnectedWires.ToList();
+                        var connectedWires = removedSymbol.ConnectedWires.ToList();
                         foreach (var kvp in containers)
                         {
                             List<SymbolNode> nodes = new List<SymbolNode>();
                             if (kvp.Value.Symbols.Count >= 2)
                             {
-                                foreach (Wire wire in wires1)
+                                foreach (Wire wire in connectedWires)
                                 {
                                     if (!wire.Start.Parent.Equals(wire.End.Parent))
                                     {
@@ -3951,7 +3950,7 @@ namespace Peltania.Electronics
                                             // end to reach the real neighbours.
                                             if (wire.Start.Label == wire.End.Label)
                                             {
-                                                var wire1 = wires1.
+                                                var wire1 = connectedWires.
                                                     Where(f => (f.Start.ToString() == wire.End.ToString() || f.End.ToString() == wire.End.ToString()) && f != wire).FirstOrDefault();
                                                 if (wire1 != null)
                                                 {
@@ -3967,7 +3966,7 @@ namespace Peltania.Electronics
                                                         current = wire1.End;
                                                     }
 
-                                                    foreach (Wire w in wires1)
+                                                    foreach (Wire w in connectedWires)
                                                     {
                                                         if (current.ToString() == w.Start.ToString() && w.Start.Label != w.End.Label)
                                                         {
@@ -3989,7 +3988,7 @@ namespace Peltania.Electronics
                                         {
                                             if (wire.Start.Label == wire.End.Label)
                                             {
-                                                var wire1 = wires1.
+                                                var wire1 = connectedWires.
                                                     Where(f => (f.Start.ToString() == wire.Start.ToString() || f.End.ToString() == wire.Start.ToString()) && f != wire).FirstOrDefault();
                                                 if (wire1 != null)
                                                 {
@@ -4004,7 +4003,7 @@ namespace Peltania.Electronics
                                                         nodes.Add(wire1.Start);
                                                         current = wire1.End;
                                                     }
-                                                    foreach (Wire w in wires1)
+                                                    foreach (Wire w in connectedWires)
                                                     {
                                                         if (current.ToString() == w.Start.ToString() && w.Start.Label != w.End.Label)
                                                         {
