@@ -2221,8 +2221,8 @@ namespace Peltania.Electronics
             {
                 // The straight-line distance between the two ends. A snapped point is only used
                 // when it comes out shorter than this.
-                double max = Math.Sqrt(Math.Pow(Math.Abs(fromNode.Position.X - toNode.Position.X), 2) + Math.Pow(Math.Abs(fromNode.Position.Y - toNode.Position.Y), 2));
-                double newMax = max;
+                double directDistance = Math.Sqrt(Math.Pow(Math.Abs(fromNode.Position.X - toNode.Position.X), 2) + Math.Pow(Math.Abs(fromNode.Position.Y - toNode.Position.Y), 2));
+                double shortestDistance = directDistance;
                 Position newPoint = new Position
                 {
                     X = toNode.Position.X,
@@ -2259,14 +2259,14 @@ namespace Peltania.Electronics
                                 for (double j = Math.Min(start, end); j <= Math.Max(start, end); j += Constants.GRID * 0.5f)
                                 {
 
-                                    double max1 = Math.Sqrt(Math.Pow(minX, 2) + Math.Pow(Math.Abs(fromNode.Position.Y - j), 2));
+                                    double distance = Math.Sqrt(Math.Pow(minX, 2) + Math.Pow(Math.Abs(fromNode.Position.Y - j), 2));
                                     // Uses <= so that, on equal distances, the later step along
                                     // the segment wins.
-                                    if (max1 <= newMax)
+                                    if (distance <= shortestDistance)
                                     {
                                         newPoint.X = path.X1;
                                         newPoint.Y = j;
-                                        newMax = max1;
+                                        shortestDistance = distance;
                                         toNetWire = toNet.Wires[i];
                                     }
 
@@ -2287,13 +2287,13 @@ namespace Peltania.Electronics
                                     for (double j = Math.Min(start, end); j <= Math.Max(start, end); j += Constants.GRID * 0.5f)
                                     {
 
-                                        double max1 = Math.Sqrt(Math.Pow(minY, 2) + Math.Pow(Math.Abs(fromNode.Position.X - j), 2));
+                                        double distance = Math.Sqrt(Math.Pow(minY, 2) + Math.Pow(Math.Abs(fromNode.Position.X - j), 2));
 
-                                        if (max1 <= newMax)
+                                        if (distance <= shortestDistance)
                                         {
                                             newPoint.Y = path.Y1;
                                             newPoint.X = j;
-                                            newMax = max1;
+                                            shortestDistance = distance;
                                             toNetWire = toNet.Wires[i];
                                         }
 
@@ -2307,7 +2307,7 @@ namespace Peltania.Electronics
                 {
                     // The second search restarts from the direct distance and measures from the
                     // point found by the first search, not from toNode.
-                    newMax = max;
+                    shortestDistance = directDistance;
                     for (int i = 0; i < fromNet.Wires.Count; i++)
                     {
                         double deltaX;
@@ -2330,12 +2330,12 @@ namespace Peltania.Electronics
                             {
                                 for (double j = Math.Min(start, end); j <= Math.Max(start, end); j += Constants.GRID * 0.5f)
                                 {
-                                    double max1 = Math.Sqrt(Math.Pow(minX, 2) + Math.Pow(Math.Abs(newPoint.Y - j), 2));
-                                    if (max1 <= newMax)
+                                    double distance = Math.Sqrt(Math.Pow(minX, 2) + Math.Pow(Math.Abs(newPoint.Y - j), 2));
+                                    if (distance <= shortestDistance)
                                     {
                                         newPoint1.X = path.X1;
                                         newPoint1.Y = j;
-                                        newMax = max1;
+                                        shortestDistance = distance;
                                         fromNetWire = fromNet.Wires[i];
                                     }
                                 }
@@ -2354,12 +2354,12 @@ namespace Peltania.Electronics
                                 {
                                     for (double j = Math.Min(start, end); j <= Math.Max(start, end); j += Constants.GRID * 0.5f)
                                     {
-                                        double max1 = Math.Sqrt(Math.Pow(minY, 2) + Math.Pow(Math.Abs(newPoint.X - j), 2));
-                                        if (max1 <= newMax)
+                                        double distance = Math.Sqrt(Math.Pow(minY, 2) + Math.Pow(Math.Abs(newPoint.X - j), 2));
+                                        if (distance <= shortestDistance)
                                         {
                                             newPoint1.Y = path.Y1;
                                             newPoint1.X = j;
-                                            newMax = max1;
+                                            shortestDistance = distance;
                                             fromNetWire = fromNet.Wires[i];
                                         }
                                     }
@@ -2430,7 +2430,7 @@ namespace Peltania.Electronics
                     }
                     sender = null;
                 }
-                else if (newMax < max)
+                else if (shortestDistance < directDistance)
                 {
                     Wire newWire = new Wire { Pathfinder = pathfinder };
 
