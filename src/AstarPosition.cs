@@ -10,8 +10,8 @@ namespace Peltania.Electronics
         private Position position;
         public Position Position { get { return this.position; } set { this.position = value; this.OnPropertyChanged("Position"); } }
 
-        private HuffDuff bearing;
-        public HuffDuff Bearing { get { return this.bearing; } set { this.bearing = value; this.OnPropertyChanged("Bearing"); } }
+        private PinSide bearing;
+        public PinSide Bearing { get { return this.bearing; } set { this.bearing = value; this.OnPropertyChanged("Bearing"); } }
 
         private double score;
         public double Score { get { return this.score; } set { this.score = value; this.OnPropertyChanged("Score"); } }

@@ -319,7 +319,7 @@ namespace Peltania.Electronics
 
             AstarPosition node = new AstarPosition()
             {
-                Bearing = HuffDuff.Multi,
+                Bearing = PinSide.Multi,
                 Cost = 0,
                 Heuristic = this.Pythagoras(start.Position, end.Position),
                 Position = start.Position
@@ -375,17 +375,17 @@ namespace Peltania.Electronics
                             continue;
                     }
 
-                    HuffDuff bearing = HuffDuff.Multi;
+                    PinSide bearing = PinSide.Multi;
                     Position diff = Calculator.Subtract(pos, candidate.Position);
 
                     if (diff.X == 9 && diff.Y == 0)
-                        bearing = HuffDuff.Right;
+                        bearing = PinSide.Right;
                     else if (diff.X == -9 && diff.Y == 0)
-                        bearing = HuffDuff.Left;
+                        bearing = PinSide.Left;
                     else if (diff.X == 0 && diff.Y == 9)
-                        bearing = HuffDuff.Bottom;
+                        bearing = PinSide.Bottom;
                     else if (diff.X == 0 && diff.Y == -9)
-                        bearing = HuffDuff.Top;
+                        bearing = PinSide.Top;
 
                     double heuristic = this.Pythagoras(pos, end.Position);
                     double cost = ZoC + candidate.Cost;
@@ -403,7 +403,7 @@ namespace Peltania.Electronics
                     else if (bearing == candidate.Bearing)
                         // If in same bearing as parent, no penalty.
                         penalty = 0;
-                    else if (candidate.Bearing == HuffDuff.Multi)
+                    else if (candidate.Bearing == PinSide.Multi)
                         // If parent is the Node Origin, no penalty.
                         penalty = 0;
                     else

@@ -17,7 +17,7 @@ namespace Peltania.Electronics {
         private Position relativePositionField;
         private bool isSelected;
         private double direction;
-        private HuffDuff bearing;
+        private PinSide bearing;
 
         /// <summary>
         /// Parent and Position are never null after this constructor, but RelativePosition stays
@@ -155,7 +155,7 @@ namespace Peltania.Electronics {
         /// side as the 315 to 45 band.
         /// </summary>
         [XmlIgnoreAttribute()]
-        public HuffDuff Bearing {
+        public PinSide Bearing {
             get {
                 // Only the exact rotations 0, 90, 180 and 270 are remapped; any other value falls
                 // to default and is treated like 0.
@@ -166,22 +166,22 @@ namespace Peltania.Electronics {
                         // Right or Left, never to Top or Bottom.
                         if (((direction >= 315) 
                                     || (direction <= 45))) {
-                            return HuffDuff.Right;
+                            return PinSide.Right;
                         }
                         else if ((direction < 315 
                                     && (direction > 225))) {
-                            return HuffDuff.Top;
+                            return PinSide.Top;
                         }
                         else if ((direction <= 225 
                                     && (direction >= 135))) {
-                            return HuffDuff.Left;
+                            return PinSide.Left;
                         }
                         else if ((direction < 135 
                                     && (direction > 45))) {
-                            return HuffDuff.Bottom;
+                            return PinSide.Bottom;
                         }
                         else {
-                            return HuffDuff.Right;
+                            return PinSide.Right;
                         }
                     // At a rotation of 90 each band moves one side onward: Right to Bottom, Bottom
                     // to Left, Left to Top and Top to Right. A direction of 0 therefore faces
@@ -189,86 +189,86 @@ namespace Peltania.Electronics {
                     case 90: 
                         if (((direction >= 315) 
                                     || (direction <= 45))) {
-                            return HuffDuff.Bottom;
+                            return PinSide.Bottom;
                         }
                         else if ((direction < 315 
                                     && (direction > 225))) {
-                            return HuffDuff.Right;
+                            return PinSide.Right;
                         }
                         else if ((direction <= 225 
                                     && (direction >= 135))) {
-                            return HuffDuff.Top;
+                            return PinSide.Top;
                         }
                         else if ((direction < 135 
                                     && (direction > 45))) {
-                            return HuffDuff.Left;
+                            return PinSide.Left;
                         }
                         else {
-                            return HuffDuff.Bottom;
+                            return PinSide.Bottom;
                         }
                     // At a rotation of 180 every side is flipped to its opposite. A direction of 0
                     // faces Left.
                     case 180: 
                         if (((direction >= 315) 
                                     || (direction <= 45))) {
-                            return HuffDuff.Left;
+                            return PinSide.Left;
                         }
                         else if ((direction < 315 
                                     && (direction > 225))) {
-                            return HuffDuff.Bottom;
+                            return PinSide.Bottom;
                         }
                         else if ((direction <= 225 
                                     && (direction >= 135))) {
-                            return HuffDuff.Right;
+                            return PinSide.Right;
                         }
                         else if ((direction < 135 
                                     && (direction > 45))) {
-                            return HuffDuff.Top;
+                            return PinSide.Top;
                         }
                         else {
-                            return HuffDuff.Left;
+                            return PinSide.Left;
                         }
                     // At a rotation of 270 each band moves one side back: Right to Top, Top to
                     // Left, Left to Bottom and Bottom to Right.
                     case 270: 
                         if (((direction >= 315) 
                                     || (direction <= 45))) {
-                            return HuffDuff.Top;
+                            return PinSide.Top;
                         }
                         else if ((direction < 315 
                                     && (direction > 225))) {
-                            return HuffDuff.Left;
+                            return PinSide.Left;
                         }
                         else if ((direction <= 225 
                                     && (direction >= 135))) {
-                            return HuffDuff.Bottom;
+                            return PinSide.Bottom;
                         }
                         else if ((direction < 135 
                                     && (direction > 45))) {
-                            return HuffDuff.Right;
+                            return PinSide.Right;
                         }
                         else {
-                            return HuffDuff.Top;
+                            return PinSide.Top;
                         }
                     default: 
                         if (((direction >= 315) 
                                     || (direction <= 45))) {
-                            return HuffDuff.Right;
+                            return PinSide.Right;
                         }
                         else if ((direction < 315 
                                     && (direction > 225))) {
-                            return HuffDuff.Top;
+                            return PinSide.Top;
                         }
                         else if ((direction <= 225 
                                     && (direction >= 135))) {
-                            return HuffDuff.Left;
+                            return PinSide.Left;
                         }
                         else if ((direction < 135 
                                     && (direction > 45))) {
-                            return HuffDuff.Bottom;
+                            return PinSide.Bottom;
                         }
                         else {
-                            return HuffDuff.Right;
+                            return PinSide.Right;
                         }
                 }
             }

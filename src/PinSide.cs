@@ -3,7 +3,7 @@ namespace Peltania.Electronics
     /// <summary>
     /// The side a pin faces; Multi marks the origin of a route.
     /// </summary>
-    public enum HuffDuff
+    public enum PinSide
     {
         Right,
         Top,
