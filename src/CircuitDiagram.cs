@@ -488,8 +488,8 @@ namespace Peltania.Electronics
             }
         }
 
-        protected HasParentObservableCollecion<Variable> variablesField;
-        public HasParentObservableCollecion<Variable> Variables
+        protected HasParentObservableCollection<Variable> variablesField;
+        public HasParentObservableCollection<Variable> Variables
         {
             get { return variablesField; }
             set
@@ -2671,7 +2671,7 @@ namespace Peltania.Electronics
 
             this.selectedCollection = new ObservableCollection<ElectronicGraphic>();
 
-            variablesField = new HasParentObservableCollecion<Variable>();
+            variablesField = new HasParentObservableCollection<Variable>();
 
             this.circuitNodes = new List<CircuitNode>();
             this.commonNodes = new ObservableCollection<CircuitNode>();

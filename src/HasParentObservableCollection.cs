@@ -2,7 +2,7 @@ using System.Collections.ObjectModel;
 
 namespace Peltania.Electronics
 {
-    public class HasParentObservableCollecion<T> : ObservableCollection<T>
+    public class HasParentObservableCollection<T> : ObservableCollection<T>
     {
         protected override void InsertItem(int index, T item)
         {
