@@ -798,36 +798,36 @@ namespace Peltania.Electronics
 
                 if (this.componentField is Component)
                 {
-                    foreach (Attribute re in (this.componentField as Component).Attributes)
+                    foreach (Attribute attribute in (this.componentField as Component).Attributes)
                     {
-                        if (!re.IsComplex)
+                        if (!attribute.IsComplex)
                         {
-                            if (re.Value.Imaginary != 0)
+                            if (attribute.Value.Imaginary != 0)
                             {
                                 this.hasError = true;
-                                this.error += re.Name + " must in real number";
+                                this.error += attribute.Name + " must in real number";
                                 return;
                             }
                         }
 
                         // Values in dB may be zero or negative, so the zero check is skipped for
                         // them.
-                        if (re.Uom.Unit == "dB")
+                        if (attribute.Uom.Unit == "dB")
                         {
                             continue; // dB no need to check 0 or negative value.
                         }
 
-                        if (re.Uom.Unit == "m")
+                        if (attribute.Uom.Unit == "m")
                         {
                             // Artwork and DataItem can be 0.
-                            if (componentField.Category.Name.ToUpper() != "ARTWORK" && !(this.componentField is DataItemBase) && re.Value == 0)
+                            if (componentField.Category.Name.ToUpper() != "ARTWORK" && !(this.componentField is DataItemBase) && attribute.Value == 0)
                             {
                                 this.hasError = true;
                                 this.error += "ComponentNullValue";
                                 return;
                             }
 
-                            if (re.Value.Real < 0)
+                            if (attribute.Value.Real < 0)
                             {
                                 this.hasError = true;
                                 this.error += "NegativeDimension";
@@ -836,7 +836,7 @@ namespace Peltania.Electronics
                         }
                         else
                         {
-                            if (re.Value == 0) // Other units like A, V, F, H.... no zero or negative.
+                            if (attribute.Value == 0) // Other units like A, V, F, H.... no zero or negative.
                             {
                                 this.hasError = true;
                                 this.error += "ComponentNullValue";
@@ -1210,11 +1210,10 @@ namespace Peltania.Electronics
                         string[][] yMatrixValue = (this.componentField as Component).YMatrixValue;
                         imped = yMatrixValue[m][m2];
                     }
-                    string imped2 = imped;
 
                     // Zero terms, written either as "0" or as "(0)+(0)*j", are dropped so the
                     // joined expression holds only real contributions.
-                    if (!(imped2 == "0") && !(imped2 == "(0)+(0)*j"))
+                    if (!(imped == "0") && !(imped == "(0)+(0)*j"))
                     {
                         if (yMatrix == string.Empty)
                         {
@@ -1302,10 +1301,10 @@ namespace Peltania.Electronics
                     // Only the first new item is handled, and it must be a Symbol. A sibling is
                     // added only once for each label.
                     if (e.NewItems[0] == null) return;
-                    ElectronicObject ieo = (e.NewItems[0] as Symbol).Component;
-                    if (siblingsField.Where(f => f.Label == ieo.Label).Count() == 0)
+                    ElectronicObject childComponent = (e.NewItems[0] as Symbol).Component;
+                    if (siblingsField.Where(f => f.Label == childComponent.Label).Count() == 0)
                     {
-                        siblingsField.Add(ieo);
+                        siblingsField.Add(childComponent);
                         this.OnPropertyChanged("Siblings");
                     }
 
