@@ -63,14 +63,11 @@ namespace Peltania.Electronics
             }
             set
             {
-                bool setResult = true;
                 if (!this.rotationField.Equals(value))
                 {
                     this.rotationField = value;
                     this.OnPropertyChanged("Rotation");
-                    // setResult is already true, so this always marks the symbol as modified.
-                    setResult |= true;
-                    this.modified |= setResult;
+                    this.modified = true;
                     this.OnPropertyChanged("Modified");
                     // Moving or rotating rebuilds the internal nodes, which replaces the
                     // SymbolNode objects. ResetWire can then point the connected wires at the new
@@ -88,15 +85,12 @@ namespace Peltania.Electronics
             }
             set
             {
-                bool setResult = true;
-
                 if (!this.xField.Equals(value))
                 {
                     this.xField = value;
                     this.OnPropertyChanged("X");
 
-                    setResult |= true;
-                    this.modified |= setResult;
+                    this.modified = true;
                     this.OnPropertyChanged("Modified");
                     GetInternalNodes();
                 }
@@ -111,15 +105,12 @@ namespace Peltania.Electronics
             }
             set
             {
-                bool setResult = true;
-
                 if (!this.yField.Equals(value))
                 {
                     this.yField = value;
                     this.OnPropertyChanged("Y");
 
-                    setResult |= true;
-                    this.modified |= setResult;
+                    this.modified = true;
                     this.OnPropertyChanged("Modified");
                     GetInternalNodes();
                 }
