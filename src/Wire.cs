@@ -143,7 +143,6 @@ namespace Peltania.Electronics {
         /// same way in either direction, so equal wires hash alike.
         /// </summary>
         public override bool Equals(object obj) {
-            bool result = true;
             if (obj == null) {
                 return false;
             }
@@ -152,7 +151,7 @@ namespace Peltania.Electronics {
                 return false;
             }
 
-            bool bb = false;
+            bool matches = false;
             Wire wire = obj as Wire;
             if (wire == null) {
                 return false;
@@ -160,15 +159,15 @@ namespace Peltania.Electronics {
 
             if (this.startField.ToString().Equals(wire.Start.ToString())
                 && this.endField.ToString().Equals(wire.End.ToString())) {
-                bb |= true;
+                matches = true;
             }
 
             if (this.startField.ToString().Equals(wire.End.ToString())
                 && this.endField.ToString().Equals(wire.Start.ToString())) {
-                bb |= result;
+                matches = true;
             }
 
-            return bb;
+            return matches;
         }
 
         public override int GetHashCode() {
@@ -243,7 +242,6 @@ namespace Peltania.Electronics {
         }
 
         public bool Contains(WirePath path) {
-            bool r = false;
             foreach (WirePath item in this.pathsField) {
                 // Matches on exact endpoint equality in the same orientation, so a segment stored
                 // reversed is not found.
@@ -254,7 +252,7 @@ namespace Peltania.Electronics {
                     return true;
                 }
             }
-            return r;
+            return false;
         }
 
         /// <summary>
