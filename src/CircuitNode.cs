@@ -311,8 +311,7 @@ namespace Peltania.Electronics
         /// <returns>True, if the wire intersects the circuit node, or false otherwise.</returns>
         public bool Contains(Wire wire)
         {
-            bool isMatch = false;
-            return isMatch | this.Contains(wire.Start) | this.Contains(wire.End);
+            return this.Contains(wire.Start) | this.Contains(wire.End);
         }
 
         /// <summary>
@@ -325,7 +324,6 @@ namespace Peltania.Electronics
         {
             // Two symbol nodes match when their text forms are equal, even if they are different
             // objects.
-            bool isMatch = false;
             foreach (SymbolNode node in this.symbolNodes)
             {
                 if (symbolNode.ToString().Equals(node.ToString()))
@@ -333,7 +331,7 @@ namespace Peltania.Electronics
                     return true;
                 }
             }
-            return isMatch;
+            return false;
         }
 
         /// <summary>
@@ -344,18 +342,17 @@ namespace Peltania.Electronics
         /// <returns>True, if the label value matches a symbol, or false otherwise.</returns>
         public bool Contains(string label)
         {
-            bool isMatch = true;
-            bool isMatch1 = false;
+            bool found = false;
             foreach (Symbol symbol in this.symbols)
             {
                 // Compares against the component label of each symbol, not the graphic label. Any
                 // match returns true.
                 if (label.Equals(symbol.Component.Label))
                 {
-                    isMatch1 |= isMatch;
+                    found = true;
                 }
             }
-            return isMatch1; 
+            return found;
         }
 
         /// <summary>
