@@ -184,9 +184,9 @@ namespace Peltania.Electronics
         /// </summary>
         private bool IsOverlap(Position pos)
         {
-            foreach (Position pos1 in this.wireCoords)
+            foreach (Position wirePoint in this.wireCoords)
             {
-                if (pos.X == pos1.X && pos.Y == pos1.Y)
+                if (pos.X == wirePoint.X && pos.Y == wirePoint.Y)
                     return true;
             }
             return false;
@@ -221,9 +221,9 @@ namespace Peltania.Electronics
         /// Snaps to the nearest multiple of 9, not upward. For example, 40 gives 36, and 41 gives
         /// 45.
         /// </summary>
-        private double RoundUpStepSize(double x)
+        private double RoundToStepSize(double x)
         {
-            return Math.Round(x / 9) * 9;
+            return Math.Round(x / ZoC) * ZoC;
         }
 
         /// <summary>
@@ -290,8 +290,8 @@ namespace Peltania.Electronics
 
             // Rounding afterwards can move the symbol back by up to 4.5 units, which is why Align
             // checks again.
-            symbol.X = RoundUpStepSize(symbol.X);
-            symbol.Y = RoundUpStepSize(symbol.Y);
+            symbol.X = RoundToStepSize(symbol.X);
+            symbol.Y = RoundToStepSize(symbol.Y);
             return symbol;
         }
 
@@ -347,17 +347,17 @@ namespace Peltania.Electronics
                     break;
                 }
 
-                List<Position> fourNeighs = new List<Position>();
-                Position left = new Position(candidate.Position.X - 9, candidate.Position.Y);
-                Position right = new Position(candidate.Position.X + 9, candidate.Position.Y);
-                Position top = new Position(candidate.Position.X, candidate.Position.Y - 9);
-                Position bottom = new Position(candidate.Position.X, candidate.Position.Y + 9);
-                fourNeighs.Add(left);
-                fourNeighs.Add(right);
-                fourNeighs.Add(top);
-                fourNeighs.Add(bottom);
+                List<Position> neighbours = new List<Position>();
+                Position left = new Position(candidate.Position.X - ZoC, candidate.Position.Y);
+                Position right = new Position(candidate.Position.X + ZoC, candidate.Position.Y);
+                Position top = new Position(candidate.Position.X, candidate.Position.Y - ZoC);
+                Position bottom = new Position(candidate.Position.X, candidate.Position.Y + ZoC);
+                neighbours.Add(left);
+                neighbours.Add(right);
+                neighbours.Add(top);
+                neighbours.Add(bottom);
 
-                foreach (Position pos in fourNeighs)
+                foreach (Position pos in neighbours)
                 {
                     bool onWire = false;
 
@@ -378,13 +378,13 @@ namespace Peltania.Electronics
                     PinSide bearing = PinSide.Multi;
                     Position diff = Calculator.Subtract(pos, candidate.Position);
 
-                    if (diff.X == 9 && diff.Y == 0)
+                    if (diff.X == ZoC && diff.Y == 0)
                         bearing = PinSide.Right;
-                    else if (diff.X == -9 && diff.Y == 0)
+                    else if (diff.X == -ZoC && diff.Y == 0)
                         bearing = PinSide.Left;
-                    else if (diff.X == 0 && diff.Y == 9)
+                    else if (diff.X == 0 && diff.Y == ZoC)
                         bearing = PinSide.Bottom;
-                    else if (diff.X == 0 && diff.Y == -9)
+                    else if (diff.X == 0 && diff.Y == -ZoC)
                         bearing = PinSide.Top;
 
                     double heuristic = this.Pythagoras(pos, end.Position);
