@@ -75,9 +75,9 @@ namespace Peltania.Electronics
                     Rectangle rect;
                     // Height and Width is switched if rotated.
                     if (symbol.Rotation == 90 || symbol.Rotation == 270)
-                        rect = new Rectangle(Convert.ToInt32(symbol.X - 9), Convert.ToInt32(symbol.Y - 9), Convert.ToInt32(symbol.Component.BlockHeight + 18), Convert.ToInt32(symbol.Component.BlockWidth + 18));
+                        rect = new Rectangle(Convert.ToInt32(symbol.X - 9), Convert.ToInt32(symbol.Y - 9), symbol.Component.BlockHeight + 18, symbol.Component.BlockWidth + 18);
                     else
-                        rect = new Rectangle(Convert.ToInt32(symbol.X - 9), Convert.ToInt32(symbol.Y - 9), Convert.ToInt32(symbol.Component.BlockWidth + 18), Convert.ToInt32(symbol.Component.BlockHeight + 18));
+                        rect = new Rectangle(Convert.ToInt32(symbol.X - 9), Convert.ToInt32(symbol.Y - 9), symbol.Component.BlockWidth + 18, symbol.Component.BlockHeight + 18);
                     rects.Add(new KeyValuePair<string, Rectangle>(symbol.Label, rect));
                 }
             }
@@ -199,17 +199,17 @@ namespace Peltania.Electronics
         private KeyValuePair<string, Rectangle> FindOverlap(Symbol symbol)
         {
             KeyValuePair<string, Rectangle> pair = new KeyValuePair<string, Rectangle>();
-            Rectangle rect1;
+            Rectangle symbolRect;
             if (symbol.Rotation == 90 || symbol.Rotation == 270)
-                rect1 = new Rectangle(Convert.ToInt32(symbol.X - 9), Convert.ToInt32(symbol.Y - 9), Convert.ToInt32(symbol.Component.BlockHeight + 18), Convert.ToInt32(symbol.Component.BlockWidth + 18));
+                symbolRect = new Rectangle(Convert.ToInt32(symbol.X - 9), Convert.ToInt32(symbol.Y - 9), symbol.Component.BlockHeight + 18, symbol.Component.BlockWidth + 18);
             else
-                rect1 = new Rectangle(Convert.ToInt32(symbol.X - 9), Convert.ToInt32(symbol.Y - 9), Convert.ToInt32(symbol.Component.BlockWidth + 18), Convert.ToInt32(symbol.Component.BlockHeight + 18));
+                symbolRect = new Rectangle(Convert.ToInt32(symbol.X - 9), Convert.ToInt32(symbol.Y - 9), symbol.Component.BlockWidth + 18, symbol.Component.BlockHeight + 18);
 
-            foreach (KeyValuePair<string, Rectangle> pair2 in FormSymbolRects())
+            foreach (KeyValuePair<string, Rectangle> other in FormSymbolRects())
             {
-                if (symbol.Label != pair2.Key && rect1.IntersectsWith(pair2.Value))
+                if (symbol.Label != other.Key && symbolRect.IntersectsWith(other.Value))
                 {
-                    pair = pair2;
+                    pair = other;
                     break;
                 }
             }
