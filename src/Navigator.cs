@@ -201,7 +201,6 @@ namespace Peltania.Electronics
 
         private bool IsOverlap(WirePath path, Rect rect)
         {
-            bool result = false;
             if (path.Y1 == path.Y2)
             {
                 if ((GetMinX(rect) >= GetMinX(path) && GetMaxX(rect) <= GetMaxX(path)) && path.Y1 <= GetMaxY(rect) && path.Y1 >= GetMinY(rect))
@@ -216,7 +215,7 @@ namespace Peltania.Electronics
                     return true;
                 }
             }
-            return result;
+            return false;
         }
 
         public event System.ComponentModel.PropertyChangedEventHandler PropertyChanged;

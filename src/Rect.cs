@@ -110,21 +110,21 @@ namespace Peltania.Electronics
         /// <param name="center">symbol position</param>
         public Rect(Position center)
         {        
-           Position temp  = new Position(center.X - 18, center.Y - 18);
+            Position topLeft = new Position(center.X - 18, center.Y - 18);
 
 
-           Position temp2 = new Position(center.X + 18, center.Y - 18);
-            Position temp3 = new Position(center.X + 18, center.Y + 18);
-            Position temp4 = new Position(center.X - 18, center.Y + 18);
+            Position topRight = new Position(center.X + 18, center.Y - 18);
+            Position bottomRight = new Position(center.X + 18, center.Y + 18);
+            Position bottomLeft = new Position(center.X - 18, center.Y + 18);
 
-            x1 = temp.X;
-            y1 = temp.Y;
-            x2 = temp2.X;
-            y2 = temp2.Y;
-            x3 = temp3.X;
-            y3 = temp3.Y;
-            x4 = temp4.X;
-            y4 = temp4.Y;
+            x1 = topLeft.X;
+            y1 = topLeft.Y;
+            x2 = topRight.X;
+            y2 = topRight.Y;
+            x3 = bottomRight.X;
+            y3 = bottomRight.Y;
+            x4 = bottomLeft.X;
+            y4 = bottomLeft.Y;
         }
 
         /// <summary>
