@@ -6,19 +6,19 @@ namespace Peltania.Electronics
 {
     public static class ListExtension
     {
-        public static void Sort(this IList o)
+        public static void Sort(this IList list)
         {
-            for (int j = o.Count - 1; j >= 0; j--)
+            for (int j = list.Count - 1; j >= 0; j--)
             {
                 for (int i = 1; i <= j; i++)
                 {
-                    var A = o[i - 1];
-                    var B = o[i];
+                    var previous = list[i - 1];
+                    var current = list[i];
 
-                    if (((IComparable)A).CompareTo(B) > 0)
+                    if (((IComparable)previous).CompareTo(current) > 0)
                     {
-                        o[i - 1] = B;
-                        o[i] = A;
+                        list[i - 1] = current;
+                        list[i] = previous;
                     }
                 }
             }
