@@ -1151,7 +1151,7 @@ namespace Peltania.Electronics
             int rotationCount = 0;
             int size = componentField.NodeDirections.Count;
             List<double> directions = new List<double>();
-            List<KeyValuePair<int, int>> yMatrixIJ;
+            List<KeyValuePair<int, int>> columnPairs;
             foreach (double degree in componentField.NodeDirections)
             {
                 directions.Add(degree);
@@ -1176,15 +1176,15 @@ namespace Peltania.Electronics
                 rotationCount++;
             }
 
-            List<KeyValuePair<int, int>> pList = (from p in this.yMatrixIndexes where p.Key == i select p).ToList<KeyValuePair<int, int>>();
+            List<KeyValuePair<int, int>> rowPairs = (from p in this.yMatrixIndexes where p.Key == i select p).ToList<KeyValuePair<int, int>>();
 
-            yMatrixIJ = (from p in this.yMatrixIndexes where p.Key == j select p).ToList<KeyValuePair<int, int>>();
-            foreach (KeyValuePair<int, int> row in pList)
+            columnPairs = (from p in this.yMatrixIndexes where p.Key == j select p).ToList<KeyValuePair<int, int>>();
+            foreach (KeyValuePair<int, int> row in rowPairs)
             {
                 // Matrix row = stored port index plus rotationCount, wrapped by the node count.
                 // With size 3 and rotationCount 2, port 2 maps to row (2 + 2) % 3 = 1.
                 int m = (row.Value + rotationCount) % size;
-                foreach (KeyValuePair<int, int> col in yMatrixIJ)
+                foreach (KeyValuePair<int, int> col in columnPairs)
                 {
                     int m2 = (col.Value + rotationCount) % size;
                     string imped = string.Empty;
@@ -1235,7 +1235,7 @@ namespace Peltania.Electronics
             int rotationCount = 0;
             int size = componentField.NodeDirections.Count;
             List<double> directions = new List<double>();
-            List<KeyValuePair<int, int>> yMatrixIJ;
+            List<KeyValuePair<int, int>> columnPairs;
             foreach (double degree in componentField.NodeDirections)
             {
                 directions.Add(degree);
@@ -1257,13 +1257,13 @@ namespace Peltania.Electronics
                 rotationCount++;
             }
 
-            List<KeyValuePair<int, int>> pList = (from p in this.yMatrixIndexes where p.Key == i select p).ToList<KeyValuePair<int, int>>();
+            List<KeyValuePair<int, int>> rowPairs = (from p in this.yMatrixIndexes where p.Key == i select p).ToList<KeyValuePair<int, int>>();
 
-            yMatrixIJ = (from p in this.yMatrixIndexes where p.Key == j select p).ToList<KeyValuePair<int, int>>();
-            foreach (KeyValuePair<int, int> row in pList)
+            columnPairs = (from p in this.yMatrixIndexes where p.Key == j select p).ToList<KeyValuePair<int, int>>();
+            foreach (KeyValuePair<int, int> row in rowPairs)
             {
                 int m = (row.Value + rotationCount) % size;
-                foreach (KeyValuePair<int, int> col in yMatrixIJ)
+                foreach (KeyValuePair<int, int> col in columnPairs)
                 {
                     int m2 = (col.Value + rotationCount) % size;
                     string imped = (this.componentField as Component).YMatrixValue[m][m2];
