@@ -18,7 +18,7 @@ namespace Peltania.Electronics
         /// <summary>
         /// Extra margin added when a symbol is pushed clear of another.
         /// </summary>
-        private const double Wm = 3;
+        private const double SideStepMargin = 3;
 
         private CircuitDiagram diagram;
 
@@ -266,23 +266,23 @@ namespace Peltania.Electronics
             {
                 if (sym_x <= rect_x && sym_y <= rect_y)
                 {
-                    symbol.X = sym_x - (sym_width - diff_x + ZoC + Wm) * x_direction;
-                    symbol.Y = sym_y - (sym_height - diff_y + ZoC + Wm) * y_direction;
+                    symbol.X = sym_x - (sym_width - diff_x + ZoC + SideStepMargin) * x_direction;
+                    symbol.Y = sym_y - (sym_height - diff_y + ZoC + SideStepMargin) * y_direction;
                 }
                 else if (sym_x <= rect_x && sym_y >= rect_y)
                 {
-                    symbol.X = sym_x - (sym_width - diff_x + ZoC + Wm) * x_direction;
-                    symbol.Y = sym_y + (rect_height - diff_y + ZoC + Wm) * y_direction;
+                    symbol.X = sym_x - (sym_width - diff_x + ZoC + SideStepMargin) * x_direction;
+                    symbol.Y = sym_y + (rect_height - diff_y + ZoC + SideStepMargin) * y_direction;
                 }
                 else if (sym_x >= rect_x && sym_y <= rect_y)
                 {
-                    symbol.X = sym_x + (rect_width - diff_x + ZoC + Wm) * x_direction;
-                    symbol.Y = sym_y - (sym_height - diff_y + ZoC + Wm) * y_direction;
+                    symbol.X = sym_x + (rect_width - diff_x + ZoC + SideStepMargin) * x_direction;
+                    symbol.Y = sym_y - (sym_height - diff_y + ZoC + SideStepMargin) * y_direction;
                 }
                 else if (sym_x >= rect_x && sym_y >= rect_y)
                 {
-                    symbol.X = sym_x + (rect_width - diff_x + ZoC + Wm) * x_direction;
-                    symbol.Y = sym_y + (rect_height - diff_y + ZoC + Wm) * y_direction;
+                    symbol.X = sym_x + (rect_width - diff_x + ZoC + SideStepMargin) * x_direction;
+                    symbol.Y = sym_y + (rect_height - diff_y + ZoC + SideStepMargin) * y_direction;
                 }
                 sym_x = symbol.X;
                 sym_y = symbol.Y;
