@@ -18,7 +18,7 @@ namespace Peltania.Electronics
         /// <summary>
         /// Extra margin added when a symbol is pushed clear of another.
         /// </summary>
-        private const double Wm = 3;
+        private const double SideStepMargin = 3;
 
         private CircuitDiagram diagram;
 
@@ -75,9 +75,9 @@ namespace Peltania.Electronics
                     Rectangle rect;
                     // Height and Width is switched if rotated.
                     if (symbol.Rotation == 90 || symbol.Rotation == 270)
-                        rect = new Rectangle(Convert.ToInt32(symbol.X - 9), Convert.ToInt32(symbol.Y - 9), Convert.ToInt32(symbol.Component.BlockHeight + 18), Convert.ToInt32(symbol.Component.BlockWidth + 18));
+                        rect = new Rectangle(Convert.ToInt32(symbol.X - 9), Convert.ToInt32(symbol.Y - 9), symbol.Component.BlockHeight + 18, symbol.Component.BlockWidth + 18);
                     else
-                        rect = new Rectangle(Convert.ToInt32(symbol.X - 9), Convert.ToInt32(symbol.Y - 9), Convert.ToInt32(symbol.Component.BlockWidth + 18), Convert.ToInt32(symbol.Component.BlockHeight + 18));
+                        rect = new Rectangle(Convert.ToInt32(symbol.X - 9), Convert.ToInt32(symbol.Y - 9), symbol.Component.BlockWidth + 18, symbol.Component.BlockHeight + 18);
                     rects.Add(new KeyValuePair<string, Rectangle>(symbol.Label, rect));
                 }
             }
@@ -184,9 +184,9 @@ namespace Peltania.Electronics
         /// </summary>
         private bool IsOverlap(Position pos)
         {
-            foreach (Position pos1 in this.wireCoords)
+            foreach (Position wirePoint in this.wireCoords)
             {
-                if (pos.X == pos1.X && pos.Y == pos1.Y)
+                if (pos.X == wirePoint.X && pos.Y == wirePoint.Y)
                     return true;
             }
             return false;
@@ -199,17 +199,17 @@ namespace Peltania.Electronics
         private KeyValuePair<string, Rectangle> FindOverlap(Symbol symbol)
         {
             KeyValuePair<string, Rectangle> pair = new KeyValuePair<string, Rectangle>();
-            Rectangle rect1;
+            Rectangle symbolRect;
             if (symbol.Rotation == 90 || symbol.Rotation == 270)
-                rect1 = new Rectangle(Convert.ToInt32(symbol.X - 9), Convert.ToInt32(symbol.Y - 9), Convert.ToInt32(symbol.Component.BlockHeight + 18), Convert.ToInt32(symbol.Component.BlockWidth + 18));
+                symbolRect = new Rectangle(Convert.ToInt32(symbol.X - 9), Convert.ToInt32(symbol.Y - 9), symbol.Component.BlockHeight + 18, symbol.Component.BlockWidth + 18);
             else
-                rect1 = new Rectangle(Convert.ToInt32(symbol.X - 9), Convert.ToInt32(symbol.Y - 9), Convert.ToInt32(symbol.Component.BlockWidth + 18), Convert.ToInt32(symbol.Component.BlockHeight + 18));
+                symbolRect = new Rectangle(Convert.ToInt32(symbol.X - 9), Convert.ToInt32(symbol.Y - 9), symbol.Component.BlockWidth + 18, symbol.Component.BlockHeight + 18);
 
-            foreach (KeyValuePair<string, Rectangle> pair2 in FormSymbolRects())
+            foreach (KeyValuePair<string, Rectangle> other in FormSymbolRects())
             {
-                if (symbol.Label != pair2.Key && rect1.IntersectsWith(pair2.Value))
+                if (symbol.Label != other.Key && symbolRect.IntersectsWith(other.Value))
                 {
-                    pair = pair2;
+                    pair = other;
                     break;
                 }
             }
@@ -221,9 +221,9 @@ namespace Peltania.Electronics
         /// Snaps to the nearest multiple of 9, not upward. For example, 40 gives 36, and 41 gives
         /// 45.
         /// </summary>
-        private double RoundUpStepSize(double x)
+        private double RoundToStepSize(double x)
         {
-            return Math.Round(x / 9) * 9;
+            return Math.Round(x / ZoC) * ZoC;
         }
 
         /// <summary>
@@ -266,23 +266,23 @@ namespace Peltania.Electronics
             {
                 if (sym_x <= rect_x && sym_y <= rect_y)
                 {
-                    symbol.X = sym_x - (sym_width - diff_x + ZoC + Wm) * x_direction;
-                    symbol.Y = sym_y - (sym_height - diff_y + ZoC + Wm) * y_direction;
+                    symbol.X = sym_x - (sym_width - diff_x + ZoC + SideStepMargin) * x_direction;
+                    symbol.Y = sym_y - (sym_height - diff_y + ZoC + SideStepMargin) * y_direction;
                 }
                 else if (sym_x <= rect_x && sym_y >= rect_y)
                 {
-                    symbol.X = sym_x - (sym_width - diff_x + ZoC + Wm) * x_direction;
-                    symbol.Y = sym_y + (rect_height - diff_y + ZoC + Wm) * y_direction;
+                    symbol.X = sym_x - (sym_width - diff_x + ZoC + SideStepMargin) * x_direction;
+                    symbol.Y = sym_y + (rect_height - diff_y + ZoC + SideStepMargin) * y_direction;
                 }
                 else if (sym_x >= rect_x && sym_y <= rect_y)
                 {
-                    symbol.X = sym_x + (rect_width - diff_x + ZoC + Wm) * x_direction;
-                    symbol.Y = sym_y - (sym_height - diff_y + ZoC + Wm) * y_direction;
+                    symbol.X = sym_x + (rect_width - diff_x + ZoC + SideStepMargin) * x_direction;
+                    symbol.Y = sym_y - (sym_height - diff_y + ZoC + SideStepMargin) * y_direction;
                 }
                 else if (sym_x >= rect_x && sym_y >= rect_y)
                 {
-                    symbol.X = sym_x + (rect_width - diff_x + ZoC + Wm) * x_direction;
-                    symbol.Y = sym_y + (rect_height - diff_y + ZoC + Wm) * y_direction;
+                    symbol.X = sym_x + (rect_width - diff_x + ZoC + SideStepMargin) * x_direction;
+                    symbol.Y = sym_y + (rect_height - diff_y + ZoC + SideStepMargin) * y_direction;
                 }
                 sym_x = symbol.X;
                 sym_y = symbol.Y;
@@ -290,8 +290,8 @@ namespace Peltania.Electronics
 
             // Rounding afterwards can move the symbol back by up to 4.5 units, which is why Align
             // checks again.
-            symbol.X = RoundUpStepSize(symbol.X);
-            symbol.Y = RoundUpStepSize(symbol.Y);
+            symbol.X = RoundToStepSize(symbol.X);
+            symbol.Y = RoundToStepSize(symbol.Y);
             return symbol;
         }
 
@@ -319,7 +319,7 @@ namespace Peltania.Electronics
 
             AstarPosition node = new AstarPosition()
             {
-                Bearing = HuffDuff.Multi,
+                Bearing = PinSide.Multi,
                 Cost = 0,
                 Heuristic = this.Pythagoras(start.Position, end.Position),
                 Position = start.Position
@@ -347,17 +347,17 @@ namespace Peltania.Electronics
                     break;
                 }
 
-                List<Position> fourNeighs = new List<Position>();
-                Position left = new Position(candidate.Position.X - 9, candidate.Position.Y);
-                Position right = new Position(candidate.Position.X + 9, candidate.Position.Y);
-                Position top = new Position(candidate.Position.X, candidate.Position.Y - 9);
-                Position bottom = new Position(candidate.Position.X, candidate.Position.Y + 9);
-                fourNeighs.Add(left);
-                fourNeighs.Add(right);
-                fourNeighs.Add(top);
-                fourNeighs.Add(bottom);
+                List<Position> neighbours = new List<Position>();
+                Position left = new Position(candidate.Position.X - ZoC, candidate.Position.Y);
+                Position right = new Position(candidate.Position.X + ZoC, candidate.Position.Y);
+                Position top = new Position(candidate.Position.X, candidate.Position.Y - ZoC);
+                Position bottom = new Position(candidate.Position.X, candidate.Position.Y + ZoC);
+                neighbours.Add(left);
+                neighbours.Add(right);
+                neighbours.Add(top);
+                neighbours.Add(bottom);
 
-                foreach (Position pos in fourNeighs)
+                foreach (Position pos in neighbours)
                 {
                     bool onWire = false;
 
@@ -375,17 +375,17 @@ namespace Peltania.Electronics
                             continue;
                     }
 
-                    HuffDuff bearing = HuffDuff.Multi;
+                    PinSide bearing = PinSide.Multi;
                     Position diff = Calculator.Subtract(pos, candidate.Position);
 
-                    if (diff.X == 9 && diff.Y == 0)
-                        bearing = HuffDuff.Right;
-                    else if (diff.X == -9 && diff.Y == 0)
-                        bearing = HuffDuff.Left;
-                    else if (diff.X == 0 && diff.Y == 9)
-                        bearing = HuffDuff.Bottom;
-                    else if (diff.X == 0 && diff.Y == -9)
-                        bearing = HuffDuff.Top;
+                    if (diff.X == ZoC && diff.Y == 0)
+                        bearing = PinSide.Right;
+                    else if (diff.X == -ZoC && diff.Y == 0)
+                        bearing = PinSide.Left;
+                    else if (diff.X == 0 && diff.Y == ZoC)
+                        bearing = PinSide.Bottom;
+                    else if (diff.X == 0 && diff.Y == -ZoC)
+                        bearing = PinSide.Top;
 
                     double heuristic = this.Pythagoras(pos, end.Position);
                     double cost = ZoC + candidate.Cost;
@@ -403,7 +403,7 @@ namespace Peltania.Electronics
                     else if (bearing == candidate.Bearing)
                         // If in same bearing as parent, no penalty.
                         penalty = 0;
-                    else if (candidate.Bearing == HuffDuff.Multi)
+                    else if (candidate.Bearing == PinSide.Multi)
                         // If parent is the Node Origin, no penalty.
                         penalty = 0;
                     else

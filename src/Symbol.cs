@@ -63,14 +63,11 @@ namespace Peltania.Electronics
             }
             set
             {
-                bool setResult = true;
                 if (!this.rotationField.Equals(value))
                 {
                     this.rotationField = value;
                     this.OnPropertyChanged("Rotation");
-                    // setResult is already true, so this always marks the symbol as modified.
-                    setResult |= true;
-                    this.modified |= setResult;
+                    this.modified = true;
                     this.OnPropertyChanged("Modified");
                     // Moving or rotating rebuilds the internal nodes, which replaces the
                     // SymbolNode objects. ResetWire can then point the connected wires at the new
@@ -88,15 +85,12 @@ namespace Peltania.Electronics
             }
             set
             {
-                bool setResult = true;
-
                 if (!this.xField.Equals(value))
                 {
                     this.xField = value;
                     this.OnPropertyChanged("X");
 
-                    setResult |= true;
-                    this.modified |= setResult;
+                    this.modified = true;
                     this.OnPropertyChanged("Modified");
                     GetInternalNodes();
                 }
@@ -111,15 +105,12 @@ namespace Peltania.Electronics
             }
             set
             {
-                bool setResult = true;
-
                 if (!this.yField.Equals(value))
                 {
                     this.yField = value;
                     this.OnPropertyChanged("Y");
 
-                    setResult |= true;
-                    this.modified |= setResult;
+                    this.modified = true;
                     this.OnPropertyChanged("Modified");
                     GetInternalNodes();
                 }
@@ -798,36 +789,36 @@ namespace Peltania.Electronics
 
                 if (this.componentField is Component)
                 {
-                    foreach (Attribute re in (this.componentField as Component).Attributes)
+                    foreach (Attribute attribute in (this.componentField as Component).Attributes)
                     {
-                        if (!re.IsComplex)
+                        if (!attribute.IsComplex)
                         {
-                            if (re.Value.Imaginary != 0)
+                            if (attribute.Value.Imaginary != 0)
                             {
                                 this.hasError = true;
-                                this.error += re.Name + " must in real number";
+                                this.error += attribute.Name + " must in real number";
                                 return;
                             }
                         }
 
                         // Values in dB may be zero or negative, so the zero check is skipped for
                         // them.
-                        if (re.Uom.Unit == "dB")
+                        if (attribute.Uom.Unit == "dB")
                         {
                             continue; // dB no need to check 0 or negative value.
                         }
 
-                        if (re.Uom.Unit == "m")
+                        if (attribute.Uom.Unit == "m")
                         {
                             // Artwork and DataItem can be 0.
-                            if (componentField.Category.Name.ToUpper() != "ARTWORK" && !(this.componentField is DataItemBase) && re.Value == 0)
+                            if (componentField.Category.Name.ToUpper() != "ARTWORK" && !(this.componentField is DataItemBase) && attribute.Value == 0)
                             {
                                 this.hasError = true;
                                 this.error += "ComponentNullValue";
                                 return;
                             }
 
-                            if (re.Value.Real < 0)
+                            if (attribute.Value.Real < 0)
                             {
                                 this.hasError = true;
                                 this.error += "NegativeDimension";
@@ -836,7 +827,7 @@ namespace Peltania.Electronics
                         }
                         else
                         {
-                            if (re.Value == 0) // Other units like A, V, F, H.... no zero or negative.
+                            if (attribute.Value == 0) // Other units like A, V, F, H.... no zero or negative.
                             {
                                 this.hasError = true;
                                 this.error += "ComponentNullValue";
@@ -1160,7 +1151,7 @@ namespace Peltania.Electronics
             int rotationCount = 0;
             int size = componentField.NodeDirections.Count;
             List<double> directions = new List<double>();
-            List<KeyValuePair<int, int>> yMatrixIJ;
+            List<KeyValuePair<int, int>> columnPairs;
             foreach (double degree in componentField.NodeDirections)
             {
                 directions.Add(degree);
@@ -1185,15 +1176,15 @@ namespace Peltania.Electronics
                 rotationCount++;
             }
 
-            List<KeyValuePair<int, int>> pList = (from p in this.yMatrixIndexes where p.Key == i select p).ToList<KeyValuePair<int, int>>();
+            List<KeyValuePair<int, int>> rowPairs = (from p in this.yMatrixIndexes where p.Key == i select p).ToList<KeyValuePair<int, int>>();
 
-            yMatrixIJ = (from p in this.yMatrixIndexes where p.Key == j select p).ToList<KeyValuePair<int, int>>();
-            foreach (KeyValuePair<int, int> row in pList)
+            columnPairs = (from p in this.yMatrixIndexes where p.Key == j select p).ToList<KeyValuePair<int, int>>();
+            foreach (KeyValuePair<int, int> row in rowPairs)
             {
                 // Matrix row = stored port index plus rotationCount, wrapped by the node count.
                 // With size 3 and rotationCount 2, port 2 maps to row (2 + 2) % 3 = 1.
                 int m = (row.Value + rotationCount) % size;
-                foreach (KeyValuePair<int, int> col in yMatrixIJ)
+                foreach (KeyValuePair<int, int> col in columnPairs)
                 {
                     int m2 = (col.Value + rotationCount) % size;
                     string imped = string.Empty;
@@ -1210,11 +1201,10 @@ namespace Peltania.Electronics
                         string[][] yMatrixValue = (this.componentField as Component).YMatrixValue;
                         imped = yMatrixValue[m][m2];
                     }
-                    string imped2 = imped;
 
                     // Zero terms, written either as "0" or as "(0)+(0)*j", are dropped so the
                     // joined expression holds only real contributions.
-                    if (!(imped2 == "0") && !(imped2 == "(0)+(0)*j"))
+                    if (!(imped == "0") && !(imped == "(0)+(0)*j"))
                     {
                         if (yMatrix == string.Empty)
                         {
@@ -1245,7 +1235,7 @@ namespace Peltania.Electronics
             int rotationCount = 0;
             int size = componentField.NodeDirections.Count;
             List<double> directions = new List<double>();
-            List<KeyValuePair<int, int>> yMatrixIJ;
+            List<KeyValuePair<int, int>> columnPairs;
             foreach (double degree in componentField.NodeDirections)
             {
                 directions.Add(degree);
@@ -1267,13 +1257,13 @@ namespace Peltania.Electronics
                 rotationCount++;
             }
 
-            List<KeyValuePair<int, int>> pList = (from p in this.yMatrixIndexes where p.Key == i select p).ToList<KeyValuePair<int, int>>();
+            List<KeyValuePair<int, int>> rowPairs = (from p in this.yMatrixIndexes where p.Key == i select p).ToList<KeyValuePair<int, int>>();
 
-            yMatrixIJ = (from p in this.yMatrixIndexes where p.Key == j select p).ToList<KeyValuePair<int, int>>();
-            foreach (KeyValuePair<int, int> row in pList)
+            columnPairs = (from p in this.yMatrixIndexes where p.Key == j select p).ToList<KeyValuePair<int, int>>();
+            foreach (KeyValuePair<int, int> row in rowPairs)
             {
                 int m = (row.Value + rotationCount) % size;
-                foreach (KeyValuePair<int, int> col in yMatrixIJ)
+                foreach (KeyValuePair<int, int> col in columnPairs)
                 {
                     int m2 = (col.Value + rotationCount) % size;
                     string imped = (this.componentField as Component).YMatrixValue[m][m2];
@@ -1302,10 +1292,10 @@ namespace Peltania.Electronics
                     // Only the first new item is handled, and it must be a Symbol. A sibling is
                     // added only once for each label.
                     if (e.NewItems[0] == null) return;
-                    ElectronicObject ieo = (e.NewItems[0] as Symbol).Component;
-                    if (siblingsField.Where(f => f.Label == ieo.Label).Count() == 0)
+                    ElectronicObject childComponent = (e.NewItems[0] as Symbol).Component;
+                    if (siblingsField.Where(f => f.Label == childComponent.Label).Count() == 0)
                     {
-                        siblingsField.Add(ieo);
+                        siblingsField.Add(childComponent);
                         this.OnPropertyChanged("Siblings");
                     }
 
