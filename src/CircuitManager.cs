@@ -393,79 +393,79 @@ namespace Peltania.Electronics
                 switch (m.Value)
                 {
                     case "Z":
-                        mul = (double)System.Math.Pow(10, 21);
+                        mul = System.Math.Pow(10, 21);
                         break;
 
                     case "E":
-                        mul = (double)System.Math.Pow(10, 18);
+                        mul = System.Math.Pow(10, 18);
                         break;
 
                     case "P":
-                        mul = (double)System.Math.Pow(10, 15);
+                        mul = System.Math.Pow(10, 15);
                         break;
 
                     case "T":
-                        mul = (double)System.Math.Pow(10, 12);
+                        mul = System.Math.Pow(10, 12);
                         break;
 
                     case "G":
-                        mul = (double)System.Math.Pow(10, 9);
+                        mul = System.Math.Pow(10, 9);
                         break;
 
                     case "M":
-                        mul = (double)System.Math.Pow(10, 6);
+                        mul = System.Math.Pow(10, 6);
                         break;
 
                     case "k":
-                        mul = (double)System.Math.Pow(10, 3);
+                        mul = System.Math.Pow(10, 3);
                         break;
 
                     case "h":
-                        mul = (double)System.Math.Pow(10, 2);
+                        mul = System.Math.Pow(10, 2);
                         break;
 
                     case "da":
-                        mul = (double)System.Math.Pow(10, 1);
+                        mul = System.Math.Pow(10, 1);
                         break;
 
                     case "d":
-                        mul = (double)System.Math.Pow(10, -1);
+                        mul = System.Math.Pow(10, -1);
                         break;
 
                     case "c":
-                        mul = (double)System.Math.Pow(10, -2);
+                        mul = System.Math.Pow(10, -2);
                         break;
 
                     case "m":
-                        mul = (double)System.Math.Pow(10, -3);
+                        mul = System.Math.Pow(10, -3);
                         break;
 
                     case "u":
                     case "\xB5":
-                        mul = (double)System.Math.Pow(10, -6);
+                        mul = System.Math.Pow(10, -6);
                         // Both "u" and the micro sign map to 1e-6, and the returned text always
                         // uses the micro sign.
                         multiplier = "\xB5";
                         break;
 
                     case "n":
-                        mul = (double)System.Math.Pow(10, -9);
+                        mul = System.Math.Pow(10, -9);
                         break;
 
                     case "p":
-                        mul = (double)System.Math.Pow(10, -12);
+                        mul = System.Math.Pow(10, -12);
                         break;
 
                     case "f":
-                        mul = (double)System.Math.Pow(10, -15);
+                        mul = System.Math.Pow(10, -15);
                         break;
 
                     case "a":
-                        mul = (double)System.Math.Pow(10, -18);
+                        mul = System.Math.Pow(10, -18);
                         break;
 
                     case "z":
-                        mul = (double)System.Math.Pow(10, -21);
+                        mul = System.Math.Pow(10, -21);
                         break;
 
                     default:
@@ -620,7 +620,7 @@ namespace Peltania.Electronics
                         // 0 the test exp < 0 can never pass, so index -1 is never reached.
                         if (exp < i * 3)
                         {
-                            v = (value / (double)System.Math.Pow(10, (i - 1) * 3));
+                            v = (value / System.Math.Pow(10, (i - 1) * 3));
                             multipler = SIPreFixPositive[i - 1];
                             break;
                         }
@@ -629,7 +629,7 @@ namespace Peltania.Electronics
                             // This is the fallback for exp of 21 or more. It leaves v scaled by
                             // 1e21 with prefix "Z". A stop in a later pass of the loop overwrites
                             // it.
-                            v = (value / (double)System.Math.Pow(10, 21));
+                            v = (value / System.Math.Pow(10, 21));
                             multipler = SIPreFixPositive[7];
                         }
                     }
@@ -645,7 +645,7 @@ namespace Peltania.Electronics
                         // A value of zero formats with exp = 0 and gets no prefix.
                         if (Math.Abs(exp) < i * 3)
                         {
-                            v = (value * (double)System.Math.Pow(10, (i - 1) * 3));
+                            v = (value * System.Math.Pow(10, (i - 1) * 3));
                             multipler = SIPreFixNegative[i - 1];
 
                             break;
@@ -654,7 +654,7 @@ namespace Peltania.Electronics
                         {
                             // This fallback covers exponents of -21 and below, scaling by 1e21
                             // with prefix "z".
-                            v = (value * (double)System.Math.Pow(10, 21));
+                            v = (value * System.Math.Pow(10, 21));
                             multipler = SIPreFixNegative[7];
                         }
                     }
