@@ -1686,20 +1686,20 @@ namespace Peltania.Electronics
             // Check if Y22 exist while Y21 not, the index of line 4 init to line 2
             else
             {
-                string a11 = "S11";
-                string a12 = "S12";
-                string a21 = "S21";
-                string a22 = "S22";
+                string s11Key = "S11";
+                string s12Key = "S12";
+                string s21Key = "S21";
+                string s22Key = "S22";
 
-                string a11z = "Y11";
-                string a12z = "Y12";
-                string a21z = "Y21";
-                string a22z = "Y22";
+                string y11Key = "Y11";
+                string y12Key = "Y12";
+                string y21Key = "Y21";
+                string y22Key = "Y22";
 
-                string a11y = "Z11";
-                string a12y = "Z12";
-                string a21y = "Z21";
-                string a22y = "Z22";
+                string z11Key = "Z11";
+                string z12Key = "Z12";
+                string z21Key = "Z21";
+                string z22Key = "Z22";
 
                 // In the two-port branch, each port pair adds four series: self i, ij, ji and self
                 // j. The filling code below always writes to indices 0 to 3, so only the first
@@ -1735,17 +1735,17 @@ namespace Peltania.Electronics
 
                                 // Only the fixed keys S11 to S22 are read. Any that are missing
                                 // are taken as 0, and x keeps its last value when S11 is absent.
-                                if (sender.ContainsKey(a11))
-                                    x = sender[a11][sample].X;
+                                if (sender.ContainsKey(s11Key))
+                                    x = sender[s11Key][sample].X;
 
-                                if (sender.ContainsKey(a11))
-                                    s11 = sender[a11][sample].Z;
-                                if (sender.ContainsKey(a12))
-                                    s12 = sender[a12][sample].Z;
-                                if (sender.ContainsKey(a21))
-                                    s21 = sender[a21][sample].Z;
-                                if (sender.ContainsKey(a22))
-                                    s22 = sender[a22][sample].Z;
+                                if (sender.ContainsKey(s11Key))
+                                    s11 = sender[s11Key][sample].Z;
+                                if (sender.ContainsKey(s12Key))
+                                    s12 = sender[s12Key][sample].Z;
+                                if (sender.ContainsKey(s21Key))
+                                    s21 = sender[s21Key][sample].Z;
+                                if (sender.ContainsKey(s22Key))
+                                    s22 = sender[s22Key][sample].Z;
 
                                 switch (chartType)
                                 {
@@ -1786,17 +1786,17 @@ namespace Peltania.Electronics
                                 Complex y21 = 0;
                                 Complex y22 = 0;
 
-                                if (sender.ContainsKey(a11z))
-                                    x = sender[a11z][sample].X;
+                                if (sender.ContainsKey(y11Key))
+                                    x = sender[y11Key][sample].X;
 
-                                if (sender.ContainsKey(a11z))
-                                    y11 = sender[a11z][sample].Z;
-                                if (sender.ContainsKey(a12z))
-                                    y12 = sender[a12z][sample].Z;
-                                if (sender.ContainsKey(a21z))
-                                    y21 = sender[a21z][sample].Z;
-                                if (sender.ContainsKey(a22z))
-                                    y22 = sender[a22z][sample].Z;
+                                if (sender.ContainsKey(y11Key))
+                                    y11 = sender[y11Key][sample].Z;
+                                if (sender.ContainsKey(y12Key))
+                                    y12 = sender[y12Key][sample].Z;
+                                if (sender.ContainsKey(y21Key))
+                                    y21 = sender[y21Key][sample].Z;
+                                if (sender.ContainsKey(y22Key))
+                                    y22 = sender[y22Key][sample].Z;
 
                                 switch (chartType)
                                 {
@@ -1839,17 +1839,17 @@ namespace Peltania.Electronics
                                 Complex z21 = 0;
                                 Complex z22 = 0;
 
-                                if (sender.ContainsKey(a11y))
-                                    x = sender[a11y][sample].X;
+                                if (sender.ContainsKey(z11Key))
+                                    x = sender[z11Key][sample].X;
 
-                                if (sender.ContainsKey(a11y))
-                                    z11 = sender[a11y][sample].Z;
-                                if (sender.ContainsKey(a12y))
-                                    z12 = sender[a12y][sample].Z;
-                                if (sender.ContainsKey(a21y))
-                                    z21 = sender[a21y][sample].Z;
-                                if (sender.ContainsKey(a22y))
-                                    z22 = sender[a22y][sample].Z;
+                                if (sender.ContainsKey(z11Key))
+                                    z11 = sender[z11Key][sample].Z;
+                                if (sender.ContainsKey(z12Key))
+                                    z12 = sender[z12Key][sample].Z;
+                                if (sender.ContainsKey(z21Key))
+                                    z21 = sender[z21Key][sample].Z;
+                                if (sender.ContainsKey(z22Key))
+                                    z22 = sender[z22Key][sample].Z;
 
                                 switch (chartType)
                                 {
