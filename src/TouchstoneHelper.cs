@@ -116,7 +116,7 @@ namespace Peltania.Electronics
                 int power = 1;
                 // Port count comes from the extension digits, e.g. ".s4p" becomes "4" after
                 // trimming '.', 's' and 'p'; an extension without digits makes Convert throw.
-                int powerNum = Convert.ToInt16(Path.GetExtension(fileName).ToLower().TrimStart(new char[] { '.', 's' }).TrimEnd(new char[] { 'p' }));
+                int portCount = Convert.ToInt16(Path.GetExtension(fileName).ToLower().TrimStart(new char[] { '.', 's' }).TrimEnd(new char[] { 'p' }));
                 streamReader = new StreamReader(stream);
                 string line = string.Empty;
                 double freq = 0.0;
@@ -165,7 +165,7 @@ namespace Peltania.Electronics
                                 this.impedance = this.GetImpedance(option);
                                 // Chart names use the current type just parsed from this option
                                 // line, so GetTouchstoneType must run first.
-                                chartNames = this.GetChartNames(powerNum);
+                                chartNames = this.GetChartNames(portCount);
                                 foreach (string chartParameter in chartNames)
                                 {
                                     chartParams.Add(new KeyValuePair<string, List<DataPoint>>(chartParameter, new List<DataPoint>()));
@@ -218,24 +218,24 @@ namespace Peltania.Electronics
                                             double db = values[i * 2];
                                             // Angles are stored in degrees; e.g. -6 dB at 90°
                                             // gives about 0.501 on the imaginary axis and 0 real.
-                                            double degree = values[i * 2 + 1] * Math.PI / 180.0;
+                                            double radians = values[i * 2 + 1] * Math.PI / 180.0;
 
-                                            double Magnitude = Math.Pow(10, db / 20) * Math.Cos(degree);
-                                            double Imaginary = Math.Pow(10, db / 20) * Math.Sin(degree);
+                                            double real = Math.Pow(10, db / 20) * Math.Cos(radians);
+                                            double imaginary = Math.Pow(10, db / 20) * Math.Sin(radians);
 
-                                            Complex newComp = new Complex(Magnitude, Imaginary);
+                                            Complex newComp = new Complex(real, imaginary);
                                             // Y keeps the raw dB value, while the other formats
                                             // compute dB from the complex magnitude.
                                             dataPoint = new DataPoint(freq * power, values[i * 2], newComp);
                                             break;
                                         case TouchstoneFormat.MA:
                                             double ma = values[i * 2];
-                                            degree = values[i * 2 + 1] * Math.PI / 180.0;
+                                            radians = values[i * 2 + 1] * Math.PI / 180.0;
 
-                                            Magnitude = ma * Math.Cos(degree);
-                                            Imaginary = ma * Math.Sin(degree);
+                                            real = ma * Math.Cos(radians);
+                                            imaginary = ma * Math.Sin(radians);
 
-                                            newComp = new Complex(Magnitude, Imaginary);
+                                            newComp = new Complex(real, imaginary);
                                             // A zero magnitude gives Log10(0), so Y becomes
                                             // negative infinity.
                                             dataPoint = new DataPoint(freq * power, 20 * Math.Log10(Complex.Abs(newComp)), newComp);
@@ -272,8 +272,8 @@ namespace Peltania.Electronics
                     if (chartParams[0].Value.Count > 0)
                     {
                         this.min = chartParams[0].Value[0].X;
-                        int lenght = chartParams[0].Value.Count;
-                        this.max = chartParams[0].Value[lenght - 1].X;
+                        int length = chartParams[0].Value.Count;
+                        this.max = chartParams[0].Value[length - 1].X;
                     }
                 }
 
@@ -300,10 +300,10 @@ namespace Peltania.Electronics
 
         public List<double> GetTouchstoneFrequency(string filePath)
         {
-            int powernum = Convert.ToInt16(Path.GetExtension(filePath).ToLower().TrimStart(new char[] { '.', 's' }).TrimEnd(new char[] { 'p' }));
+            int portCount = Convert.ToInt16(Path.GetExtension(filePath).ToLower().TrimStart(new char[] { '.', 's' }).TrimEnd(new char[] { 'p' }));
             // A record holds n*n complex pairs plus one frequency, e.g. 2 ports give 9 tokens and
             // 4 ports give 33.
-            int count = powernum * powernum * 2 + 1;
+            int count = portCount * portCount * 2 + 1;
             // GHz unless an option line names another unit.
             int power = 1000000000;
             List<double> frequencies = new List<double>();
