@@ -527,29 +527,29 @@ namespace Peltania.Electronics
         /// Call after plot to get latest Smith Circle text file
         /// </summary>
         /// <returns></returns>
-        private string WriteSmithCircles(string delimiter, KeyValuePair<KeyValuePair<string, string>, List<DataPoint>> circleCharts)
+        private string WriteSmithCircles(string delimiter, KeyValuePair<KeyValuePair<string, string>, List<DataPoint>> circleChart)
         {
             var sb = new StringBuilder();
-            string gain = string.Empty;
-            string rn = string.Empty;
-            string zopt = string.Empty;
+            string noiseDb = string.Empty;
+            string minNoiseFigure = string.Empty;
+            string imagOpt = string.Empty;
             string realOpt = string.Empty;
-            string fmin = string.Empty;
+            string ratio = string.Empty;
             string oneGain  = string.Empty;
             // The five "/" fields are read by position, in the order PlotCircles joins them.
-            if (circleCharts.Key.Key.Contains("Noise"))
+            if (circleChart.Key.Key.Contains("Noise"))
             {
-                string[] paraSplit = circleCharts.Key.Value.Split('/');
-                fmin = paraSplit[0];
+                string[] paraSplit = circleChart.Key.Value.Split('/');
+                ratio = paraSplit[0];
                 realOpt = paraSplit[1];
-                zopt = paraSplit[2];
-                rn = paraSplit[3];
-                gain = paraSplit[4];
+                imagOpt = paraSplit[2];
+                minNoiseFigure = paraSplit[3];
+                noiseDb = paraSplit[4];
 
                 string row2 = string.Empty;
                 row2 += "Rn/Z0"; ;
                 row2 += delimiter;
-                row2 += fmin;
+                row2 += ratio;
                 sb.AppendLine(row2);
                 row2 = string.Empty;
                 row2 += "Γopt";
@@ -557,25 +557,25 @@ namespace Peltania.Electronics
                 row2 += realOpt;
                 row2 += delimiter;
                 row2 += "j";
-                row2 += zopt;
+                row2 += imagOpt;
                 sb.AppendLine(row2);
                 row2 = string.Empty;
                 row2 += "Fmin";
                 row2 += delimiter;
-                row2 += rn;
+                row2 += minNoiseFigure;
                 sb.AppendLine(row2);
                 row2 = string.Empty;
             }
             else
-                oneGain = circleCharts.Key.Value;
+                oneGain = circleChart.Key.Value;
 
             var row = "Frequency";
             row += delimiter;
             // Uses the first point's frequency, so the point list must not be empty; the caller
             // skips empty lists.
-            row += CircuitManager.ToSIString(circleCharts.Value[0].F) + "Hz";
+            row += CircuitManager.ToSIString(circleChart.Value[0].F) + "Hz";
             sb.AppendLine(row);
-            switch (circleCharts.Key.Key)
+            switch (circleChart.Key.Key)
             {
                 case "GainAvailable":
                     row = "Available Power Gain";
@@ -604,7 +604,7 @@ namespace Peltania.Electronics
                 case "Noise":
                     row = "Noise";
                     row += delimiter;
-                    row += gain;
+                    row += noiseDb;
                     sb.AppendLine(row);
 
                     break;
@@ -616,17 +616,17 @@ namespace Peltania.Electronics
             }
             row = "point";
             row += delimiter;
-            row += circleCharts.Key.Key;
+            row += circleChart.Key.Key;
             row += delimiter;
             row += "impedance";
             sb.AppendLine(row);
-            for (int j = 0; j < circleCharts.Value.Count; j++)
+            for (int j = 0; j < circleChart.Value.Count; j++)
                 {
                     row = (j+1).ToString();
                     row += delimiter;
-                    row += string.Format("{0}ㄥ{1}", circleCharts.Value[j].Magnitude.ToString(CultureInfo.InvariantCulture), circleCharts.Value[j].Angle.ToString(CultureInfo.InvariantCulture));
+                    row += string.Format("{0}ㄥ{1}", circleChart.Value[j].Magnitude.ToString(CultureInfo.InvariantCulture), circleChart.Value[j].Angle.ToString(CultureInfo.InvariantCulture));
                     row += delimiter;
-                    row += string.Format("Z0*({0}+{1}j)", circleCharts.Value[j].ImpedanceReal.ToString(CultureInfo.InvariantCulture), circleCharts.Value[j].ImpedanceImaginary.ToString(CultureInfo.InvariantCulture));
+                    row += string.Format("Z0*({0}+{1}j)", circleChart.Value[j].ImpedanceReal.ToString(CultureInfo.InvariantCulture), circleChart.Value[j].ImpedanceImaginary.ToString(CultureInfo.InvariantCulture));
                     sb.AppendLine(row);
 
 
