@@ -83,15 +83,15 @@ namespace Peltania.Electronics
             circleCharts = new List<KeyValuePair<KeyValuePair<string, string>, List<DataPoint>>>();
             foreach (var chart in diagram.ChartNames)
             {
-                List<DataPoint> tempList = new List<DataPoint>();
+                List<DataPoint> outline = new List<DataPoint>();
                 if ((diagram as HFDiagram).CircleCharts.Keys.Contains(chart))
                 {
                     for (int i = 0; i < (diagram as HFDiagram).CircleCharts[chart].Count; i++)
                     {
                         int j = 0;
                         double r;
-                        List<double> tempList2 = new List<double>();
-                        tempList = new List<DataPoint>();
+                        List<double> halfHeights = new List<double>();
+                        outline = new List<DataPoint>();
                         var smithBaseCircle = (diagram as HFDiagram).CircleCharts[chart][i];
                         // A zero or NaN radius is swapped for a tiny one so the trace still gives
                         // points instead of a single spot or NaN values.
@@ -101,32 +101,32 @@ namespace Peltania.Electronics
                             r = smithBaseCircle.Radius;
                         double x = smithBaseCircle.Center.X;
                         double y = smithBaseCircle.Center.Y;
-                        var tempX = x + r;
-                        var tempNegX = x - r;
+                        var rightX = x + r;
+                        var leftX = x - r;
                         var counter = 400;
                         // Step is the diameter over 200, so the upper arc has about 201 points and
                         // the whole outline about 402; for r = 1 the step is 0.01.
-                        var c = r * 2 / (0.5 * counter);
-                        var mX = tempNegX;
-                        while (mX <= tempX)
+                        var step = r * 2 / (0.5 * counter);
+                        var mX = leftX;
+                        while (mX <= rightX)
                         {
                             j++;
                             // Math.Max clamps small negative values left by rounding near the
                             // edges, which would otherwise make Sqrt return NaN.
-                            var mY2 = Math.Sqrt(Math.Max(0, Math.Pow(r, 2) - Math.Pow(mX - x, 2)));
-                            tempList2.Add(mY2);
-                            var mY = y + mY2;
+                            var halfHeight = Math.Sqrt(Math.Max(0, Math.Pow(r, 2) - Math.Pow(mX - x, 2)));
+                            halfHeights.Add(halfHeight);
+                            var mY = y + halfHeight;
                             DataPoint point = new DataPoint(smithBaseCircle.Frequency, mX, mY);
-                            tempList.Add(point);
-                            mX = tempNegX + j * c;
+                            outline.Add(point);
+                            mX = leftX + j * step;
                         }
                         // Walks the upper points backwards and mirrors them below the centre,
                         // reusing the stored half-heights so both halves share the same x values.
-                        for (int t = tempList.Count - 1; t >= 0; t--)
+                        for (int t = outline.Count - 1; t >= 0; t--)
                         {
                             j++;
-                            DataPoint point = new DataPoint(smithBaseCircle.Frequency, tempList[t].X, (y - tempList2[t]));
-                            tempList.Add(point);
+                            DataPoint point = new DataPoint(smithBaseCircle.Frequency, outline[t].X, (y - halfHeights[t]));
+                            outline.Add(point);
                         }
                         // Noise circles store ratio/real/imag/Fmin/DB split by "/";
                         // WriteSmithCircles splits on "/" in that same order, so both places must
@@ -147,7 +147,7 @@ namespace Peltania.Electronics
                         else
                             parameters = smithBaseCircle.DB.ToString(CultureInfo.InvariantCulture) ;
                         var key = new KeyValuePair<string, string>(chart, parameters);
-                        circleCharts.Add(new KeyValuePair<KeyValuePair<string, string>, List<DataPoint>>(key, tempList));
+                        circleCharts.Add(new KeyValuePair<KeyValuePair<string, string>, List<DataPoint>>(key, outline));
 
                     }
                 }
