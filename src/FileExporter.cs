@@ -380,11 +380,11 @@ namespace Peltania.Electronics
             var sb = CreateInfoHeaders(delimiter);
             // The unit is chosen from the larger absolute sweep end, and every frequency is
             // divided by resultDiv so all rows share that one unit.
-            var frequencyStart = Math.Max(Math.Abs(diagram.Settings.MinFrequency), Math.Abs(diagram.Settings.MaxFrequency));
+            var largestFrequency = Math.Max(Math.Abs(diagram.Settings.MinFrequency), Math.Abs(diagram.Settings.MaxFrequency));
 
             var resultDiv = 1;
 
-            var frequencyUnit = CircuitManager.GetFrequencyUnit(frequencyStart, out resultDiv);
+            var frequencyUnit = CircuitManager.GetFrequencyUnit(largestFrequency, out resultDiv);
 
             var row = "Frequency" + $" ({frequencyUnit})";
 
@@ -433,10 +433,10 @@ namespace Peltania.Electronics
             // The first kept series sets the row count and frequency column; every other series is
             // indexed with the same j, so each must have at least that many points. With no series
             // kept, temp[0] throws.
-            string biggestList = temp[0];
-            for (int j = 0; j < diagram.ChartParams[biggestList].Count; j++)
+            string firstKey = temp[0];
+            for (int j = 0; j < diagram.ChartParams[firstKey].Count; j++)
             {
-                row = (diagram.ChartParams[biggestList][j].X/ resultDiv).ToString(CultureInfo.InvariantCulture);
+                row = (diagram.ChartParams[firstKey][j].X/ resultDiv).ToString(CultureInfo.InvariantCulture);
                 for (int i = 0; i < temp.Count; i++)
                 {
                     if (row.Length > 0)
@@ -452,8 +452,8 @@ namespace Peltania.Electronics
                     else if (diagram.YAxis == YAxis.Phase)
                     {
                         // Complex.Phase is in radians; the file stores degrees.
-                        var acutal = diagram.ChartParams[temp[i]][j].Z.Phase * 180 / Math.PI;
-                        row += acutal.ToString(CultureInfo.InvariantCulture);
+                        var degrees = diagram.ChartParams[temp[i]][j].Z.Phase * 180 / Math.PI;
+                        row += degrees.ToString(CultureInfo.InvariantCulture);
                     }
                     else if (diagram.YAxis == YAxis.KFactor || diagram.YAxis == YAxis.Noise || diagram.YAxis == YAxis.Gain || diagram.YAxis == YAxis.VSWR)
                         row += diagram.ChartParams[temp[i]][j].Y.ToString(CultureInfo.InvariantCulture);
@@ -480,11 +480,11 @@ namespace Peltania.Electronics
         private string WriteSmithSPara(string delimiter)
         {
             var sb = CreateInfoHeaders(delimiter);
-            var frequencyStart = Math.Max(Math.Abs(diagram.Settings.MinFrequency), Math.Abs(diagram.Settings.MaxFrequency));
+            var largestFrequency = Math.Max(Math.Abs(diagram.Settings.MinFrequency), Math.Abs(diagram.Settings.MaxFrequency));
 
             var resultDiv = 1;
 
-            var frequencyUnit = CircuitManager.GetFrequencyUnit(frequencyStart, out resultDiv);
+            var frequencyUnit = CircuitManager.GetFrequencyUnit(largestFrequency, out resultDiv);
 
             var row = "Frequency" + $" ({frequencyUnit})";
 
@@ -504,10 +504,10 @@ namespace Peltania.Electronics
                 
             }
             sb.AppendLine(row);
-            string biggestList = temp[0];
-            for (int j = 0; j < diagram.ChartParams[biggestList].Count; j++)
+            string firstKey = temp[0];
+            for (int j = 0; j < diagram.ChartParams[firstKey].Count; j++)
             {
-                row = (diagram.ChartParams[biggestList][j].X / resultDiv).ToString(CultureInfo.InvariantCulture);
+                row = (diagram.ChartParams[firstKey][j].X / resultDiv).ToString(CultureInfo.InvariantCulture);
                 for (int i = 0; i < temp.Count; i++)
                 {
                     if (row.Length > 0)
