@@ -633,17 +633,17 @@ namespace Peltania.Electronics
         {
             StringBuilder sb = new StringBuilder();
             var splitter = "\t";
-            var tempStr = string.Format("! Created {0}", DateTime.Now.ToLongDateString() + " " + DateTime.Now.ToLongTimeString());
+            var createdLine = string.Format("! Created {0}", DateTime.Now.ToLongDateString() + " " + DateTime.Now.ToLongTimeString());
             // Picks the unit and divisor from the larger magnitude of the two frequency limits, so
             // every row uses the same unit.
-            var temp = Math.Max(Math.Abs(minFrequencyField), Math.Abs(maxFrequencyField));
+            var largestFrequency = Math.Max(Math.Abs(minFrequencyField), Math.Abs(maxFrequencyField));
             int divisor = 1;
-            var freqUnit = CircuitManager.GetFrequencyUnit(temp, out divisor);
+            var freqUnit = CircuitManager.GetFrequencyUnit(largestFrequency, out divisor);
             // The option line uses the first letter of the type, its format and the reference
             // impedance, for example "# GHZ S DB R 50".
-            var tempStr4 = string.Format(CultureInfo.InvariantCulture, "# {0} {1} {2} R {3}", freqUnit, sourceTypeField.ToString().ToUpper().Substring(0, 1), formatField.ToString(), impedanceField);
-            var tempStr5 = string.Format("! {0} Port Network Data from SP1.SP block", portsField);
-            var tempList = new List<string>();
+            var optionLine = string.Format(CultureInfo.InvariantCulture, "# {0} {1} {2} R {3}", freqUnit, sourceTypeField.ToString().ToUpper().Substring(0, 1), formatField.ToString(), impedanceField);
+            var portLine = string.Format("! {0} Port Network Data from SP1.SP block", portsField);
+            var keys = new List<string>();
 
             foreach (var chart in chartParams)
             {
@@ -655,23 +655,23 @@ namespace Peltania.Electronics
                         continue;
                 }
                 if (chartParams[chart.Key].Count > 0)
-                    tempList.Add(chart.Key);
+                    keys.Add(chart.Key);
             }
-            sb.AppendLine(tempStr);
-            sb.AppendLine(tempStr4);
-            sb.AppendLine(tempStr5);
+            sb.AppendLine(createdLine);
+            sb.AppendLine(optionLine);
+            sb.AppendLine(portLine);
             sb.AppendLine("!");
 
             // Row count and frequencies come from the first chart that has data, and other charts
             // are assumed to have as many points. With no chart data only the header is written.
-            string key = tempList.FirstOrDefault();
+            string key = keys.FirstOrDefault();
             for (int i = 0; key != null && i < chartParams[key].Count; i++)
             {
                 int first = 1;
                 int second = 1;
 
                 string str = string.Format(CultureInfo.InvariantCulture, "{0}" + splitter, chartParams[key][i].X / divisor);
-                for (int j = 0; j < tempList.Count; j++)
+                for (int j = 0; j < keys.Count; j++)
                 {
                     string index1 = string.Empty;
                     string index2 = string.Empty;
@@ -695,7 +695,7 @@ namespace Peltania.Electronics
                     }
                     // With four charts (2 ports), 12 and 21 are swapped, so 2-port rows are
                     // written as 11, 21, 12, 22.
-                    if (tempList.Count == 4)
+                    if (keys.Count == 4)
                     {
                         if (index1 == "1" && index2 == "2" || index1 == "2" && index2 == "1")
                         {
@@ -705,22 +705,22 @@ namespace Peltania.Electronics
                     }
                     var s = sourceTypeField.ToString().Substring(0, 1).ToUpper() + index1 + index2;
                     var angle = chartParams[s][i].Z.Phase * 180 / Math.PI;
-                    string tempString = string.Empty;
+                    string pair = string.Empty;
                     switch (formatField)
                     {
                         case TouchstoneFormat.DB:
                             // In DB format the stored Y value is written directly as the
                             // magnitude; the angle still comes from z.
-                            tempString = string.Format(CultureInfo.InvariantCulture, splitter + "{0}" + splitter + "{1}", chartParams[s][i].Y, angle);
+                            pair = string.Format(CultureInfo.InvariantCulture, splitter + "{0}" + splitter + "{1}", chartParams[s][i].Y, angle);
                             break;
                         case TouchstoneFormat.MA:
-                            tempString = string.Format(CultureInfo.InvariantCulture, splitter + "{0}" + splitter + "{1}", chartParams[s][i].Z.Magnitude, angle);
+                            pair = string.Format(CultureInfo.InvariantCulture, splitter + "{0}" + splitter + "{1}", chartParams[s][i].Z.Magnitude, angle);
                             break;
                         case TouchstoneFormat.RI:
-                            tempString = string.Format(CultureInfo.InvariantCulture, splitter + "{0}" + splitter + "{1}", chartParams[s][i].Z.Real, chartParams[s][i].Z.Imaginary);
+                            pair = string.Format(CultureInfo.InvariantCulture, splitter + "{0}" + splitter + "{1}", chartParams[s][i].Z.Real, chartParams[s][i].Z.Imaginary);
                             break;
                     }
-                    str += tempString;
+                    str += pair;
                     // Goes through the indices row by row: second wraps back to 1 after the port
                     // count and then first advances.
                     second++;
