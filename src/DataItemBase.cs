@@ -373,7 +373,7 @@ namespace Peltania.Electronics
             // The two collections are copied on separate tasks, each into its own target list, and
             // both are awaited before the copy is returned. The lists are new, but the DataPoint
             // objects are shared with the source.
-            var up = Task.Factory.StartNew(() =>
+            var chartCopy = Task.Factory.StartNew(() =>
             {
                 foreach (var pair in chartParams)
                 {
@@ -382,7 +382,7 @@ namespace Peltania.Electronics
                     item.ChartParams.Add(pair.Key, list);
                 }
             });
-            var down = Task.Factory.StartNew(() =>
+            var admCopy = Task.Factory.StartNew(() =>
             {
                 foreach (var pair in admParams)
                 {
@@ -391,7 +391,7 @@ namespace Peltania.Electronics
                     item.AdmParams.Add(pair.Key, list);
                 }
             });
-            Task.WaitAll(new Task[] { up, down });
+            Task.WaitAll(new Task[] { chartCopy, admCopy });
             return item;
         }
 
@@ -458,21 +458,21 @@ namespace Peltania.Electronics
             yMatrixValueList.Add(point);
         }
 
-        private void SetYMatrixValue(int i, int j, int pointer, List<DataPoint> value, string[][] point)
+        private void SetYMatrixValue(int i, int j, int pointer, List<DataPoint> points, string[][] matrix)
         {
-            var v = value[pointer].Z;
+            var v = points[pointer].Z;
             // Writes the cell as "(re)+(im)*j", with a dot as the decimal point for the formula
             // parser.
             string s = "(" + v.Real.ToString(CultureInfo.InvariantCulture) + ")+(" + v.Imaginary.ToString(CultureInfo.InvariantCulture) + ")*j";
             // Indices in the key start at 1, while the matrix starts at 0.
-            point[i - 1][j - 1] = s;
+            matrix[i - 1][j - 1] = s;
         }
 
-        private void ApproxYMatrixValue(int i, int j, string key, double f, string[][] point)
+        private void ApproxYMatrixValue(int i, int j, string key, double f, string[][] matrix)
         {
             var v = GetApproximateYMatrix(key, f);
             string s = "(" + v.Real.ToString(CultureInfo.InvariantCulture) + ")+(" + v.Imaginary.ToString(CultureInfo.InvariantCulture) + ")*j"; ;
-            point[i - 1][j - 1] = s;
+            matrix[i - 1][j - 1] = s;
         }
 
         /// <summary>
@@ -489,16 +489,16 @@ namespace Peltania.Electronics
             // Takes the two points closest to f, whichever side of f they lie on, so outside the
             // measured range the value is extrapolated. A chart needs at least two points.
             var dpList = admParams[chart].OrderBy(p => Math.Abs(f - p.X)).ToList<DataPoint>();
-            var f1 = dpList[0];
-            var f2 = dpList[1];
+            var nearest = dpList[0];
+            var secondNearest = dpList[1];
 
-            double freqF1 = f1.X;
-            Complex FF1 = f1.Z;
+            double nearestFrequency = nearest.X;
+            Complex nearestValue = nearest.Z;
 
-            double freqF2 = f2.X;
-            Complex FF2 = f2.Z;
+            double secondNearestFrequency = secondNearest.X;
+            Complex secondNearestValue = secondNearest.Z;
 
-            return MathUtil.Approximate(freqF1, FF1, freqF2, FF2, f);
+            return MathUtil.Approximate(nearestFrequency, nearestValue, secondNearestFrequency, secondNearestValue, f);
         }
 
         /// <summary>
