@@ -278,7 +278,7 @@ namespace Peltania.Electronics
             pdkDefinitions = Definitions.LoadFromFile(pdkDefPath);
 
             // Check whether existing PDK definitions.xml is up to date
-            isPDKXmlUpToDate = XMLWriterHelper.CheckXmlVersion(pdkDir, "1.6");
+            isPDKXmlUpToDate = XMLWriterHelper.CheckXmlVersion(pdkDir, XMLWriterHelper.PDKXmlVersion);
 
             // Migrate old PDK definitions.xml
             if (!isPDKXmlUpToDate)
