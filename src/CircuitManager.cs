@@ -1476,8 +1476,7 @@ namespace Peltania.Electronics
             Matrix<Complex> b = inv_v * (identity - s.Matrix) * v;
 
             // consider this is not symmetric complex matrix
-            Matrix<Complex> res = a.LU().Solve(b);
-            return res;
+            return a.LU().Solve(b);
         }
 
         public static Matrix<Complex> ConvertYParaToSMatrix(Matrix<Complex> Y, double z)
@@ -1490,8 +1489,7 @@ namespace Peltania.Electronics
             Matrix<Complex> identity = Matrix<Complex>.Build.DenseIdentity(rows, rows);
 
             // consider this is not symmetric complex matrix
-            Matrix<Complex> res = v * (identity - zmatrix * Y) * (identity + zmatrix * Y).Inverse() * inv_v;
-            return res;
+            return v * (identity - zmatrix * Y) * (identity + zmatrix * Y).Inverse() * inv_v;
         }
 
         public static Matrix<Complex> ConvertZParaToSMatrix(Matrix<Complex> Z, double z)
@@ -1504,8 +1502,7 @@ namespace Peltania.Electronics
             Matrix<Complex> identity = Matrix<Complex>.Build.DenseIdentity(rows, rows);
 
             // consider this is not symmetric complex matrix
-            Matrix<Complex> res = v * (Z - zmatrix) * (Z + zmatrix).Inverse() * inv_v;
-            return res;
+            return v * (Z - zmatrix) * (Z + zmatrix).Inverse() * inv_v;
         }
 
         public static string FormatParamKey(int m, int n)
@@ -1911,8 +1908,7 @@ namespace Peltania.Electronics
             Matrix<Complex> b = inv_v * (identity - s.Matrix) * v;
 
             // consider this is not symmetric complex matrix
-            Matrix<Complex> res = a.LU().Solve(b);
-            return res;
+            return a.LU().Solve(b);
         }
 
         #endregion Methods

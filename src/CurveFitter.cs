@@ -47,8 +47,7 @@ namespace Peltania.Electronics
                 double valueAtZImag = spline3.Interpolate(frequency);
                 var cmplxZ = new Complex(valueAtZReal, valueAtZImag);
 
-                DataPoint result = new DataPoint(frequency, valueAtY, cmplxZ);
-                return result;
+                return new DataPoint(frequency, valueAtY, cmplxZ);
             }
             catch
             {
