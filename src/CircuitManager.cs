@@ -211,9 +211,9 @@ namespace Peltania.Electronics
             // A missing file is ignored silently rather than treated as an error.
             if (!File.Exists(fileName)) return;
 
-            Definitions newDefinations = Definitions.LoadFromFile(fileName);
+            Definitions newDefinitions = Definitions.LoadFromFile(fileName);
 
-            foreach (Category category in newDefinations.Categories)
+            foreach (Category category in newDefinitions.Categories)
             {
                 // Contains uses the type's own equality, so whether an entry counts as a duplicate
                 // depends on how Category, Uom and Attribute define Equals.
@@ -224,7 +224,7 @@ namespace Peltania.Electronics
             // The list and the dictionary are checked separately. A unit equal by Equals but under
             // a new name is still added to the dictionary, and one under a known name with
             // different contents is added to the list only.
-            foreach (Uom uom in newDefinations.Uoms)
+            foreach (Uom uom in newDefinitions.Uoms)
             {
                 if (!definitions.Uoms.Contains(uom))
                     definitions.Uoms.Add(uom);
@@ -236,8 +236,8 @@ namespace Peltania.Electronics
 
             // Sorting the incoming attributes first means that among same-named attributes in one
             // file, the first in sorted order gets the dictionary key.
-            ListExtension.Sort(newDefinations.Attributes);
-            foreach (Attribute attribute in newDefinations.Attributes)
+            ListExtension.Sort(newDefinitions.Attributes);
+            foreach (Attribute attribute in newDefinitions.Attributes)
             {
                 if (!definitions.Attributes.Contains(attribute))
                     definitions.Attributes.Add(attribute);
@@ -247,7 +247,7 @@ namespace Peltania.Electronics
                 }
             }
 
-            foreach (ElectronicObject electronicObject in newDefinations.Components)
+            foreach (ElectronicObject electronicObject in newDefinitions.Components)
             {
                 // Components are always appended, even when the name already exists, so the list
                 // can hold duplicates. The dictionary keeps only the first component seen for each
@@ -1453,12 +1453,12 @@ namespace Peltania.Electronics
             return pairs;
         }
 
-        public static Matrix<Complex> GetScalarMatrix(double vector, int size)
+        public static Matrix<Complex> GetScalarMatrix(double scalar, int size)
         {
             Matrix<Complex> identity = Matrix<Complex>.Build.DenseIdentity(size, size);
-            // Scaling the identity matrix gives a diagonal matrix with vector on the diagonal and
+            // Scaling the identity matrix gives a diagonal matrix with scalar on the diagonal and
             // zero elsewhere. For example, 50 with size 2 gives diag(50, 50).
-            return vector * identity;
+            return scalar * identity;
         }
 
         public static Matrix<Complex> ConvertToYMatrix(SPara s, double z)
@@ -1664,15 +1664,15 @@ namespace Peltania.Electronics
                             break;
                     }
 
-                    int flag = 0;
+                    int seriesIndex = 0;
                     for (int i = 0; i < ports; i++)
                     {
                         for (int j = 0; j < ports; j++)
                         {
-                            // flag walks the result series in the same row-major order in which
-                            // they were added above.
-                            paraChartData[flag].Value.Add(new DataPoint(x, MathUtil.ToScalar20LogGain(res[i, j]), res[i, j]));
-                            flag++;
+                            // seriesIndex walks the result series in the same row-major order in
+                            // which they were added above.
+                            paraChartData[seriesIndex].Value.Add(new DataPoint(x, MathUtil.ToScalar20LogGain(res[i, j]), res[i, j]));
+                            seriesIndex++;
                         }
                     }
                 }
