@@ -207,7 +207,7 @@ namespace Peltania.Electronics
                             {
                                 // Each pair of values is one complex parameter, so a line with 8
                                 // values fills 4 charts; an odd trailing value is dropped.
-                                for (int i = 0; i < (values.Count* 1) / 2; i++)
+                                for (int i = 0; i < values.Count / 2; i++)
                                 {
                                     string chartName = chartNames[chartIndex];
 
@@ -609,7 +609,7 @@ namespace Peltania.Electronics
                 // leaves out the type or the format still reads.
                 if (count > 0 && Enum.GetNames(typeof(TouchstoneFormat)).Contains(val.ToUpperInvariant()))
                 {
-                    return returnValue = (TouchstoneFormat)Enum.Parse(typeof(TouchstoneFormat), val, true);
+                    return (TouchstoneFormat)Enum.Parse(typeof(TouchstoneFormat), val, true);
                 }
             }
             return returnValue;
@@ -697,25 +697,25 @@ namespace Peltania.Electronics
                 return result;
             }
 
-            for (int ix = 0; ix < port; ix++)
+            for (int i = 0; i < port; i++)
             {
-                for (int xi = 0; xi < port; xi++)
+                for (int j = 0; j < port; j++)
                 {
-                    int value1 = ix + 1;
-                    int value2 = xi + 1;
+                    int row = i + 1;
+                    int column = j + 1;
                     // Any index above 9 switches to the separated key format used by
                     // CircuitManager.
-                    if (value2 > 9)
+                    if (column > 9)
                     {
-                        result.Add(prefix + CircuitManager.FormatParamKey(value1, value2));
+                        result.Add(prefix + CircuitManager.FormatParamKey(row, column));
                     }
-                    else if (value1 > 9)
+                    else if (row > 9)
                     {
-                        result.Add(prefix + CircuitManager.FormatParamKey(value1, value2));
+                        result.Add(prefix + CircuitManager.FormatParamKey(row, column));
                     }
                     else
                     {
-                        result.Add(prefix + string.Format("{0}{1}", value1, value2));
+                        result.Add(prefix + string.Format("{0}{1}", row, column));
                     }
 
                 }
