@@ -37,14 +37,14 @@ namespace Peltania.Electronics
         {
             try
             {
-                CubicSpline spline1, spline2, spline3;
-                spline1 = CubicSpline.InterpolateNatural(this.frequencies, y);
-                spline2 = CubicSpline.InterpolateNatural(this.frequencies, zReal);
-                spline3 = CubicSpline.InterpolateNatural(this.frequencies, zImag);
+                CubicSpline ySpline, zRealSpline, zImagSpline;
+                ySpline = CubicSpline.InterpolateNatural(this.frequencies, y);
+                zRealSpline = CubicSpline.InterpolateNatural(this.frequencies, zReal);
+                zImagSpline = CubicSpline.InterpolateNatural(this.frequencies, zImag);
 
-                double valueAtY = spline1.Interpolate(frequency);
-                double valueAtZReal = spline2.Interpolate(frequency);
-                double valueAtZImag = spline3.Interpolate(frequency);
+                double valueAtY = ySpline.Interpolate(frequency);
+                double valueAtZReal = zRealSpline.Interpolate(frequency);
+                double valueAtZImag = zImagSpline.Interpolate(frequency);
                 var cmplxZ = new Complex(valueAtZReal, valueAtZImag);
 
                 return new DataPoint(frequency, valueAtY, cmplxZ);
