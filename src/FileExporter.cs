@@ -224,8 +224,8 @@ namespace Peltania.Electronics
                     row = string.Empty;
                     // The prefix before the first "_" in the line name picks which settings array
                     // is written.
-                    var comp = (symbol.Component as TL).Name.Split('_')[0];
-                    switch (comp)
+                    var linePrefix = (symbol.Component as TL).Name.Split('_')[0];
+                    switch (linePrefix)
                     {
                         case "MS":
                         default:
@@ -734,8 +734,8 @@ namespace Peltania.Electronics
                             }
                             // The entry is named after the chart, so each chart name must form one
                             // unbroken run in circleCharts or CreateEntry adds duplicate names.
-                            var fileNameTemp = Path.GetFileNameWithoutExtension(fileName) + "_" + circleCharts[i].Key.Key + ext;
-                            using (Stream entryStream = archive.CreateEntry(fileNameTemp).Open())
+                            var entryName = Path.GetFileNameWithoutExtension(fileName) + "_" + circleCharts[i].Key.Key + ext;
+                            using (Stream entryStream = archive.CreateEntry(entryName).Open())
                             using (StreamWriter writer = new StreamWriter(entryStream, Encoding.UTF8))
                             {
                                 writer.WriteLine(text);
