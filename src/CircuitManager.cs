@@ -597,7 +597,7 @@ namespace Peltania.Electronics
             string s = string.Empty;
 
             double v = value;
-            string multipler = null;
+            string multiplier = null;
 
             // Only the exponent is used. For example, 4700 formats as "4.700000e+003", which gives
             // exp = 3 and the "k" prefix.
@@ -621,7 +621,7 @@ namespace Peltania.Electronics
                         if (exp < i * 3)
                         {
                             v = (value / System.Math.Pow(10, (i - 1) * 3));
-                            multipler = SIPreFixPositive[i - 1];
+                            multiplier = SIPreFixPositive[i - 1];
                             break;
                         }
                         else
@@ -630,7 +630,7 @@ namespace Peltania.Electronics
                             // 1e21 with prefix "Z". A stop in a later pass of the loop overwrites
                             // it.
                             v = (value / System.Math.Pow(10, 21));
-                            multipler = SIPreFixPositive[7];
+                            multiplier = SIPreFixPositive[7];
                         }
                     }
                 }
@@ -646,7 +646,7 @@ namespace Peltania.Electronics
                         if (Math.Abs(exp) < i * 3)
                         {
                             v = (value * System.Math.Pow(10, (i - 1) * 3));
-                            multipler = SIPreFixNegative[i - 1];
+                            multiplier = SIPreFixNegative[i - 1];
 
                             break;
                         }
@@ -655,7 +655,7 @@ namespace Peltania.Electronics
                             // This fallback covers exponents of -21 and below, scaling by 1e21
                             // with prefix "z".
                             v = (value * System.Math.Pow(10, 21));
-                            multipler = SIPreFixNegative[7];
+                            multiplier = SIPreFixNegative[7];
                         }
                     }
                 }
@@ -671,13 +671,13 @@ namespace Peltania.Electronics
                         round += "#";
                     }
 
-                    s = string.Format(CultureInfo.InvariantCulture, "{0:0." + round + "}", v) + multipler;
+                    s = string.Format(CultureInfo.InvariantCulture, "{0:0." + round + "}", v) + multiplier;
                 }
                 else
                 {
                     // With roundUp of 0 or less, up to 24 decimals are kept, and the integer part
                     // has no grouping.
-                    s = v.ToString("#######################0.########################", CultureInfo.InvariantCulture) + multipler;
+                    s = v.ToString("#######################0.########################", CultureInfo.InvariantCulture) + multiplier;
                 }
             }
             else
@@ -693,11 +693,11 @@ namespace Peltania.Electronics
 
                     // This branch is reached only if the "e" text has no exponent part. Here v is
                     // the raw value and the prefix is still null, so nothing is appended.
-                    s = string.Format(CultureInfo.InvariantCulture, "{0:0." + round + "}", v) + multipler;
+                    s = string.Format(CultureInfo.InvariantCulture, "{0:0." + round + "}", v) + multiplier;
                 }
                 else
                 {
-                    s = v.ToString("#######################0.########################", CultureInfo.InvariantCulture) + multipler;
+                    s = v.ToString("#######################0.########################", CultureInfo.InvariantCulture) + multiplier;
                 }
             }
 
