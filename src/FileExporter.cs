@@ -388,7 +388,7 @@ namespace Peltania.Electronics
 
             var row = "Frequency" + $" ({frequencyUnit})";
 
-            List<string> temp = new List<string>();
+            List<string> keys = new List<string>();
             foreach (var chart in diagram.ChartParams)
             {
                 if (diagram.ChartParams[chart.Key].Count == 0)
@@ -404,8 +404,8 @@ namespace Peltania.Electronics
                     continue;
                 if (diagram.YAxis != YAxis.Time && chart.Key.Substring(0, 1) == "s")
                     continue;
-                if(!temp.Contains(chart.Key))
-                    temp.Add(chart.Key);
+                if(!keys.Contains(chart.Key))
+                    keys.Add(chart.Key);
                 if (row.Length > 0)
                     row += delimiter;
                 if (diagram.YAxis == YAxis.dB)
@@ -432,37 +432,37 @@ namespace Peltania.Electronics
             sb.AppendLine(row);
             // The first kept series sets the row count and frequency column; every other series is
             // indexed with the same j, so each must have at least that many points. With no series
-            // kept, temp[0] throws.
-            string firstKey = temp[0];
+            // kept, keys[0] throws.
+            string firstKey = keys[0];
             for (int j = 0; j < diagram.ChartParams[firstKey].Count; j++)
             {
                 row = (diagram.ChartParams[firstKey][j].X/ resultDiv).ToString(CultureInfo.InvariantCulture);
-                for (int i = 0; i < temp.Count; i++)
+                for (int i = 0; i < keys.Count; i++)
                 {
                     if (row.Length > 0)
                         row += delimiter;
                     if (diagram.YAxis == YAxis.dB)
-                        row += diagram.ChartParams[temp[i]][j].Y.ToString(CultureInfo.InvariantCulture);
+                        row += diagram.ChartParams[keys[i]][j].Y.ToString(CultureInfo.InvariantCulture);
                     else if (diagram.YAxis == YAxis.Magnitude)
-                        row += diagram.ChartParams[temp[i]][j].Z.Magnitude.ToString(CultureInfo.InvariantCulture);
+                        row += diagram.ChartParams[keys[i]][j].Z.Magnitude.ToString(CultureInfo.InvariantCulture);
                     else if (diagram.YAxis == YAxis.Real)
-                        row += diagram.ChartParams[temp[i]][j].Z.Real.ToString(CultureInfo.InvariantCulture);
+                        row += diagram.ChartParams[keys[i]][j].Z.Real.ToString(CultureInfo.InvariantCulture);
                     else if (diagram.YAxis == YAxis.Imaginary)
-                        row += diagram.ChartParams[temp[i]][j].Z.Imaginary.ToString(CultureInfo.InvariantCulture);
+                        row += diagram.ChartParams[keys[i]][j].Z.Imaginary.ToString(CultureInfo.InvariantCulture);
                     else if (diagram.YAxis == YAxis.Phase)
                     {
                         // Complex.Phase is in radians; the file stores degrees.
-                        var degrees = diagram.ChartParams[temp[i]][j].Z.Phase * 180 / Math.PI;
+                        var degrees = diagram.ChartParams[keys[i]][j].Z.Phase * 180 / Math.PI;
                         row += degrees.ToString(CultureInfo.InvariantCulture);
                     }
                     else if (diagram.YAxis == YAxis.KFactor || diagram.YAxis == YAxis.Noise || diagram.YAxis == YAxis.Gain || diagram.YAxis == YAxis.VSWR)
-                        row += diagram.ChartParams[temp[i]][j].Y.ToString(CultureInfo.InvariantCulture);
+                        row += diagram.ChartParams[keys[i]][j].Y.ToString(CultureInfo.InvariantCulture);
                     else if (diagram.YAxis == YAxis.Time)
                     {
-                        if (temp[i].Substring(0, 1) == "s")
-                            row += diagram.ChartParams[temp[i]][j].Y.ToString(CultureInfo.InvariantCulture);
+                        if (keys[i].Substring(0, 1) == "s")
+                            row += diagram.ChartParams[keys[i]][j].Y.ToString(CultureInfo.InvariantCulture);
                     }
-                    else row += diagram.ChartParams[temp[i]][j].Y.ToString(CultureInfo.InvariantCulture);
+                    else row += diagram.ChartParams[keys[i]][j].Y.ToString(CultureInfo.InvariantCulture);
 
 
                 }
@@ -488,7 +488,7 @@ namespace Peltania.Electronics
 
             var row = "Frequency" + $" ({frequencyUnit})";
 
-            List<string> temp = new List<string>();
+            List<string> keys = new List<string>();
             foreach (var chart in diagram.ChartParams)
             {
                 // Empty series are skipped so the header columns line up with the values written
@@ -497,24 +497,24 @@ namespace Peltania.Electronics
                     continue;
                 if (row.Length > 0)
                     row += delimiter;
-                temp.Add(chart.Key);
+                keys.Add(chart.Key);
                 row += string.Format("{0}", chart.Key);
                 row += delimiter;
                 row += "Impedance";
                 
             }
             sb.AppendLine(row);
-            string firstKey = temp[0];
+            string firstKey = keys[0];
             for (int j = 0; j < diagram.ChartParams[firstKey].Count; j++)
             {
                 row = (diagram.ChartParams[firstKey][j].X / resultDiv).ToString(CultureInfo.InvariantCulture);
-                for (int i = 0; i < temp.Count; i++)
+                for (int i = 0; i < keys.Count; i++)
                 {
                     if (row.Length > 0)
                         row += delimiter;
-                    row += string.Format("{0}ㄥ{1}", diagram.ChartParams[temp[i]][j].Magnitude.ToString(CultureInfo.InvariantCulture), diagram.ChartParams[temp[i]][j].Angle.ToString(CultureInfo.InvariantCulture));
+                    row += string.Format("{0}ㄥ{1}", diagram.ChartParams[keys[i]][j].Magnitude.ToString(CultureInfo.InvariantCulture), diagram.ChartParams[keys[i]][j].Angle.ToString(CultureInfo.InvariantCulture));
                     row += delimiter;
-                    row += string.Format("Z0*({0}+{1}j)", diagram.ChartParams[temp[i]][j].ImpedanceReal.ToString(CultureInfo.InvariantCulture), diagram.ChartParams[temp[i]][j].ImpedanceImaginary.ToString(CultureInfo.InvariantCulture));
+                    row += string.Format("Z0*({0}+{1}j)", diagram.ChartParams[keys[i]][j].ImpedanceReal.ToString(CultureInfo.InvariantCulture), diagram.ChartParams[keys[i]][j].ImpedanceImaginary.ToString(CultureInfo.InvariantCulture));
 
                 }
                 sb.AppendLine(row);
