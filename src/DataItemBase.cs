@@ -432,21 +432,21 @@ namespace Peltania.Electronics
             // Each chart writes its own matrix cell, so the parallel writes do not overlap.
             Parallel.For(0, admParams.Count, index =>
             {
-                string temp = admParams.Keys[index];
+                string digits = admParams.Keys[index];
                 // Strips the leading type letter. Four digits are read as two-digit indices, for
                 // example "Y1012" gives i=10, j=12; otherwise "Y12" gives i=1, j=2.
-                temp = temp.Substring(1, temp.Length - 1);
+                digits = digits.Substring(1, digits.Length - 1);
                 int i = 0;
                 int j = 0;
-                if (temp.Length == 4)
+                if (digits.Length == 4)
                 {
-                    i = Convert.ToInt32(temp.Substring(0, 2));
-                    j = Convert.ToInt32(temp.Substring(2, 2));
+                    i = Convert.ToInt32(digits.Substring(0, 2));
+                    j = Convert.ToInt32(digits.Substring(2, 2));
                 }
                 else
                 {
-                    i = Convert.ToInt32(temp.Substring(0, 1));
-                    j = Convert.ToInt32(temp.Substring(1, 1));
+                    i = Convert.ToInt32(digits.Substring(0, 1));
+                    j = Convert.ToInt32(digits.Substring(1, 1));
                 }
                 if (hasFreq)
                     SetYMatrixValue(i, j, pointer, admParams.Values[index], point.Value);
