@@ -211,9 +211,9 @@ namespace Peltania.Electronics
             // A missing file is ignored silently rather than treated as an error.
             if (!File.Exists(fileName)) return;
 
-            Definitions newDefinations = Definitions.LoadFromFile(fileName);
+            Definitions newDefinitions = Definitions.LoadFromFile(fileName);
 
-            foreach (Category category in newDefinations.Categories)
+            foreach (Category category in newDefinitions.Categories)
             {
                 // Contains uses the type's own equality, so whether an entry counts as a duplicate
                 // depends on how Category, Uom and Attribute define Equals.
@@ -224,7 +224,7 @@ namespace Peltania.Electronics
             // The list and the dictionary are checked separately. A unit equal by Equals but under
             // a new name is still added to the dictionary, and one under a known name with
             // different contents is added to the list only.
-            foreach (Uom uom in newDefinations.Uoms)
+            foreach (Uom uom in newDefinitions.Uoms)
             {
                 if (!definitions.Uoms.Contains(uom))
                     definitions.Uoms.Add(uom);
@@ -236,8 +236,8 @@ namespace Peltania.Electronics
 
             // Sorting the incoming attributes first means that among same-named attributes in one
             // file, the first in sorted order gets the dictionary key.
-            ListExtension.Sort(newDefinations.Attributes);
-            foreach (Attribute attribute in newDefinations.Attributes)
+            ListExtension.Sort(newDefinitions.Attributes);
+            foreach (Attribute attribute in newDefinitions.Attributes)
             {
                 if (!definitions.Attributes.Contains(attribute))
                     definitions.Attributes.Add(attribute);
@@ -247,7 +247,7 @@ namespace Peltania.Electronics
                 }
             }
 
-            foreach (ElectronicObject electronicObject in newDefinations.Components)
+            foreach (ElectronicObject electronicObject in newDefinitions.Components)
             {
                 // Components are always appended, even when the name already exists, so the list
                 // can hold duplicates. The dictionary keeps only the first component seen for each
@@ -278,7 +278,7 @@ namespace Peltania.Electronics
             pdkDefinitions = Definitions.LoadFromFile(pdkDefPath);
 
             // Check whether existing PDK definitions.xml is up to date
-            isPDKXmlUpToDate = XMLWriterHelper.CheckXmlVersion(pdkDir, "1.6");
+            isPDKXmlUpToDate = XMLWriterHelper.CheckXmlVersion(pdkDir, XMLWriterHelper.PDKXmlVersion);
 
             // Migrate old PDK definitions.xml
             if (!isPDKXmlUpToDate)
@@ -393,79 +393,79 @@ namespace Peltania.Electronics
                 switch (m.Value)
                 {
                     case "Z":
-                        mul = (double)System.Math.Pow(10, 21);
+                        mul = System.Math.Pow(10, 21);
                         break;
 
                     case "E":
-                        mul = (double)System.Math.Pow(10, 18);
+                        mul = System.Math.Pow(10, 18);
                         break;
 
                     case "P":
-                        mul = (double)System.Math.Pow(10, 15);
+                        mul = System.Math.Pow(10, 15);
                         break;
 
                     case "T":
-                        mul = (double)System.Math.Pow(10, 12);
+                        mul = System.Math.Pow(10, 12);
                         break;
 
                     case "G":
-                        mul = (double)System.Math.Pow(10, 9);
+                        mul = System.Math.Pow(10, 9);
                         break;
 
                     case "M":
-                        mul = (double)System.Math.Pow(10, 6);
+                        mul = System.Math.Pow(10, 6);
                         break;
 
                     case "k":
-                        mul = (double)System.Math.Pow(10, 3);
+                        mul = System.Math.Pow(10, 3);
                         break;
 
                     case "h":
-                        mul = (double)System.Math.Pow(10, 2);
+                        mul = System.Math.Pow(10, 2);
                         break;
 
                     case "da":
-                        mul = (double)System.Math.Pow(10, 1);
+                        mul = System.Math.Pow(10, 1);
                         break;
 
                     case "d":
-                        mul = (double)System.Math.Pow(10, -1);
+                        mul = System.Math.Pow(10, -1);
                         break;
 
                     case "c":
-                        mul = (double)System.Math.Pow(10, -2);
+                        mul = System.Math.Pow(10, -2);
                         break;
 
                     case "m":
-                        mul = (double)System.Math.Pow(10, -3);
+                        mul = System.Math.Pow(10, -3);
                         break;
 
                     case "u":
                     case "\xB5":
-                        mul = (double)System.Math.Pow(10, -6);
+                        mul = System.Math.Pow(10, -6);
                         // Both "u" and the micro sign map to 1e-6, and the returned text always
                         // uses the micro sign.
                         multiplier = "\xB5";
                         break;
 
                     case "n":
-                        mul = (double)System.Math.Pow(10, -9);
+                        mul = System.Math.Pow(10, -9);
                         break;
 
                     case "p":
-                        mul = (double)System.Math.Pow(10, -12);
+                        mul = System.Math.Pow(10, -12);
                         break;
 
                     case "f":
-                        mul = (double)System.Math.Pow(10, -15);
+                        mul = System.Math.Pow(10, -15);
                         break;
 
                     case "a":
-                        mul = (double)System.Math.Pow(10, -18);
+                        mul = System.Math.Pow(10, -18);
                         break;
 
                     case "z":
-                        mul = (double)System.Math.Pow(10, -21);
+                        mul = System.Math.Pow(10, -21);
                         break;
 
                     default:
@@ -597,7 +597,7 @@ namespace Peltania.Electronics
             string s = string.Empty;
 
             double v = value;
-            string multipler = null;
+            string multiplier = null;
 
             // Only the exponent is used. For example, 4700 formats as "4.700000e+003", which gives
             // exp = 3 and the "k" prefix.
@@ -620,8 +620,8 @@ namespace Peltania.Electronics
                         // 0 the test exp < 0 can never pass, so index -1 is never reached.
                         if (exp < i * 3)
                         {
-                            v = (value / (double)System.Math.Pow(10, (i - 1) * 3));
-                            multipler = SIPreFixPositive[i - 1];
+                            v = (value / System.Math.Pow(10, (i - 1) * 3));
+                            multiplier = SIPreFixPositive[i - 1];
                             break;
                         }
                         else
@@ -629,8 +629,8 @@ namespace Peltania.Electronics
                             // This is the fallback for exp of 21 or more. It leaves v scaled by
                             // 1e21 with prefix "Z". A stop in a later pass of the loop overwrites
                             // it.
-                            v = (value / (double)System.Math.Pow(10, 21));
-                            multipler = SIPreFixPositive[7];
+                            v = (value / System.Math.Pow(10, 21));
+                            multiplier = SIPreFixPositive[7];
                         }
                     }
                 }
@@ -645,8 +645,8 @@ namespace Peltania.Electronics
                         // A value of zero formats with exp = 0 and gets no prefix.
                         if (Math.Abs(exp) < i * 3)
                         {
-                            v = (value * (double)System.Math.Pow(10, (i - 1) * 3));
-                            multipler = SIPreFixNegative[i - 1];
+                            v = (value * System.Math.Pow(10, (i - 1) * 3));
+                            multiplier = SIPreFixNegative[i - 1];
 
                             break;
                         }
@@ -654,8 +654,8 @@ namespace Peltania.Electronics
                         {
                             // This fallback covers exponents of -21 and below, scaling by 1e21
                             // with prefix "z".
-                            v = (value * (double)System.Math.Pow(10, 21));
-                            multipler = SIPreFixNegative[7];
+                            v = (value * System.Math.Pow(10, 21));
+                            multiplier = SIPreFixNegative[7];
                         }
                     }
                 }
@@ -671,13 +671,13 @@ namespace Peltania.Electronics
                         round += "#";
                     }
 
-                    s = string.Format(CultureInfo.InvariantCulture, "{0:0." + round + "}", v) + multipler;
+                    s = string.Format(CultureInfo.InvariantCulture, "{0:0." + round + "}", v) + multiplier;
                 }
                 else
                 {
                     // With roundUp of 0 or less, up to 24 decimals are kept, and the integer part
                     // has no grouping.
-                    s = v.ToString("#######################0.########################", CultureInfo.InvariantCulture) + multipler;
+                    s = v.ToString("#######################0.########################", CultureInfo.InvariantCulture) + multiplier;
                 }
             }
             else
@@ -693,11 +693,11 @@ namespace Peltania.Electronics
 
                     // This branch is reached only if the "e" text has no exponent part. Here v is
                     // the raw value and the prefix is still null, so nothing is appended.
-                    s = string.Format(CultureInfo.InvariantCulture, "{0:0." + round + "}", v) + multipler;
+                    s = string.Format(CultureInfo.InvariantCulture, "{0:0." + round + "}", v) + multiplier;
                 }
                 else
                 {
-                    s = v.ToString("#######################0.########################", CultureInfo.InvariantCulture) + multipler;
+                    s = v.ToString("#######################0.########################", CultureInfo.InvariantCulture) + multiplier;
                 }
             }
 
@@ -1453,12 +1453,12 @@ namespace Peltania.Electronics
             return pairs;
         }
 
-        public static Matrix<Complex> GetScalarMatrix(double vector, int size)
+        public static Matrix<Complex> GetScalarMatrix(double scalar, int size)
         {
             Matrix<Complex> identity = Matrix<Complex>.Build.DenseIdentity(size, size);
-            // Scaling the identity matrix gives a diagonal matrix with vector on the diagonal and
+            // Scaling the identity matrix gives a diagonal matrix with scalar on the diagonal and
             // zero elsewhere. For example, 50 with size 2 gives diag(50, 50).
-            return vector * identity;
+            return scalar * identity;
         }
 
         public static Matrix<Complex> ConvertToYMatrix(SPara s, double z)
@@ -1476,8 +1476,7 @@ namespace Peltania.Electronics
             Matrix<Complex> b = inv_v * (identity - s.Matrix) * v;
 
             // consider this is not symmetric complex matrix
-            Matrix<Complex> res = a.LU().Solve(b);
-            return res;
+            return a.LU().Solve(b);
         }
 
         public static Matrix<Complex> ConvertYParaToSMatrix(Matrix<Complex> Y, double z)
@@ -1490,8 +1489,7 @@ namespace Peltania.Electronics
             Matrix<Complex> identity = Matrix<Complex>.Build.DenseIdentity(rows, rows);
 
             // consider this is not symmetric complex matrix
-            Matrix<Complex> res = v * (identity - zmatrix * Y) * (identity + zmatrix * Y).Inverse() * inv_v;
-            return res;
+            return v * (identity - zmatrix * Y) * (identity + zmatrix * Y).Inverse() * inv_v;
         }
 
         public static Matrix<Complex> ConvertZParaToSMatrix(Matrix<Complex> Z, double z)
@@ -1504,8 +1502,7 @@ namespace Peltania.Electronics
             Matrix<Complex> identity = Matrix<Complex>.Build.DenseIdentity(rows, rows);
 
             // consider this is not symmetric complex matrix
-            Matrix<Complex> res = v * (Z - zmatrix) * (Z + zmatrix).Inverse() * inv_v;
-            return res;
+            return v * (Z - zmatrix) * (Z + zmatrix).Inverse() * inv_v;
         }
 
         public static string FormatParamKey(int m, int n)
@@ -1667,15 +1664,15 @@ namespace Peltania.Electronics
                             break;
                     }
 
-                    int flag = 0;
+                    int seriesIndex = 0;
                     for (int i = 0; i < ports; i++)
                     {
                         for (int j = 0; j < ports; j++)
                         {
-                            // flag walks the result series in the same row-major order in which
-                            // they were added above.
-                            paraChartData[flag].Value.Add(new DataPoint(x, MathUtil.ToScalar20LogGain(res[i, j]), res[i, j]));
-                            flag++;
+                            // seriesIndex walks the result series in the same row-major order in
+                            // which they were added above.
+                            paraChartData[seriesIndex].Value.Add(new DataPoint(x, MathUtil.ToScalar20LogGain(res[i, j]), res[i, j]));
+                            seriesIndex++;
                         }
                     }
                 }
@@ -1686,20 +1683,20 @@ namespace Peltania.Electronics
             // Check if Y22 exist while Y21 not, the index of line 4 init to line 2
             else
             {
-                string a11 = "S11";
-                string a12 = "S12";
-                string a21 = "S21";
-                string a22 = "S22";
+                string s11Key = "S11";
+                string s12Key = "S12";
+                string s21Key = "S21";
+                string s22Key = "S22";
 
-                string a11z = "Y11";
-                string a12z = "Y12";
-                string a21z = "Y21";
-                string a22z = "Y22";
+                string y11Key = "Y11";
+                string y12Key = "Y12";
+                string y21Key = "Y21";
+                string y22Key = "Y22";
 
-                string a11y = "Z11";
-                string a12y = "Z12";
-                string a21y = "Z21";
-                string a22y = "Z22";
+                string z11Key = "Z11";
+                string z12Key = "Z12";
+                string z21Key = "Z21";
+                string z22Key = "Z22";
 
                 // In the two-port branch, each port pair adds four series: self i, ij, ji and self
                 // j. The filling code below always writes to indices 0 to 3, so only the first
@@ -1735,17 +1732,17 @@ namespace Peltania.Electronics
 
                                 // Only the fixed keys S11 to S22 are read. Any that are missing
                                 // are taken as 0, and x keeps its last value when S11 is absent.
-                                if (sender.ContainsKey(a11))
-                                    x = sender[a11][sample].X;
+                                if (sender.ContainsKey(s11Key))
+                                    x = sender[s11Key][sample].X;
 
-                                if (sender.ContainsKey(a11))
-                                    s11 = sender[a11][sample].Z;
-                                if (sender.ContainsKey(a12))
-                                    s12 = sender[a12][sample].Z;
-                                if (sender.ContainsKey(a21))
-                                    s21 = sender[a21][sample].Z;
-                                if (sender.ContainsKey(a22))
-                                    s22 = sender[a22][sample].Z;
+                                if (sender.ContainsKey(s11Key))
+                                    s11 = sender[s11Key][sample].Z;
+                                if (sender.ContainsKey(s12Key))
+                                    s12 = sender[s12Key][sample].Z;
+                                if (sender.ContainsKey(s21Key))
+                                    s21 = sender[s21Key][sample].Z;
+                                if (sender.ContainsKey(s22Key))
+                                    s22 = sender[s22Key][sample].Z;
 
                                 switch (chartType)
                                 {
@@ -1786,17 +1783,17 @@ namespace Peltania.Electronics
                                 Complex y21 = 0;
                                 Complex y22 = 0;
 
-                                if (sender.ContainsKey(a11z))
-                                    x = sender[a11z][sample].X;
+                                if (sender.ContainsKey(y11Key))
+                                    x = sender[y11Key][sample].X;
 
-                                if (sender.ContainsKey(a11z))
-                                    y11 = sender[a11z][sample].Z;
-                                if (sender.ContainsKey(a12z))
-                                    y12 = sender[a12z][sample].Z;
-                                if (sender.ContainsKey(a21z))
-                                    y21 = sender[a21z][sample].Z;
-                                if (sender.ContainsKey(a22z))
-                                    y22 = sender[a22z][sample].Z;
+                                if (sender.ContainsKey(y11Key))
+                                    y11 = sender[y11Key][sample].Z;
+                                if (sender.ContainsKey(y12Key))
+                                    y12 = sender[y12Key][sample].Z;
+                                if (sender.ContainsKey(y21Key))
+                                    y21 = sender[y21Key][sample].Z;
+                                if (sender.ContainsKey(y22Key))
+                                    y22 = sender[y22Key][sample].Z;
 
                                 switch (chartType)
                                 {
@@ -1839,17 +1836,17 @@ namespace Peltania.Electronics
                                 Complex z21 = 0;
                                 Complex z22 = 0;
 
-                                if (sender.ContainsKey(a11y))
-                                    x = sender[a11y][sample].X;
+                                if (sender.ContainsKey(z11Key))
+                                    x = sender[z11Key][sample].X;
 
-                                if (sender.ContainsKey(a11y))
-                                    z11 = sender[a11y][sample].Z;
-                                if (sender.ContainsKey(a12y))
-                                    z12 = sender[a12y][sample].Z;
-                                if (sender.ContainsKey(a21y))
-                                    z21 = sender[a21y][sample].Z;
-                                if (sender.ContainsKey(a22y))
-                                    z22 = sender[a22y][sample].Z;
+                                if (sender.ContainsKey(z11Key))
+                                    z11 = sender[z11Key][sample].Z;
+                                if (sender.ContainsKey(z12Key))
+                                    z12 = sender[z12Key][sample].Z;
+                                if (sender.ContainsKey(z21Key))
+                                    z21 = sender[z21Key][sample].Z;
+                                if (sender.ContainsKey(z22Key))
+                                    z22 = sender[z22Key][sample].Z;
 
                                 switch (chartType)
                                 {
@@ -1911,8 +1908,7 @@ namespace Peltania.Electronics
             Matrix<Complex> b = inv_v * (identity - s.Matrix) * v;
 
             // consider this is not symmetric complex matrix
-            Matrix<Complex> res = a.LU().Solve(b);
-            return res;
+            return a.LU().Solve(b);
         }
 
         #endregion Methods

@@ -373,7 +373,7 @@ namespace Peltania.Electronics
             // The two collections are copied on separate tasks, each into its own target list, and
             // both are awaited before the copy is returned. The lists are new, but the DataPoint
             // objects are shared with the source.
-            var up = Task.Factory.StartNew(() =>
+            var chartCopy = Task.Factory.StartNew(() =>
             {
                 foreach (var pair in chartParams)
                 {
@@ -382,7 +382,7 @@ namespace Peltania.Electronics
                     item.ChartParams.Add(pair.Key, list);
                 }
             });
-            var down = Task.Factory.StartNew(() =>
+            var admCopy = Task.Factory.StartNew(() =>
             {
                 foreach (var pair in admParams)
                 {
@@ -391,7 +391,7 @@ namespace Peltania.Electronics
                     item.AdmParams.Add(pair.Key, list);
                 }
             });
-            Task.WaitAll(new Task[] { up, down });
+            Task.WaitAll(new Task[] { chartCopy, admCopy });
             return item;
         }
 
@@ -432,21 +432,21 @@ namespace Peltania.Electronics
             // Each chart writes its own matrix cell, so the parallel writes do not overlap.
             Parallel.For(0, admParams.Count, index =>
             {
-                string temp = admParams.Keys[index];
+                string digits = admParams.Keys[index];
                 // Strips the leading type letter. Four digits are read as two-digit indices, for
                 // example "Y1012" gives i=10, j=12; otherwise "Y12" gives i=1, j=2.
-                temp = temp.Substring(1, temp.Length - 1);
+                digits = digits.Substring(1, digits.Length - 1);
                 int i = 0;
                 int j = 0;
-                if (temp.Length == 4)
+                if (digits.Length == 4)
                 {
-                    i = Convert.ToInt32(temp.Substring(0, 2));
-                    j = Convert.ToInt32(temp.Substring(2, 2));
+                    i = Convert.ToInt32(digits.Substring(0, 2));
+                    j = Convert.ToInt32(digits.Substring(2, 2));
                 }
                 else
                 {
-                    i = Convert.ToInt32(temp.Substring(0, 1));
-                    j = Convert.ToInt32(temp.Substring(1, 1));
+                    i = Convert.ToInt32(digits.Substring(0, 1));
+                    j = Convert.ToInt32(digits.Substring(1, 1));
                 }
                 if (hasFreq)
                     SetYMatrixValue(i, j, pointer, admParams.Values[index], point.Value);
@@ -458,21 +458,21 @@ namespace Peltania.Electronics
             yMatrixValueList.Add(point);
         }
 
-        private void SetYMatrixValue(int i, int j, int pointer, List<DataPoint> value, string[][] point)
+        private void SetYMatrixValue(int i, int j, int pointer, List<DataPoint> points, string[][] matrix)
         {
-            var v = value[pointer].Z;
+            var v = points[pointer].Z;
             // Writes the cell as "(re)+(im)*j", with a dot as the decimal point for the formula
             // parser.
             string s = "(" + v.Real.ToString(CultureInfo.InvariantCulture) + ")+(" + v.Imaginary.ToString(CultureInfo.InvariantCulture) + ")*j";
             // Indices in the key start at 1, while the matrix starts at 0.
-            point[i - 1][j - 1] = s;
+            matrix[i - 1][j - 1] = s;
         }
 
-        private void ApproxYMatrixValue(int i, int j, string key, double f, string[][] point)
+        private void ApproxYMatrixValue(int i, int j, string key, double f, string[][] matrix)
         {
             var v = GetApproximateYMatrix(key, f);
             string s = "(" + v.Real.ToString(CultureInfo.InvariantCulture) + ")+(" + v.Imaginary.ToString(CultureInfo.InvariantCulture) + ")*j"; ;
-            point[i - 1][j - 1] = s;
+            matrix[i - 1][j - 1] = s;
         }
 
         /// <summary>
@@ -489,16 +489,16 @@ namespace Peltania.Electronics
             // Takes the two points closest to f, whichever side of f they lie on, so outside the
             // measured range the value is extrapolated. A chart needs at least two points.
             var dpList = admParams[chart].OrderBy(p => Math.Abs(f - p.X)).ToList<DataPoint>();
-            var f1 = dpList[0];
-            var f2 = dpList[1];
+            var nearest = dpList[0];
+            var secondNearest = dpList[1];
 
-            double freqF1 = f1.X;
-            Complex FF1 = f1.Z;
+            double nearestFrequency = nearest.X;
+            Complex nearestValue = nearest.Z;
 
-            double freqF2 = f2.X;
-            Complex FF2 = f2.Z;
+            double secondNearestFrequency = secondNearest.X;
+            Complex secondNearestValue = secondNearest.Z;
 
-            return MathUtil.Approximate(freqF1, FF1, freqF2, FF2, f);
+            return MathUtil.Approximate(nearestFrequency, nearestValue, secondNearestFrequency, secondNearestValue, f);
         }
 
         /// <summary>
@@ -633,17 +633,17 @@ namespace Peltania.Electronics
         {
             StringBuilder sb = new StringBuilder();
             var splitter = "\t";
-            var tempStr = string.Format("! Created {0}", DateTime.Now.ToLongDateString() + " " + DateTime.Now.ToLongTimeString());
+            var createdLine = string.Format("! Created {0}", DateTime.Now.ToLongDateString() + " " + DateTime.Now.ToLongTimeString());
             // Picks the unit and divisor from the larger magnitude of the two frequency limits, so
             // every row uses the same unit.
-            var temp = Math.Max(Math.Abs(minFrequencyField), Math.Abs(maxFrequencyField));
+            var largestFrequency = Math.Max(Math.Abs(minFrequencyField), Math.Abs(maxFrequencyField));
             int divisor = 1;
-            var freqUnit = CircuitManager.GetFrequencyUnit(temp, out divisor);
+            var freqUnit = CircuitManager.GetFrequencyUnit(largestFrequency, out divisor);
             // The option line uses the first letter of the type, its format and the reference
             // impedance, for example "# GHZ S DB R 50".
-            var tempStr4 = string.Format(CultureInfo.InvariantCulture, "# {0} {1} {2} R {3}", freqUnit, sourceTypeField.ToString().ToUpper().Substring(0, 1), formatField.ToString(), impedanceField);
-            var tempStr5 = string.Format("! {0} Port Network Data from SP1.SP block", portsField);
-            var tempList = new List<string>();
+            var optionLine = string.Format(CultureInfo.InvariantCulture, "# {0} {1} {2} R {3}", freqUnit, sourceTypeField.ToString().ToUpper().Substring(0, 1), formatField.ToString(), impedanceField);
+            var portLine = string.Format("! {0} Port Network Data from SP1.SP block", portsField);
+            var keys = new List<string>();
 
             foreach (var chart in chartParams)
             {
@@ -655,23 +655,23 @@ namespace Peltania.Electronics
                         continue;
                 }
                 if (chartParams[chart.Key].Count > 0)
-                    tempList.Add(chart.Key);
+                    keys.Add(chart.Key);
             }
-            sb.AppendLine(tempStr);
-            sb.AppendLine(tempStr4);
-            sb.AppendLine(tempStr5);
+            sb.AppendLine(createdLine);
+            sb.AppendLine(optionLine);
+            sb.AppendLine(portLine);
             sb.AppendLine("!");
 
             // Row count and frequencies come from the first chart that has data, and other charts
             // are assumed to have as many points. With no chart data only the header is written.
-            string key = tempList.FirstOrDefault();
+            string key = keys.FirstOrDefault();
             for (int i = 0; key != null && i < chartParams[key].Count; i++)
             {
                 int first = 1;
                 int second = 1;
 
                 string str = string.Format(CultureInfo.InvariantCulture, "{0}" + splitter, chartParams[key][i].X / divisor);
-                for (int j = 0; j < tempList.Count; j++)
+                for (int j = 0; j < keys.Count; j++)
                 {
                     string index1 = string.Empty;
                     string index2 = string.Empty;
@@ -695,7 +695,7 @@ namespace Peltania.Electronics
                     }
                     // With four charts (2 ports), 12 and 21 are swapped, so 2-port rows are
                     // written as 11, 21, 12, 22.
-                    if (tempList.Count == 4)
+                    if (keys.Count == 4)
                     {
                         if (index1 == "1" && index2 == "2" || index1 == "2" && index2 == "1")
                         {
@@ -705,22 +705,22 @@ namespace Peltania.Electronics
                     }
                     var s = sourceTypeField.ToString().Substring(0, 1).ToUpper() + index1 + index2;
                     var angle = chartParams[s][i].Z.Phase * 180 / Math.PI;
-                    string tempString = string.Empty;
+                    string pair = string.Empty;
                     switch (formatField)
                     {
                         case TouchstoneFormat.DB:
                             // In DB format the stored Y value is written directly as the
                             // magnitude; the angle still comes from z.
-                            tempString = string.Format(CultureInfo.InvariantCulture, splitter + "{0}" + splitter + "{1}", chartParams[s][i].Y, angle);
+                            pair = string.Format(CultureInfo.InvariantCulture, splitter + "{0}" + splitter + "{1}", chartParams[s][i].Y, angle);
                             break;
                         case TouchstoneFormat.MA:
-                            tempString = string.Format(CultureInfo.InvariantCulture, splitter + "{0}" + splitter + "{1}", chartParams[s][i].Z.Magnitude, angle);
+                            pair = string.Format(CultureInfo.InvariantCulture, splitter + "{0}" + splitter + "{1}", chartParams[s][i].Z.Magnitude, angle);
                             break;
                         case TouchstoneFormat.RI:
-                            tempString = string.Format(CultureInfo.InvariantCulture, splitter + "{0}" + splitter + "{1}", chartParams[s][i].Z.Real, chartParams[s][i].Z.Imaginary);
+                            pair = string.Format(CultureInfo.InvariantCulture, splitter + "{0}" + splitter + "{1}", chartParams[s][i].Z.Real, chartParams[s][i].Z.Imaginary);
                             break;
                     }
-                    str += tempString;
+                    str += pair;
                     // Goes through the indices row by row: second wraps back to 1 after the port
                     // count and then first advances.
                     second++;

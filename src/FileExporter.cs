@@ -83,15 +83,15 @@ namespace Peltania.Electronics
             circleCharts = new List<KeyValuePair<KeyValuePair<string, string>, List<DataPoint>>>();
             foreach (var chart in diagram.ChartNames)
             {
-                List<DataPoint> tempList = new List<DataPoint>();
+                List<DataPoint> outline = new List<DataPoint>();
                 if ((diagram as HFDiagram).CircleCharts.Keys.Contains(chart))
                 {
                     for (int i = 0; i < (diagram as HFDiagram).CircleCharts[chart].Count; i++)
                     {
                         int j = 0;
                         double r;
-                        List<double> tempList2 = new List<double>();
-                        tempList = new List<DataPoint>();
+                        List<double> halfHeights = new List<double>();
+                        outline = new List<DataPoint>();
                         var smithBaseCircle = (diagram as HFDiagram).CircleCharts[chart][i];
                         // A zero or NaN radius is swapped for a tiny one so the trace still gives
                         // points instead of a single spot or NaN values.
@@ -101,32 +101,32 @@ namespace Peltania.Electronics
                             r = smithBaseCircle.Radius;
                         double x = smithBaseCircle.Center.X;
                         double y = smithBaseCircle.Center.Y;
-                        var tempX = x + r;
-                        var tempNegX = x - r;
+                        var rightX = x + r;
+                        var leftX = x - r;
                         var counter = 400;
                         // Step is the diameter over 200, so the upper arc has about 201 points and
                         // the whole outline about 402; for r = 1 the step is 0.01.
-                        var c = r * 2 / (0.5 * counter);
-                        var mX = tempNegX;
-                        while (mX <= tempX)
+                        var step = r * 2 / (0.5 * counter);
+                        var mX = leftX;
+                        while (mX <= rightX)
                         {
                             j++;
                             // Math.Max clamps small negative values left by rounding near the
                             // edges, which would otherwise make Sqrt return NaN.
-                            var mY2 = Math.Sqrt(Math.Max(0, Math.Pow(r, 2) - Math.Pow(mX - x, 2)));
-                            tempList2.Add(mY2);
-                            var mY = y + mY2;
+                            var halfHeight = Math.Sqrt(Math.Max(0, Math.Pow(r, 2) - Math.Pow(mX - x, 2)));
+                            halfHeights.Add(halfHeight);
+                            var mY = y + halfHeight;
                             DataPoint point = new DataPoint(smithBaseCircle.Frequency, mX, mY);
-                            tempList.Add(point);
-                            mX = tempNegX + j * c;
+                            outline.Add(point);
+                            mX = leftX + j * step;
                         }
                         // Walks the upper points backwards and mirrors them below the centre,
                         // reusing the stored half-heights so both halves share the same x values.
-                        for (int t = tempList.Count - 1; t >= 0; t--)
+                        for (int t = outline.Count - 1; t >= 0; t--)
                         {
                             j++;
-                            DataPoint point = new DataPoint(smithBaseCircle.Frequency, tempList[t].X, (y - tempList2[t]));
-                            tempList.Add(point);
+                            DataPoint point = new DataPoint(smithBaseCircle.Frequency, outline[t].X, (y - halfHeights[t]));
+                            outline.Add(point);
                         }
                         // Noise circles store ratio/real/imag/Fmin/DB split by "/";
                         // WriteSmithCircles splits on "/" in that same order, so both places must
@@ -147,7 +147,7 @@ namespace Peltania.Electronics
                         else
                             parameters = smithBaseCircle.DB.ToString(CultureInfo.InvariantCulture) ;
                         var key = new KeyValuePair<string, string>(chart, parameters);
-                        circleCharts.Add(new KeyValuePair<KeyValuePair<string, string>, List<DataPoint>>(key, tempList));
+                        circleCharts.Add(new KeyValuePair<KeyValuePair<string, string>, List<DataPoint>>(key, outline));
 
                     }
                 }
@@ -224,8 +224,8 @@ namespace Peltania.Electronics
                     row = string.Empty;
                     // The prefix before the first "_" in the line name picks which settings array
                     // is written.
-                    var comp = (symbol.Component as TL).Name.Split('_')[0];
-                    switch (comp)
+                    var linePrefix = (symbol.Component as TL).Name.Split('_')[0];
+                    switch (linePrefix)
                     {
                         case "MS":
                         default:
@@ -380,15 +380,15 @@ namespace Peltania.Electronics
             var sb = CreateInfoHeaders(delimiter);
             // The unit is chosen from the larger absolute sweep end, and every frequency is
             // divided by resultDiv so all rows share that one unit.
-            var frequencyStart = Math.Max(Math.Abs(diagram.Settings.MinFrequency), Math.Abs(diagram.Settings.MaxFrequency));
+            var largestFrequency = Math.Max(Math.Abs(diagram.Settings.MinFrequency), Math.Abs(diagram.Settings.MaxFrequency));
 
             var resultDiv = 1;
 
-            var frequencyUnit = CircuitManager.GetFrequencyUnit(frequencyStart, out resultDiv);
+            var frequencyUnit = CircuitManager.GetFrequencyUnit(largestFrequency, out resultDiv);
 
             var row = "Frequency" + $" ({frequencyUnit})";
 
-            List<string> temp = new List<string>();
+            List<string> keys = new List<string>();
             foreach (var chart in diagram.ChartParams)
             {
                 if (diagram.ChartParams[chart.Key].Count == 0)
@@ -404,8 +404,8 @@ namespace Peltania.Electronics
                     continue;
                 if (diagram.YAxis != YAxis.Time && chart.Key.Substring(0, 1) == "s")
                     continue;
-                if(!temp.Contains(chart.Key))
-                    temp.Add(chart.Key);
+                if(!keys.Contains(chart.Key))
+                    keys.Add(chart.Key);
                 if (row.Length > 0)
                     row += delimiter;
                 if (diagram.YAxis == YAxis.dB)
@@ -432,37 +432,37 @@ namespace Peltania.Electronics
             sb.AppendLine(row);
             // The first kept series sets the row count and frequency column; every other series is
             // indexed with the same j, so each must have at least that many points. With no series
-            // kept, temp[0] throws.
-            string biggestList = temp[0];
-            for (int j = 0; j < diagram.ChartParams[biggestList].Count; j++)
+            // kept, keys[0] throws.
+            string firstKey = keys[0];
+            for (int j = 0; j < diagram.ChartParams[firstKey].Count; j++)
             {
-                row = (diagram.ChartParams[biggestList][j].X/ resultDiv).ToString(CultureInfo.InvariantCulture);
-                for (int i = 0; i < temp.Count; i++)
+                row = (diagram.ChartParams[firstKey][j].X/ resultDiv).ToString(CultureInfo.InvariantCulture);
+                for (int i = 0; i < keys.Count; i++)
                 {
                     if (row.Length > 0)
                         row += delimiter;
                     if (diagram.YAxis == YAxis.dB)
-                        row += diagram.ChartParams[temp[i]][j].Y.ToString(CultureInfo.InvariantCulture);
+                        row += diagram.ChartParams[keys[i]][j].Y.ToString(CultureInfo.InvariantCulture);
                     else if (diagram.YAxis == YAxis.Magnitude)
-                        row += diagram.ChartParams[temp[i]][j].Z.Magnitude.ToString(CultureInfo.InvariantCulture);
+                        row += diagram.ChartParams[keys[i]][j].Z.Magnitude.ToString(CultureInfo.InvariantCulture);
                     else if (diagram.YAxis == YAxis.Real)
-                        row += diagram.ChartParams[temp[i]][j].Z.Real.ToString(CultureInfo.InvariantCulture);
+                        row += diagram.ChartParams[keys[i]][j].Z.Real.ToString(CultureInfo.InvariantCulture);
                     else if (diagram.YAxis == YAxis.Imaginary)
-                        row += diagram.ChartParams[temp[i]][j].Z.Imaginary.ToString(CultureInfo.InvariantCulture);
+                        row += diagram.ChartParams[keys[i]][j].Z.Imaginary.ToString(CultureInfo.InvariantCulture);
                     else if (diagram.YAxis == YAxis.Phase)
                     {
                         // Complex.Phase is in radians; the file stores degrees.
-                        var acutal = diagram.ChartParams[temp[i]][j].Z.Phase * 180 / Math.PI;
-                        row += acutal.ToString(CultureInfo.InvariantCulture);
+                        var degrees = diagram.ChartParams[keys[i]][j].Z.Phase * 180 / Math.PI;
+                        row += degrees.ToString(CultureInfo.InvariantCulture);
                     }
                     else if (diagram.YAxis == YAxis.KFactor || diagram.YAxis == YAxis.Noise || diagram.YAxis == YAxis.Gain || diagram.YAxis == YAxis.VSWR)
-                        row += diagram.ChartParams[temp[i]][j].Y.ToString(CultureInfo.InvariantCulture);
+                        row += diagram.ChartParams[keys[i]][j].Y.ToString(CultureInfo.InvariantCulture);
                     else if (diagram.YAxis == YAxis.Time)
                     {
-                        if (temp[i].Substring(0, 1) == "s")
-                            row += diagram.ChartParams[temp[i]][j].Y.ToString(CultureInfo.InvariantCulture);
+                        if (keys[i].Substring(0, 1) == "s")
+                            row += diagram.ChartParams[keys[i]][j].Y.ToString(CultureInfo.InvariantCulture);
                     }
-                    else row += diagram.ChartParams[temp[i]][j].Y.ToString(CultureInfo.InvariantCulture);
+                    else row += diagram.ChartParams[keys[i]][j].Y.ToString(CultureInfo.InvariantCulture);
 
 
                 }
@@ -480,15 +480,15 @@ namespace Peltania.Electronics
         private string WriteSmithSPara(string delimiter)
         {
             var sb = CreateInfoHeaders(delimiter);
-            var frequencyStart = Math.Max(Math.Abs(diagram.Settings.MinFrequency), Math.Abs(diagram.Settings.MaxFrequency));
+            var largestFrequency = Math.Max(Math.Abs(diagram.Settings.MinFrequency), Math.Abs(diagram.Settings.MaxFrequency));
 
             var resultDiv = 1;
 
-            var frequencyUnit = CircuitManager.GetFrequencyUnit(frequencyStart, out resultDiv);
+            var frequencyUnit = CircuitManager.GetFrequencyUnit(largestFrequency, out resultDiv);
 
             var row = "Frequency" + $" ({frequencyUnit})";
 
-            List<string> temp = new List<string>();
+            List<string> keys = new List<string>();
             foreach (var chart in diagram.ChartParams)
             {
                 // Empty series are skipped so the header columns line up with the values written
@@ -497,24 +497,24 @@ namespace Peltania.Electronics
                     continue;
                 if (row.Length > 0)
                     row += delimiter;
-                temp.Add(chart.Key);
+                keys.Add(chart.Key);
                 row += string.Format("{0}", chart.Key);
                 row += delimiter;
                 row += "Impedance";
                 
             }
             sb.AppendLine(row);
-            string biggestList = temp[0];
-            for (int j = 0; j < diagram.ChartParams[biggestList].Count; j++)
+            string firstKey = keys[0];
+            for (int j = 0; j < diagram.ChartParams[firstKey].Count; j++)
             {
-                row = (diagram.ChartParams[biggestList][j].X / resultDiv).ToString(CultureInfo.InvariantCulture);
-                for (int i = 0; i < temp.Count; i++)
+                row = (diagram.ChartParams[firstKey][j].X / resultDiv).ToString(CultureInfo.InvariantCulture);
+                for (int i = 0; i < keys.Count; i++)
                 {
                     if (row.Length > 0)
                         row += delimiter;
-                    row += string.Format("{0}ㄥ{1}", diagram.ChartParams[temp[i]][j].Magnitude.ToString(CultureInfo.InvariantCulture), diagram.ChartParams[temp[i]][j].Angle.ToString(CultureInfo.InvariantCulture));
+                    row += string.Format("{0}ㄥ{1}", diagram.ChartParams[keys[i]][j].Magnitude.ToString(CultureInfo.InvariantCulture), diagram.ChartParams[keys[i]][j].Angle.ToString(CultureInfo.InvariantCulture));
                     row += delimiter;
-                    row += string.Format("Z0*({0}+{1}j)", diagram.ChartParams[temp[i]][j].ImpedanceReal.ToString(CultureInfo.InvariantCulture), diagram.ChartParams[temp[i]][j].ImpedanceImaginary.ToString(CultureInfo.InvariantCulture));
+                    row += string.Format("Z0*({0}+{1}j)", diagram.ChartParams[keys[i]][j].ImpedanceReal.ToString(CultureInfo.InvariantCulture), diagram.ChartParams[keys[i]][j].ImpedanceImaginary.ToString(CultureInfo.InvariantCulture));
 
                 }
                 sb.AppendLine(row);
@@ -527,29 +527,29 @@ namespace Peltania.Electronics
         /// Call after plot to get latest Smith Circle text file
         /// </summary>
         /// <returns></returns>
-        private string WriteSmithCircles(string delimiter, KeyValuePair<KeyValuePair<string, string>, List<DataPoint>> circleCharts)
+        private string WriteSmithCircles(string delimiter, KeyValuePair<KeyValuePair<string, string>, List<DataPoint>> circleChart)
         {
             var sb = new StringBuilder();
-            string gain = string.Empty;
-            string rn = string.Empty;
-            string zopt = string.Empty;
+            string noiseDb = string.Empty;
+            string minNoiseFigure = string.Empty;
+            string imagOpt = string.Empty;
             string realOpt = string.Empty;
-            string fmin = string.Empty;
+            string ratio = string.Empty;
             string oneGain  = string.Empty;
             // The five "/" fields are read by position, in the order PlotCircles joins them.
-            if (circleCharts.Key.Key.Contains("Noise"))
+            if (circleChart.Key.Key.Contains("Noise"))
             {
-                string[] paraSplit = circleCharts.Key.Value.Split('/');
-                fmin = paraSplit[0];
+                string[] paraSplit = circleChart.Key.Value.Split('/');
+                ratio = paraSplit[0];
                 realOpt = paraSplit[1];
-                zopt = paraSplit[2];
-                rn = paraSplit[3];
-                gain = paraSplit[4];
+                imagOpt = paraSplit[2];
+                minNoiseFigure = paraSplit[3];
+                noiseDb = paraSplit[4];
 
                 string row2 = string.Empty;
                 row2 += "Rn/Z0"; ;
                 row2 += delimiter;
-                row2 += fmin;
+                row2 += ratio;
                 sb.AppendLine(row2);
                 row2 = string.Empty;
                 row2 += "Γopt";
@@ -557,25 +557,25 @@ namespace Peltania.Electronics
                 row2 += realOpt;
                 row2 += delimiter;
                 row2 += "j";
-                row2 += zopt;
+                row2 += imagOpt;
                 sb.AppendLine(row2);
                 row2 = string.Empty;
                 row2 += "Fmin";
                 row2 += delimiter;
-                row2 += rn;
+                row2 += minNoiseFigure;
                 sb.AppendLine(row2);
                 row2 = string.Empty;
             }
             else
-                oneGain = circleCharts.Key.Value;
+                oneGain = circleChart.Key.Value;
 
             var row = "Frequency";
             row += delimiter;
             // Uses the first point's frequency, so the point list must not be empty; the caller
             // skips empty lists.
-            row += CircuitManager.ToSIString(circleCharts.Value[0].F) + "Hz";
+            row += CircuitManager.ToSIString(circleChart.Value[0].F) + "Hz";
             sb.AppendLine(row);
-            switch (circleCharts.Key.Key)
+            switch (circleChart.Key.Key)
             {
                 case "GainAvailable":
                     row = "Available Power Gain";
@@ -604,7 +604,7 @@ namespace Peltania.Electronics
                 case "Noise":
                     row = "Noise";
                     row += delimiter;
-                    row += gain;
+                    row += noiseDb;
                     sb.AppendLine(row);
 
                     break;
@@ -616,17 +616,17 @@ namespace Peltania.Electronics
             }
             row = "point";
             row += delimiter;
-            row += circleCharts.Key.Key;
+            row += circleChart.Key.Key;
             row += delimiter;
             row += "impedance";
             sb.AppendLine(row);
-            for (int j = 0; j < circleCharts.Value.Count; j++)
+            for (int j = 0; j < circleChart.Value.Count; j++)
                 {
                     row = (j+1).ToString();
                     row += delimiter;
-                    row += string.Format("{0}ㄥ{1}", circleCharts.Value[j].Magnitude.ToString(CultureInfo.InvariantCulture), circleCharts.Value[j].Angle.ToString(CultureInfo.InvariantCulture));
+                    row += string.Format("{0}ㄥ{1}", circleChart.Value[j].Magnitude.ToString(CultureInfo.InvariantCulture), circleChart.Value[j].Angle.ToString(CultureInfo.InvariantCulture));
                     row += delimiter;
-                    row += string.Format("Z0*({0}+{1}j)", circleCharts.Value[j].ImpedanceReal.ToString(CultureInfo.InvariantCulture), circleCharts.Value[j].ImpedanceImaginary.ToString(CultureInfo.InvariantCulture));
+                    row += string.Format("Z0*({0}+{1}j)", circleChart.Value[j].ImpedanceReal.ToString(CultureInfo.InvariantCulture), circleChart.Value[j].ImpedanceImaginary.ToString(CultureInfo.InvariantCulture));
                     sb.AppendLine(row);
 
 
@@ -734,8 +734,8 @@ namespace Peltania.Electronics
                             }
                             // The entry is named after the chart, so each chart name must form one
                             // unbroken run in circleCharts or CreateEntry adds duplicate names.
-                            var fileNameTemp = Path.GetFileNameWithoutExtension(fileName) + "_" + circleCharts[i].Key.Key + ext;
-                            using (Stream entryStream = archive.CreateEntry(fileNameTemp).Open())
+                            var entryName = Path.GetFileNameWithoutExtension(fileName) + "_" + circleCharts[i].Key.Key + ext;
+                            using (Stream entryStream = archive.CreateEntry(entryName).Open())
                             using (StreamWriter writer = new StreamWriter(entryStream, Encoding.UTF8))
                             {
                                 writer.WriteLine(text);
