@@ -288,7 +288,7 @@ namespace Peltania.Electronics
 			{
 				return;
 			}
-			int imp = Attributes.Count;
+			int attributeCount = Attributes.Count;
 			string[] inputs = ConvertAttributesToString();
 			switch (Attributes.Count)
 			{
@@ -313,24 +313,24 @@ namespace Peltania.Electronics
 										Attributes[1].Value = EvaluateExpression(1);
 										Attributes[2].Value = EvaluateExpression(2);
 
-										double resultValue = ResolveVariableFormula(imp - 2, inputs);
+										double resultValue = ResolveVariableFormula(attributeCount - 2, inputs);
 										// OldValue is kept equal to Value so Calculate does not
 										// treat this derived result as a fresh user edit.
-										Attributes[imp - 2].OldValue = resultValue;
-										Attributes[imp - 2].Value = resultValue;
-										SetExpression(imp - 2, resultValue);
-										resultValue = ResolveVariableFormula(imp - 1, inputs);
-										Attributes[imp - 1].OldValue = resultValue;
-										Attributes[imp - 1].Value = resultValue;
-										SetExpression(imp - 1, resultValue);
+										Attributes[attributeCount - 2].OldValue = resultValue;
+										Attributes[attributeCount - 2].Value = resultValue;
+										SetExpression(attributeCount - 2, resultValue);
+										resultValue = ResolveVariableFormula(attributeCount - 1, inputs);
+										Attributes[attributeCount - 1].OldValue = resultValue;
+										Attributes[attributeCount - 1].Value = resultValue;
+										SetExpression(attributeCount - 1, resultValue);
 									}
 									break;
 								case 3:
 								case 4:
 									{
 										Attributes[0].Value = EvaluateExpression(0);
-										Attributes[imp - 2].Value = EvaluateExpression(imp - 2);
-										Attributes[imp - 1].Value = EvaluateExpression(imp - 1);
+										Attributes[attributeCount - 2].Value = EvaluateExpression(attributeCount - 2);
+										Attributes[attributeCount - 1].Value = EvaluateExpression(attributeCount - 1);
 
 										double resultValue = ResolveVariableFormula(1, inputs);
 										Attributes[1].OldValue = resultValue;
@@ -374,18 +374,18 @@ namespace Peltania.Electronics
 										{
 
 											//Ze and Zo :
-											double resultValue = ResolveVariableFormula(imp - 3, inputs);
-											Attributes[imp - 3].OldValue = resultValue;
-											Attributes[imp - 3].Value = resultValue;
-											SetExpression(imp - 3, resultValue);
-											resultValue = ResolveVariableFormula(imp - 2, inputs);
-											Attributes[imp - 2].OldValue = resultValue;
-											Attributes[imp - 2].Value = resultValue;
-											SetExpression(imp - 2, resultValue);
-											resultValue = ResolveVariableFormula(imp - 1, inputs);
-											Attributes[imp - 1].OldValue = resultValue;
-											Attributes[imp - 1].Value = resultValue;
-											SetExpression(imp - 1, resultValue);
+											double resultValue = ResolveVariableFormula(attributeCount - 3, inputs);
+											Attributes[attributeCount - 3].OldValue = resultValue;
+											Attributes[attributeCount - 3].Value = resultValue;
+											SetExpression(attributeCount - 3, resultValue);
+											resultValue = ResolveVariableFormula(attributeCount - 2, inputs);
+											Attributes[attributeCount - 2].OldValue = resultValue;
+											Attributes[attributeCount - 2].Value = resultValue;
+											SetExpression(attributeCount - 2, resultValue);
+											resultValue = ResolveVariableFormula(attributeCount - 1, inputs);
+											Attributes[attributeCount - 1].OldValue = resultValue;
+											Attributes[attributeCount - 1].Value = resultValue;
+											SetExpression(attributeCount - 1, resultValue);
 										}
 									}
 									break;
@@ -394,9 +394,9 @@ namespace Peltania.Electronics
 								case 6:
 									{
 										Attributes[0].Value = EvaluateExpression(0);
-										Attributes[imp - 3].Value = EvaluateExpression(imp - 3);
-										Attributes[imp - 2].Value = EvaluateExpression(imp - 2);
-										Attributes[imp - 1].Value = EvaluateExpression(imp - 1);
+										Attributes[attributeCount - 3].Value = EvaluateExpression(attributeCount - 3);
+										Attributes[attributeCount - 2].Value = EvaluateExpression(attributeCount - 2);
+										Attributes[attributeCount - 1].Value = EvaluateExpression(attributeCount - 1);
 
 										if (Complex.Abs(Attributes[0].Value) > 0 && Complex.Abs(Attributes[4].Value) > 0 && Complex.Abs(Attributes[5].Value) > 0 && Complex.Abs(Attributes[6].Value) > 0)
 										{
@@ -432,7 +432,7 @@ namespace Peltania.Electronics
 			{
 				return;
 			}
-			int imp = Attributes.Count; //input size
+			int attributeCount = Attributes.Count; //input size
 			string[] inputs = ConvertAttributesToString();
 			switch (Attributes.Count)
 			{
@@ -448,20 +448,20 @@ namespace Peltania.Electronics
 								case 2:
 									{
 										Attributes[0].Value = EvaluateExpression(0);
-										Attributes[imp - 2].Value = EvaluateExpression(imp - 2);
-										Attributes[imp - 1].Value = EvaluateExpression(imp - 1);
+										Attributes[attributeCount - 2].Value = EvaluateExpression(attributeCount - 2);
+										Attributes[attributeCount - 1].Value = EvaluateExpression(attributeCount - 1);
 
 										if (Complex.Abs(Attributes[0].Value) > 0 && Complex.Abs(Attributes[1].Value) > 0 && Complex.Abs(Attributes[2].Value) > 0)
 										{
-											double resultValue = ResolveVariableFormula(imp - 2, inputs);
-											Attributes[imp - 2].OldValue = resultValue;
-											Attributes[imp - 2].Value = resultValue;
-											SetExpression(imp - 2, resultValue);
+											double resultValue = ResolveVariableFormula(attributeCount - 2, inputs);
+											Attributes[attributeCount - 2].OldValue = resultValue;
+											Attributes[attributeCount - 2].Value = resultValue;
+											SetExpression(attributeCount - 2, resultValue);
 
-											resultValue = ResolveVariableFormula(imp - 1, inputs);
-											Attributes[imp - 1].OldValue = resultValue;
-											Attributes[imp - 1].Value = resultValue;
-											SetExpression(imp - 1, resultValue);
+											resultValue = ResolveVariableFormula(attributeCount - 1, inputs);
+											Attributes[attributeCount - 1].OldValue = resultValue;
+											Attributes[attributeCount - 1].Value = resultValue;
+											SetExpression(attributeCount - 1, resultValue);
 										}
 									}
 									break;
@@ -493,20 +493,20 @@ namespace Peltania.Electronics
 										Attributes[0].Value = EvaluateExpression(0);
 										Attributes[1].Value = EvaluateExpression(1);
 										Attributes[2].Value = EvaluateExpression(2);
-										Attributes[imp - 2].Value = EvaluateExpression(imp - 2);
-										Attributes[imp - 1].Value = EvaluateExpression(imp - 1);
+										Attributes[attributeCount - 2].Value = EvaluateExpression(attributeCount - 2);
+										Attributes[attributeCount - 1].Value = EvaluateExpression(attributeCount - 1);
 
 										if (Complex.Abs(Attributes[0].Value) > 0 && Complex.Abs(Attributes[1].Value) > 0 && Complex.Abs(Attributes[2].Value) > 0)
 										{
-											double resultValue = ResolveVariableFormula(imp - 2, inputs);
-											Attributes[imp - 2].OldValue = resultValue;
-											Attributes[imp - 2].Value = resultValue;
-											SetExpression(imp - 2, resultValue);
+											double resultValue = ResolveVariableFormula(attributeCount - 2, inputs);
+											Attributes[attributeCount - 2].OldValue = resultValue;
+											Attributes[attributeCount - 2].Value = resultValue;
+											SetExpression(attributeCount - 2, resultValue);
 
-											resultValue = ResolveVariableFormula(imp - 1, inputs);
-											Attributes[imp - 1].OldValue = resultValue;
-											Attributes[imp - 1].Value = resultValue;
-											SetExpression(imp - 1, resultValue);
+											resultValue = ResolveVariableFormula(attributeCount - 1, inputs);
+											Attributes[attributeCount - 1].OldValue = resultValue;
+											Attributes[attributeCount - 1].Value = resultValue;
+											SetExpression(attributeCount - 1, resultValue);
 										}
 										else if (Complex.Abs(Attributes[0].Value) > 0 && Complex.Abs(Attributes[3].Value) > 0 && Complex.Abs(Attributes[4].Value) > 0)
 										{
@@ -537,25 +537,25 @@ namespace Peltania.Electronics
 								case 3:
 									{
 										Attributes[0].Value = EvaluateExpression(0);
-										Attributes[imp - 3].Value = EvaluateExpression(imp - 3);
-										Attributes[imp - 2].Value = EvaluateExpression(imp - 2);
-										Attributes[imp - 1].Value = EvaluateExpression(imp - 1);
+										Attributes[attributeCount - 3].Value = EvaluateExpression(attributeCount - 3);
+										Attributes[attributeCount - 2].Value = EvaluateExpression(attributeCount - 2);
+										Attributes[attributeCount - 1].Value = EvaluateExpression(attributeCount - 1);
 
 										if (Complex.Abs(Attributes[0].Value) > 0 && Complex.Abs(Attributes[1].Value) > 0 && Complex.Abs(Attributes[2].Value) > 0 && Complex.Abs(Attributes[3].Value) > 0)
 										{
 											//Ze and Zo :
-											double resultValue = ResolveVariableFormula(imp - 3, inputs);
-											Attributes[imp - 3].OldValue = resultValue;
-											Attributes[imp - 3].Value = resultValue;
-											SetExpression(imp - 3, resultValue);
-											resultValue = ResolveVariableFormula(imp - 2, inputs);
-											Attributes[imp - 2].OldValue = resultValue;
-											Attributes[imp - 2].Value = resultValue;
-											SetExpression(imp - 2, resultValue);
-											resultValue = ResolveVariableFormula(imp - 1, inputs);
-											Attributes[imp - 1].OldValue = resultValue;
-											Attributes[imp - 1].Value = resultValue;
-											SetExpression(imp - 1, resultValue);
+											double resultValue = ResolveVariableFormula(attributeCount - 3, inputs);
+											Attributes[attributeCount - 3].OldValue = resultValue;
+											Attributes[attributeCount - 3].Value = resultValue;
+											SetExpression(attributeCount - 3, resultValue);
+											resultValue = ResolveVariableFormula(attributeCount - 2, inputs);
+											Attributes[attributeCount - 2].OldValue = resultValue;
+											Attributes[attributeCount - 2].Value = resultValue;
+											SetExpression(attributeCount - 2, resultValue);
+											resultValue = ResolveVariableFormula(attributeCount - 1, inputs);
+											Attributes[attributeCount - 1].OldValue = resultValue;
+											Attributes[attributeCount - 1].Value = resultValue;
+											SetExpression(attributeCount - 1, resultValue);
 
 										}
 									}
@@ -592,25 +592,25 @@ namespace Peltania.Electronics
 										Attributes[1].Value = EvaluateExpression(1);
 										Attributes[2].Value = EvaluateExpression(2);
 										Attributes[3].Value = EvaluateExpression(3);
-										Attributes[imp - 3].Value = EvaluateExpression(imp - 3);
-										Attributes[imp - 2].Value = EvaluateExpression(imp - 2);
-										Attributes[imp - 1].Value = EvaluateExpression(imp - 1);
+										Attributes[attributeCount - 3].Value = EvaluateExpression(attributeCount - 3);
+										Attributes[attributeCount - 2].Value = EvaluateExpression(attributeCount - 2);
+										Attributes[attributeCount - 1].Value = EvaluateExpression(attributeCount - 1);
 
 										if (Complex.Abs(Attributes[0].Value) > 0 && Complex.Abs(Attributes[1].Value) > 0 && Complex.Abs(Attributes[2].Value) > 0 && Complex.Abs(Attributes[3].Value) > 0)
 										{
 											//Ze and Zo :
-											double resultValue = ResolveVariableFormula(imp - 3, inputs);
-											Attributes[imp - 3].OldValue = resultValue;
-											Attributes[imp - 3].Value = resultValue;
-											SetExpression(imp - 3, resultValue);
-											resultValue = ResolveVariableFormula(imp - 2, inputs);
-											Attributes[imp - 2].OldValue = resultValue;
-											Attributes[imp - 2].Value = resultValue;
-											SetExpression(imp - 2, resultValue);
-											resultValue = ResolveVariableFormula(imp - 1, inputs);
-											Attributes[imp - 1].OldValue = resultValue;
-											Attributes[imp - 1].Value = resultValue;
-											SetExpression(imp - 1, resultValue);
+											double resultValue = ResolveVariableFormula(attributeCount - 3, inputs);
+											Attributes[attributeCount - 3].OldValue = resultValue;
+											Attributes[attributeCount - 3].Value = resultValue;
+											SetExpression(attributeCount - 3, resultValue);
+											resultValue = ResolveVariableFormula(attributeCount - 2, inputs);
+											Attributes[attributeCount - 2].OldValue = resultValue;
+											Attributes[attributeCount - 2].Value = resultValue;
+											SetExpression(attributeCount - 2, resultValue);
+											resultValue = ResolveVariableFormula(attributeCount - 1, inputs);
+											Attributes[attributeCount - 1].OldValue = resultValue;
+											Attributes[attributeCount - 1].Value = resultValue;
+											SetExpression(attributeCount - 1, resultValue);
 										}
 										else if (Complex.Abs(Attributes[0].Value) > 0 && Complex.Abs(Attributes[4].Value) > 0 && Complex.Abs(Attributes[5].Value) > 0 && Complex.Abs(Attributes[6].Value) > 0)
 										{
