@@ -124,14 +124,14 @@ namespace Peltania.Electronics
 		double ResolveVariableFormula(int index, string[] inputs)
 		{
 			double resultValue = 0.0;
-			Dictionary<string, FloatingPoint> variable = new Dictionary<string, FloatingPoint>();
+			Dictionary<string, FloatingPoint> partVariables = new Dictionary<string, FloatingPoint>();
 			foreach (var v in Variables)
 			{
 				FloatingPoint cValue = v.ComplexValue;
-				variable.Add(v.Variable, cValue);
+				partVariables.Add(v.Variable, cValue);
 			}
 			var local = ExpressionHelper.GetBuildInVariables();
-			foreach (var l in variable)
+			foreach (var l in partVariables)
 			{
 				local.Add(l.Key, l.Value);
 			}
@@ -156,11 +156,10 @@ namespace Peltania.Electronics
 				{
 
 					string newPairExpression = GetExpression(pair.Formula, inputs, local);
-					string fmt = newPairExpression;
 					// The expression holds {0}, {1}... placeholders filled from the attribute
 					// strings, so inputs must have as many entries as the highest placeholder
 					// index plus one, or string.Format throws.
-					newPairExpression = string.Format(fmt, inputs);
+					newPairExpression = string.Format(newPairExpression, inputs);
 					FloatingPoint varVal = FloatingPoint.Undef;
 					try
 					{
@@ -199,8 +198,7 @@ namespace Peltania.Electronics
 			if (Attributes[index].Formula.Expression != null)
 			{
 				expression = GetExpression(Attributes[index].Formula, inputs, local);
-				string fmt = expression;
-				expression = string.Format(fmt, inputs);
+				expression = string.Format(expression, inputs);
 
 				FloatingPoint cvalue = 0.0;
 				try
@@ -274,7 +272,7 @@ namespace Peltania.Electronics
 			string expression = Infix.Format(Infix.ParseOrThrow(ExpressionHelper.ComplexToString(value)));
 			if (value.Imaginary == 0.0) expression = ExpressionHelper.ParseDoubleWithPrefix(value.Real);
 			Attributes[index].OldExpression = expression;
-			Attributes[index].Expression = expression; ;
+			Attributes[index].Expression = expression;
 		}
 
 		/// <summary>
@@ -695,23 +693,23 @@ namespace Peltania.Electronics
 					local.Add("f", f);
 					for (int i = 0; i < Variables.Count; i++)
 					{
-						VariableFormula var = Variables[i];
+						VariableFormula variable = Variables[i];
 						FloatingPoint val = 0.0;
-						if (var.Formula == null)
+						if (variable.Formula == null)
 						{
-							val = var.ComplexValue;
+							val = variable.ComplexValue;
 						}
-						else if (string.IsNullOrEmpty(var.Formula.Expression))
+						else if (string.IsNullOrEmpty(variable.Formula.Expression))
 						{
-							val = var.ComplexValue;
+							val = variable.ComplexValue;
 						}
 						else
 						{
 							ConditionalExpression newFormula = new ConditionalExpression()
 							{
-								Condition = var.Formula.Condition,
-								Expression = var.Formula.Expression,
-								NegateExpression = var.Formula.NegateExpression
+								Condition = variable.Formula.Condition,
+								Expression = variable.Formula.Expression,
+								NegateExpression = variable.Formula.NegateExpression
 							};
 							// The formula and negated branch are filled with evaluated values
 							// first; the chosen branch is then formatted again with the raw
@@ -720,12 +718,12 @@ namespace Peltania.Electronics
 							newFormula.NegateExpression = string.Format(newFormula.NegateExpression, value.ToArray());
 							string intermediate = GetExpression(newFormula, local);
 
-							string[] varField = new string[Attributes.Count];
+							string[] attributeExpressions = new string[Attributes.Count];
 							for (int j = 0; j < Attributes.Count; j++)
 							{
-								varField[j] = Attributes[j].Expression;
+								attributeExpressions[j] = Attributes[j].Expression;
 							}
-							intermediate = string.Format(intermediate, varField);
+							intermediate = string.Format(intermediate, attributeExpressions);
 							FloatingPoint varVal = FloatingPoint.Undef;
 							try
 							{
@@ -744,13 +742,13 @@ namespace Peltania.Electronics
 							}
 						}
 
-						if (local.ContainsKey(var.Variable))
+						if (local.ContainsKey(variable.Variable))
 						{
-							local[var.Variable] = val;
+							local[variable.Variable] = val;
 						}
 						else
 						{
-							local.Add(var.Variable, val);
+							local.Add(variable.Variable, val);
 						}
 					}
 
