@@ -92,8 +92,8 @@ namespace Peltania.Electronics
                         FloatingPoint result = 0.0;
                         try
                         {
-                            Expression var = Infix.ParseOrThrow(a.Expression);
-                            result = Evaluate.Evaluate(schematicVariables, var);
+                            Expression parsed = Infix.ParseOrThrow(a.Expression);
+                            result = Evaluate.Evaluate(schematicVariables, parsed);
                         }
                         catch (Exception ex)
                         {
@@ -326,12 +326,12 @@ namespace Peltania.Electronics
         /// Starts from a fresh set of built-in variables. A design variable whose name is already
         /// taken, by a built-in or by an earlier entry, is skipped, so the first definition wins.
         /// </summary>
-        public void SetVariables(List<Variable> sender)
+        public void SetVariables(List<Variable> variables)
         {
             schematicVariables = ExpressionHelper.GetBuildInVariables();
-            if (sender != null)
+            if (variables != null)
             {
-                foreach (Variable v in sender)
+                foreach (Variable v in variables)
                 {
                     if (!schematicVariables.ContainsKey(v.Name))
                     {
@@ -381,8 +381,8 @@ namespace Peltania.Electronics
                     FloatingPoint fp = 0.0;
                     try
                     {
-                        Expression var = Infix.ParseOrThrow(attributesField[i].Expression);
-                        fp = Evaluate.Evaluate(schematicVariables, var);
+                        Expression parsed = Infix.ParseOrThrow(attributesField[i].Expression);
+                        fp = Evaluate.Evaluate(schematicVariables, parsed);
                     }
                     catch (Exception ex)
                     {
@@ -426,29 +426,29 @@ namespace Peltania.Electronics
                     // Parsed with the invariant culture, as the formulas are written with a
                     // decimal point whatever the machine settings.
                     double value = System.Convert.ToDouble(conditionString[2].Trim(), System.Globalization.CultureInfo.InvariantCulture);
-                    FloatingPoint defaultFP = ExpressionHelper.Evaluate(variables, condition);
+                    FloatingPoint operandValue = ExpressionHelper.Evaluate(variables, condition);
                     // An undefined or infinite operand is not compared; the main expression is
                     // used.
-                    if(ExpressionHelper.IsUndefinedOrInfinity(defaultFP))
+                    if(ExpressionHelper.IsUndefinedOrInfinity(operandValue))
                     {
                         return expression.Expression;
                     }
                     switch (conditionString[1].Trim())
                     {
                         case "<":
-                            return System.Numerics.Complex.Abs(defaultFP.ComplexValue) < value ? expression.Expression : expression.NegateExpression;
+                            return System.Numerics.Complex.Abs(operandValue.ComplexValue) < value ? expression.Expression : expression.NegateExpression;
                         case ">":
-                            return System.Numerics.Complex.Abs(defaultFP.ComplexValue) > value ? expression.Expression : expression.NegateExpression;
+                            return System.Numerics.Complex.Abs(operandValue.ComplexValue) > value ? expression.Expression : expression.NegateExpression;
                         case "=":
-                            return System.Numerics.Complex.Abs(defaultFP.ComplexValue) == value ? expression.Expression : expression.NegateExpression;
+                            return System.Numerics.Complex.Abs(operandValue.ComplexValue) == value ? expression.Expression : expression.NegateExpression;
                         case "<=":
-                            return System.Numerics.Complex.Abs(defaultFP.ComplexValue) <= value ? expression.Expression : expression.NegateExpression;
+                            return System.Numerics.Complex.Abs(operandValue.ComplexValue) <= value ? expression.Expression : expression.NegateExpression;
                         case ">=":
-                            return System.Numerics.Complex.Abs(defaultFP.ComplexValue) >= value ? expression.Expression : expression.NegateExpression;
+                            return System.Numerics.Complex.Abs(operandValue.ComplexValue) >= value ? expression.Expression : expression.NegateExpression;
                         // Any other operator is treated as equality, for example "{0} == 5"
                         // behaves like "=".
                         default:
-                            return System.Numerics.Complex.Abs(defaultFP.ComplexValue) == value ? expression.Expression : expression.NegateExpression;
+                            return System.Numerics.Complex.Abs(operandValue.ComplexValue) == value ? expression.Expression : expression.NegateExpression;
                     }
                 }
             }
@@ -500,10 +500,10 @@ namespace Peltania.Electronics
                             FloatingPoint fp = 0.0;
                             try
                             {
-                                Expression var = Infix.ParseOrThrow(attributesField[j].Expression);
+                                Expression parsed = Infix.ParseOrThrow(attributesField[j].Expression);
                                 // Attribute expressions here see only the built-in variables, not
                                 // the design variables.
-                                fp = Evaluate.Evaluate(ExpressionHelper.GetBuildInVariables(), var);
+                                fp = Evaluate.Evaluate(ExpressionHelper.GetBuildInVariables(), parsed);
                             }
                             catch (Exception ex)
                             {
@@ -562,8 +562,8 @@ namespace Peltania.Electronics
                     FloatingPoint result = 0.0;
                     try
                     {
-                        Expression var = Infix.ParseOrThrow(a.Expression);
-                        result = Evaluate.Evaluate(schematicVariables, var);
+                        Expression parsed = Infix.ParseOrThrow(a.Expression);
+                        result = Evaluate.Evaluate(schematicVariables, parsed);
                     }
                     catch(Exception ex)
                     {
@@ -613,8 +613,8 @@ namespace Peltania.Electronics
                                 FloatingPoint fp = 0.0;
                                 try
                                 {
-                                    Expression var = Infix.ParseOrThrow(attributesField[j].Expression);
-                                    fp = Evaluate.Evaluate(ExpressionHelper.GetBuildInVariables(), var);
+                                    Expression parsed = Infix.ParseOrThrow(attributesField[j].Expression);
+                                    fp = Evaluate.Evaluate(ExpressionHelper.GetBuildInVariables(), parsed);
                                 }
                                 catch (Exception ex)
                                 {
@@ -729,8 +729,8 @@ namespace Peltania.Electronics
                     FloatingPoint result = 0.0;
                     try
                     {
-                        Expression var = Infix.ParseOrThrow(a.Expression);
-                        result = Evaluate.Evaluate(schematicVariables, var);
+                        Expression parsed = Infix.ParseOrThrow(a.Expression);
+                        result = Evaluate.Evaluate(schematicVariables, parsed);
                     }
                     catch (Exception ex)
                     {
@@ -778,8 +778,8 @@ namespace Peltania.Electronics
                             FloatingPoint fp = 0.0;
                             try
                             {
-                                Expression var = Infix.ParseOrThrow(attributesField[j].Expression);
-                                fp = Evaluate.Evaluate(ExpressionHelper.GetBuildInVariables(), var);
+                                Expression parsed = Infix.ParseOrThrow(attributesField[j].Expression);
+                                fp = Evaluate.Evaluate(ExpressionHelper.GetBuildInVariables(), parsed);
                             }
                             catch (Exception ex)
                             {
@@ -882,12 +882,12 @@ namespace Peltania.Electronics
             // offset 2, node 3 becomes (3 + 2) % 4 = 1.
             foreach (var s in shortedNodes)
             {
-                var t1 = new int[s.Length];
+                var rotated = new int[s.Length];
                 for (int i = 0; i < s.Length; i++)
                 {
-                    t1[i] = (s[i] + offset) % numDirection;
+                    rotated[i] = (s[i] + offset) % numDirection;
                 }
-                newShortedNodes.Add(t1);
+                newShortedNodes.Add(rotated);
             }
 
             // Only the first shorted group is merged into the matrix.
@@ -933,8 +933,8 @@ namespace Peltania.Electronics
             FloatingPoint fp = 0.0;
             try
             {
-                Expression var = Infix.ParseOrThrow(rawExpression);
-                fp = Evaluate.Evaluate(schematicVariables, var);
+                Expression parsed = Infix.ParseOrThrow(rawExpression);
+                fp = Evaluate.Evaluate(schematicVariables, parsed);
             }
             catch (Exception ex)
             {
@@ -981,10 +981,10 @@ namespace Peltania.Electronics
                     // attribute values are then put into the chosen formula.
                     string variableExpression = GetExpression(vf.Formula, variables);
                     variableExpression = string.Format(variableExpression, values);
-                    var variable = ExpressionHelper.Evaluate(variables, variableExpression);
-                    if (!ExpressionHelper.IsUndefinedOrInfinity(variable))
+                    var evaluated = ExpressionHelper.Evaluate(variables, variableExpression);
+                    if (!ExpressionHelper.IsUndefinedOrInfinity(evaluated))
                     {
-                        fp = variable.ComplexValue;
+                        fp = evaluated.ComplexValue;
                         // Value holds the magnitude for display; ComplexValue holds the full
                         // result.
                         variablesField[i].Value = System.Numerics.Complex.Abs(fp.ComplexValue);  // for display
@@ -1011,8 +1011,8 @@ namespace Peltania.Electronics
                 FloatingPoint fp = 0.0;
                 try
                 {
-                    Expression var = Infix.ParseOrThrow(rawExpression);
-                    fp = Evaluate.Evaluate(variables, var);
+                    Expression parsed = Infix.ParseOrThrow(rawExpression);
+                    fp = Evaluate.Evaluate(variables, parsed);
                 }
                 catch (Exception ex)
                 {
@@ -1034,8 +1034,8 @@ namespace Peltania.Electronics
                 FloatingPoint fp = 0.0;
                 try
                 {
-                    Expression var = Infix.ParseOrThrow(rawExpression);
-                    fp = Evaluate.Evaluate(schematicVariables, var);
+                    Expression parsed = Infix.ParseOrThrow(rawExpression);
+                    fp = Evaluate.Evaluate(schematicVariables, parsed);
                 }
                 catch (Exception ex)
                 {
