@@ -772,8 +772,8 @@ namespace Peltania.Electronics
             i = 0;
             j = 0;
             series = series.TrimStart('S', 'Y', 'Z');
-            var porrtsSeries = series.Split('-');
-            if (porrtsSeries.Length == 1)
+            var portsSeries = series.Split('-');
+            if (portsSeries.Length == 1)
             {
                 foreach (char c in series)
                 {
@@ -790,8 +790,8 @@ namespace Peltania.Electronics
             }
             else
             {
-                i = Convert.ToInt32(porrtsSeries[0]);
-                j = Convert.ToInt32(porrtsSeries[1]);
+                i = Convert.ToInt32(portsSeries[0]);
+                j = Convert.ToInt32(portsSeries[1]);
             }
         }
 
@@ -1006,8 +1006,8 @@ namespace Peltania.Electronics
         public static double GetGroupDelay(DataPoint f1, DataPoint f2)
         {
             double deltaF = (f1.F - f2.F) * 360;
-            double detaAngle = f2.Angle - f1.Angle;
-            return (detaAngle / deltaF);
+            double deltaAngle = f2.Angle - f1.Angle;
+            return (deltaAngle / deltaF);
         }
 
         /// <summary>
@@ -1086,10 +1086,10 @@ namespace Peltania.Electronics
             smith.OperatingPowerGains = GetDoubleArray(settings.OperatingPowerGains.ToArray());
         }
 
-        private double[] GetDoubleArray(ScientificDouble[] scientificDobules)
+        private double[] GetDoubleArray(ScientificDouble[] scientificDoubles)
         {
             var doubleList = new List<double>();
-            foreach (ScientificDouble item in scientificDobules)
+            foreach (ScientificDouble item in scientificDoubles)
             {
                 doubleList.Add(item.Value);
             }
