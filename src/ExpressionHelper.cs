@@ -205,26 +205,26 @@ namespace Peltania.Electronics
                             // The exponent text keeps its letter and sign, such as "E3", "E+3" or
                             // "E-3", and is replaced everywhere it occurs in the result, but not
                             // inside a longer exponent such as "E30".
-                            var start = 0;
+                            var exponent = 0;
                             var buffer = "*";
-                            var tmp = group.Value.Split('+');
-                            if (tmp.Length > 1 || !group.Value.Contains("-"))
+                            var parts = group.Value.Split('+');
+                            if (parts.Length > 1 || !group.Value.Contains("-"))
                             {//propagation
                                 // Substring(1) keeps an optional '+' that Convert.ToInt32 accepts,
                                 // so "E+3" gives 3 and the buffer "*1000".
-                                start = Convert.ToInt32(group.Value.Substring(1));
+                                exponent = Convert.ToInt32(group.Value.Substring(1));
                                 buffer += "1";
-                                for (var i = 0; i < start; i++)
+                                for (var i = 0; i < exponent; i++)
                                     buffer += "0";
                             }
                             else
                             {
-                                tmp = group.Value.Split('-');
-                                start = Convert.ToInt32(tmp[1]);
+                                parts = group.Value.Split('-');
+                                exponent = Convert.ToInt32(parts[1]);
                                 // A negative exponent gives the reciprocal, so "E-2" becomes
                                 // "*(1/100)".
                                 buffer += "(1/1";
-                                for (var i = 0; i < start; i++)
+                                for (var i = 0; i < exponent; i++)
                                     buffer += "0";
                                 buffer += ")";
 
@@ -268,8 +268,7 @@ namespace Peltania.Electronics
             // whole tokens, and exponents are expanded before decimals become fractions, so
             // mantissa digits are not split apart.
             Expression exp = MathNet.Symbolics.Infix.ParseOrThrow(Fractionize(ReplaceNaturalE(RemoveSpace(expression))));
-            string result = MathNet.Symbolics.Infix.Format(exp);
-            return result;
+            return MathNet.Symbolics.Infix.Format(exp);
         }
 
         /// <summary>
@@ -328,33 +327,33 @@ namespace Peltania.Electronics
                     custom = true;
                     foreach (Group group in match.Groups)
                     {
-                        string formulae = formula.Replace(group.Value, string.Empty);
-                        Expression expression = MathNet.Symbolics.Infix.ParseOrThrow(formulae);
-                        FloatingPoint o = MathNet.Symbolics.Evaluate.Evaluate(variables, expression);
+                        string argumentText = formula.Replace(group.Value, string.Empty);
+                        Expression expression = MathNet.Symbolics.Infix.ParseOrThrow(argumentText);
+                        FloatingPoint argument = MathNet.Symbolics.Evaluate.Evaluate(variables, expression);
 
                         switch (CUSTOM_FORMULAS[c])
                         {
                             case "EllipticK":
-                                if (o.IsReal)
+                                if (argument.IsReal)
                                 {
                                     // EllipticK receives the magnitude of the argument, so a
                                     // negative or complex input is treated by its absolute value.
-                                    result = Meta.Numerics.Functions.AdvancedMath.EllipticK(System.Numerics.Complex.Abs((System.Numerics.Complex)o.RealValue));
+                                    result = Meta.Numerics.Functions.AdvancedMath.EllipticK(System.Numerics.Complex.Abs((System.Numerics.Complex)argument.RealValue));
                                 }
                                 else
                                 {
-                                    result = Meta.Numerics.Functions.AdvancedMath.EllipticK(System.Numerics.Complex.Abs(o.ComplexValue));
+                                    result = Meta.Numerics.Functions.AdvancedMath.EllipticK(System.Numerics.Complex.Abs(argument.ComplexValue));
                                 }
                                 break;
                             case "EllipticCK":
                                 var val = 0.0;
-                                if (o.IsReal)
+                                if (argument.IsReal)
                                 {
-                                    val = o.RealValue;
+                                    val = argument.RealValue;
                                 }
                                 else
                                 {
-                                    val = System.Numerics.Complex.Abs(o.ComplexValue);
+                                    val = System.Numerics.Complex.Abs(argument.ComplexValue);
                                 }
                                 // This gives the complementary integral, K at sqrt(1 - k²). For k
                                 // = 0.6 the argument is 0.8. For |k| > 1 the square root is NaN.
@@ -363,7 +362,7 @@ namespace Peltania.Electronics
                             case "BisectionS":
                                 // BisectionS requires the variables r, b and t to be present,
                                 // otherwise the dictionary lookup throws.
-                                result = NumericalHelper.Bisection(o.RealValue, variables["r"].RealValue, variables["b"].RealValue, variables["t"].RealValue);
+                                result = NumericalHelper.Bisection(argument.RealValue, variables["r"].RealValue, variables["b"].RealValue, variables["t"].RealValue);
                                 break;
 
                         }
@@ -565,8 +564,8 @@ namespace Peltania.Electronics
             if (expression.Substring(0, 1) != "(")
                 return result;
             Regex outerGroup = new Regex(@"\(.+\)\*10\^[-]{0,1}(12|15|18|21|24|[0,1,2,3,6,9])");
-            var match1 = outerGroup.Match(expression);
-            if (!match1.Success)
+            var outerMatch = outerGroup.Match(expression);
+            if (!outerMatch.Success)
                 return result;
 
             Regex regex = new Regex(@"\)\*10\^[-]{0,1}(12|15|18|21|24|[0,1,2,3,6,9])");
@@ -611,8 +610,8 @@ namespace Peltania.Electronics
                 {
                     return large;
                 }
-                var tmp = MathNet.Symbolics.Evaluate.Evaluate(null, f);
-                large = tmp.RealValue;
+                var evaluated = MathNet.Symbolics.Evaluate.Evaluate(null, f);
+                large = evaluated.RealValue;
 
                 if (large < 1)
                 {
@@ -694,8 +693,8 @@ namespace Peltania.Electronics
             {
                 for (var i = 0; i < 9; i++)
                 {
-                    var pole = (i + 1) * 3;
-                    large = real * Math.Pow(10, -pole);
+                    var pow = (i + 1) * 3;
+                    large = real * Math.Pow(10, -pow);
 
                     if (large < 1)
                     {
@@ -705,7 +704,7 @@ namespace Peltania.Electronics
                     }
                     // Set only after a division leaves the value at or above 1, so the prefix
                     // trails the last successful step and 1 to 999 keep an empty prefix.
-                    prefix = "10^" + pole;
+                    prefix = "10^" + pow;
                 }
             }
 
