@@ -119,9 +119,9 @@ namespace Peltania.Electronics
             return buffer;
         }
 
-        private static string StringAbs(string sender)
+        private static string StringAbs(string text)
         {
-            return sender.TrimStart('-');
+            return text.TrimStart('-');
         }
 
         /// <summary>
@@ -267,9 +267,7 @@ namespace Peltania.Electronics
 
         public static int GetRowCount(string[][] matrix)
         {
-            int rowCount = matrix.Count();
-
-            return rowCount;
+            return matrix.Count();
         }
 
         public static int GetColumnCount(string[][] matrix)
@@ -444,8 +442,7 @@ namespace Peltania.Electronics
             string e1 = Infix.Format(expression1);
             string e2 = Infix.Format(expression2);
 
-            string e = Infix.Format(Infix.ParseOrThrow(ExpressionHelper.RemoveSpace($"{e1}+{e2}")));
-            return e;
+            return Infix.Format(Infix.ParseOrThrow(ExpressionHelper.RemoveSpace($"{e1}+{e2}")));
         }
 
         private int CountX(string equation)
@@ -581,8 +578,8 @@ namespace Peltania.Electronics
                 // Every decimal literal is swapped for its fraction text before strict formatting,
                 // so 0.5 in "0.5*x" is replaced by its fraction form.
                 Regex regex = new Regex(@"(?:\d*\.)?\d+");
-                MatchCollection matchs = regex.Matches(expression);
-                foreach (Match match in matchs)
+                MatchCollection matches = regex.Matches(expression);
+                foreach (Match match in matches)
                 {
                     if (match.Success)
                     {
@@ -602,18 +599,18 @@ namespace Peltania.Electronics
         /// </summary>
         public static string[][] SwapRow(string[][] matrix, int from, int to)
         {
-            var fromRows = new string[matrix[0].Count()];
+            var savedRow = new string[matrix[0].Count()];
 
             // temp => from
             for (int i = 0; i < matrix[0].Count(); i++)
             {
-                fromRows[i] = matrix[to][i];
+                savedRow[i] = matrix[to][i];
             }
             // from = .. => to
             matrix[to] = matrix[from];
 
             // .. = temp
-            matrix[from] = fromRows;
+            matrix[from] = savedRow;
 
             return matrix;
         }
@@ -621,12 +618,12 @@ namespace Peltania.Electronics
         public static string[][] SwapColumn(string[][] matrix, int from, int to)
         {
             // The buffer holds one cell of column to for each row.
-            var fromRows = new string[matrix.Count()];
+            var savedColumn = new string[matrix.Count()];
 
             // temp => from
             for (int i = 0; i < matrix.Count(); i++)
             {
-                fromRows[i] = matrix[i][to];
+                savedColumn[i] = matrix[i][to];
             }
 
             // from = .. => to
@@ -636,9 +633,9 @@ namespace Peltania.Electronics
             }
 
             // .. = temp
-            for (int i = 0; i < fromRows.Length; i++)
+            for (int i = 0; i < savedColumn.Length; i++)
             {
-                matrix[i][from] = fromRows[i];
+                matrix[i][from] = savedColumn[i];
             }
 
             return matrix;
@@ -675,14 +672,14 @@ namespace Peltania.Electronics
             var result = new List<int>();
             // Unknowns are cloned so that the symbols handed to SeparateFactors are new objects
             // and the caller's list is not touched.
-            var clonedUnknoowns = CloneExpression(unknowns);
+            var clonedUnknowns = CloneExpression(unknowns);
             var clonedFrom = CloneExpression(from);
 
             int row = Math.Min(clonedFrom.Count, equalsTos.Count);
             for (int i = 0; i < row; i++)
             {
                 clonedFrom[i] = equalsTos[i];
-                foreach (Expression unknown in clonedUnknoowns)
+                foreach (Expression unknown in clonedUnknowns)
                 {
                     var separated = Algebraic.SeparateFactors(unknown, clonedFrom[i]);
                     string oldFormula = Infix.Format(unknown);
