@@ -78,8 +78,8 @@ namespace Peltania.Electronics
                 {
                     try
                     {
-                        Expression x2 = Infix.ParseOrThrow(expressionField);
-                        FloatingPoint floatingPoint = Evaluate.Evaluate(ExpressionHelper.GetBuildInVariables(), x2);
+                        Expression parsed = Infix.ParseOrThrow(expressionField);
+                        FloatingPoint floatingPoint = Evaluate.Evaluate(ExpressionHelper.GetBuildInVariables(), parsed);
                         if (!ExpressionHelper.IsUndefinedOrInfinity(floatingPoint))
                         {
                             valueField = floatingPoint.ComplexValue;
