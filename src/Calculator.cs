@@ -131,9 +131,9 @@ namespace Peltania.Electronics
             }
             else
             {
-                double ii = this.inputImpedance;
-                Complex num = Y - (1 / ii);
-                Complex den = Y + (1 / ii);
+                double zi = this.inputImpedance;
+                Complex num = Y - (1 / zi);
+                Complex den = Y + (1 / zi);
                 if (num.Magnitude == 0)
                 {
                     num = new Complex(MIN_NUMERATOR, 0);
@@ -1007,7 +1007,7 @@ namespace Peltania.Electronics
         {
             double deltaF = (f1.F - f2.F) * 360;
             double deltaAngle = f2.Angle - f1.Angle;
-            return (deltaAngle / deltaF);
+            return deltaAngle / deltaF;
         }
 
         /// <summary>
