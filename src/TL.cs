@@ -756,8 +756,8 @@ namespace Peltania.Electronics
 					{
 						for (int j = 0; j < columns; j++)
 						{
-							Expression exp2 = Infix.ParseOrThrow(ReplaceVariable(yMatrixValue[i][j]));
-							yMatrixValue[i][j] = Infix.FormatStrict(exp2);
+							Expression parsed = Infix.ParseOrThrow(ReplaceVariable(yMatrixValue[i][j]));
+							yMatrixValue[i][j] = Infix.FormatStrict(parsed);
 						}
 					}
 					isFormulaSetResolved = true;
@@ -771,8 +771,8 @@ namespace Peltania.Electronics
 			{
 				// Throws if any attribute expression fails to parse or evaluate; unlike the other
 				// paths there is no catch here.
-				Expression expatt = Infix.ParseOrThrow(Attributes[i].Expression);
-				FloatingPoint value = MathNet.Symbolics.Evaluate.Evaluate(schematicVariables, expatt);
+				Expression parsed = Infix.ParseOrThrow(Attributes[i].Expression);
+				FloatingPoint value = MathNet.Symbolics.Evaluate.Evaluate(schematicVariables, parsed);
 				Attributes[i].OldValue = value.ComplexValue;
 				Attributes[i].Value = value.ComplexValue;
 			}
