@@ -124,14 +124,14 @@ namespace Peltania.Electronics
 		double ResolveVariableFormula(int index, string[] inputs)
 		{
 			double resultValue = 0.0;
-			Dictionary<string, FloatingPoint> variable = new Dictionary<string, FloatingPoint>();
+			Dictionary<string, FloatingPoint> partVariables = new Dictionary<string, FloatingPoint>();
 			foreach (var v in Variables)
 			{
 				FloatingPoint cValue = v.ComplexValue;
-				variable.Add(v.Variable, cValue);
+				partVariables.Add(v.Variable, cValue);
 			}
 			var local = ExpressionHelper.GetBuildInVariables();
-			foreach (var l in variable)
+			foreach (var l in partVariables)
 			{
 				local.Add(l.Key, l.Value);
 			}
@@ -156,11 +156,10 @@ namespace Peltania.Electronics
 				{
 
 					string newPairExpression = GetExpression(pair.Formula, inputs, local);
-					string fmt = newPairExpression;
 					// The expression holds {0}, {1}... placeholders filled from the attribute
 					// strings, so inputs must have as many entries as the highest placeholder
 					// index plus one, or string.Format throws.
-					newPairExpression = string.Format(fmt, inputs);
+					newPairExpression = string.Format(newPairExpression, inputs);
 					FloatingPoint varVal = FloatingPoint.Undef;
 					try
 					{
@@ -199,8 +198,7 @@ namespace Peltania.Electronics
 			if (Attributes[index].Formula.Expression != null)
 			{
 				expression = GetExpression(Attributes[index].Formula, inputs, local);
-				string fmt = expression;
-				expression = string.Format(fmt, inputs);
+				expression = string.Format(expression, inputs);
 
 				FloatingPoint cvalue = 0.0;
 				try
@@ -274,7 +272,7 @@ namespace Peltania.Electronics
 			string expression = Infix.Format(Infix.ParseOrThrow(ExpressionHelper.ComplexToString(value)));
 			if (value.Imaginary == 0.0) expression = ExpressionHelper.ParseDoubleWithPrefix(value.Real);
 			Attributes[index].OldExpression = expression;
-			Attributes[index].Expression = expression; ;
+			Attributes[index].Expression = expression;
 		}
 
 		/// <summary>
@@ -288,7 +286,7 @@ namespace Peltania.Electronics
 			{
 				return;
 			}
-			int imp = Attributes.Count;
+			int attributeCount = Attributes.Count;
 			string[] inputs = ConvertAttributesToString();
 			switch (Attributes.Count)
 			{
@@ -313,24 +311,24 @@ namespace Peltania.Electronics
 										Attributes[1].Value = EvaluateExpression(1);
 										Attributes[2].Value = EvaluateExpression(2);
 
-										double resultValue = ResolveVariableFormula(imp - 2, inputs);
+										double resultValue = ResolveVariableFormula(attributeCount - 2, inputs);
 										// OldValue is kept equal to Value so Calculate does not
 										// treat this derived result as a fresh user edit.
-										Attributes[imp - 2].OldValue = resultValue;
-										Attributes[imp - 2].Value = resultValue;
-										SetExpression(imp - 2, resultValue);
-										resultValue = ResolveVariableFormula(imp - 1, inputs);
-										Attributes[imp - 1].OldValue = resultValue;
-										Attributes[imp - 1].Value = resultValue;
-										SetExpression(imp - 1, resultValue);
+										Attributes[attributeCount - 2].OldValue = resultValue;
+										Attributes[attributeCount - 2].Value = resultValue;
+										SetExpression(attributeCount - 2, resultValue);
+										resultValue = ResolveVariableFormula(attributeCount - 1, inputs);
+										Attributes[attributeCount - 1].OldValue = resultValue;
+										Attributes[attributeCount - 1].Value = resultValue;
+										SetExpression(attributeCount - 1, resultValue);
 									}
 									break;
 								case 3:
 								case 4:
 									{
 										Attributes[0].Value = EvaluateExpression(0);
-										Attributes[imp - 2].Value = EvaluateExpression(imp - 2);
-										Attributes[imp - 1].Value = EvaluateExpression(imp - 1);
+										Attributes[attributeCount - 2].Value = EvaluateExpression(attributeCount - 2);
+										Attributes[attributeCount - 1].Value = EvaluateExpression(attributeCount - 1);
 
 										double resultValue = ResolveVariableFormula(1, inputs);
 										Attributes[1].OldValue = resultValue;
@@ -374,18 +372,18 @@ namespace Peltania.Electronics
 										{
 
 											//Ze and Zo :
-											double resultValue = ResolveVariableFormula(imp - 3, inputs);
-											Attributes[imp - 3].OldValue = resultValue;
-											Attributes[imp - 3].Value = resultValue;
-											SetExpression(imp - 3, resultValue);
-											resultValue = ResolveVariableFormula(imp - 2, inputs);
-											Attributes[imp - 2].OldValue = resultValue;
-											Attributes[imp - 2].Value = resultValue;
-											SetExpression(imp - 2, resultValue);
-											resultValue = ResolveVariableFormula(imp - 1, inputs);
-											Attributes[imp - 1].OldValue = resultValue;
-											Attributes[imp - 1].Value = resultValue;
-											SetExpression(imp - 1, resultValue);
+											double resultValue = ResolveVariableFormula(attributeCount - 3, inputs);
+											Attributes[attributeCount - 3].OldValue = resultValue;
+											Attributes[attributeCount - 3].Value = resultValue;
+											SetExpression(attributeCount - 3, resultValue);
+											resultValue = ResolveVariableFormula(attributeCount - 2, inputs);
+											Attributes[attributeCount - 2].OldValue = resultValue;
+											Attributes[attributeCount - 2].Value = resultValue;
+											SetExpression(attributeCount - 2, resultValue);
+											resultValue = ResolveVariableFormula(attributeCount - 1, inputs);
+											Attributes[attributeCount - 1].OldValue = resultValue;
+											Attributes[attributeCount - 1].Value = resultValue;
+											SetExpression(attributeCount - 1, resultValue);
 										}
 									}
 									break;
@@ -394,9 +392,9 @@ namespace Peltania.Electronics
 								case 6:
 									{
 										Attributes[0].Value = EvaluateExpression(0);
-										Attributes[imp - 3].Value = EvaluateExpression(imp - 3);
-										Attributes[imp - 2].Value = EvaluateExpression(imp - 2);
-										Attributes[imp - 1].Value = EvaluateExpression(imp - 1);
+										Attributes[attributeCount - 3].Value = EvaluateExpression(attributeCount - 3);
+										Attributes[attributeCount - 2].Value = EvaluateExpression(attributeCount - 2);
+										Attributes[attributeCount - 1].Value = EvaluateExpression(attributeCount - 1);
 
 										if (Complex.Abs(Attributes[0].Value) > 0 && Complex.Abs(Attributes[4].Value) > 0 && Complex.Abs(Attributes[5].Value) > 0 && Complex.Abs(Attributes[6].Value) > 0)
 										{
@@ -432,7 +430,7 @@ namespace Peltania.Electronics
 			{
 				return;
 			}
-			int imp = Attributes.Count; //input size
+			int attributeCount = Attributes.Count; //input size
 			string[] inputs = ConvertAttributesToString();
 			switch (Attributes.Count)
 			{
@@ -448,20 +446,20 @@ namespace Peltania.Electronics
 								case 2:
 									{
 										Attributes[0].Value = EvaluateExpression(0);
-										Attributes[imp - 2].Value = EvaluateExpression(imp - 2);
-										Attributes[imp - 1].Value = EvaluateExpression(imp - 1);
+										Attributes[attributeCount - 2].Value = EvaluateExpression(attributeCount - 2);
+										Attributes[attributeCount - 1].Value = EvaluateExpression(attributeCount - 1);
 
 										if (Complex.Abs(Attributes[0].Value) > 0 && Complex.Abs(Attributes[1].Value) > 0 && Complex.Abs(Attributes[2].Value) > 0)
 										{
-											double resultValue = ResolveVariableFormula(imp - 2, inputs);
-											Attributes[imp - 2].OldValue = resultValue;
-											Attributes[imp - 2].Value = resultValue;
-											SetExpression(imp - 2, resultValue);
+											double resultValue = ResolveVariableFormula(attributeCount - 2, inputs);
+											Attributes[attributeCount - 2].OldValue = resultValue;
+											Attributes[attributeCount - 2].Value = resultValue;
+											SetExpression(attributeCount - 2, resultValue);
 
-											resultValue = ResolveVariableFormula(imp - 1, inputs);
-											Attributes[imp - 1].OldValue = resultValue;
-											Attributes[imp - 1].Value = resultValue;
-											SetExpression(imp - 1, resultValue);
+											resultValue = ResolveVariableFormula(attributeCount - 1, inputs);
+											Attributes[attributeCount - 1].OldValue = resultValue;
+											Attributes[attributeCount - 1].Value = resultValue;
+											SetExpression(attributeCount - 1, resultValue);
 										}
 									}
 									break;
@@ -493,20 +491,20 @@ namespace Peltania.Electronics
 										Attributes[0].Value = EvaluateExpression(0);
 										Attributes[1].Value = EvaluateExpression(1);
 										Attributes[2].Value = EvaluateExpression(2);
-										Attributes[imp - 2].Value = EvaluateExpression(imp - 2);
-										Attributes[imp - 1].Value = EvaluateExpression(imp - 1);
+										Attributes[attributeCount - 2].Value = EvaluateExpression(attributeCount - 2);
+										Attributes[attributeCount - 1].Value = EvaluateExpression(attributeCount - 1);
 
 										if (Complex.Abs(Attributes[0].Value) > 0 && Complex.Abs(Attributes[1].Value) > 0 && Complex.Abs(Attributes[2].Value) > 0)
 										{
-											double resultValue = ResolveVariableFormula(imp - 2, inputs);
-											Attributes[imp - 2].OldValue = resultValue;
-											Attributes[imp - 2].Value = resultValue;
-											SetExpression(imp - 2, resultValue);
+											double resultValue = ResolveVariableFormula(attributeCount - 2, inputs);
+											Attributes[attributeCount - 2].OldValue = resultValue;
+											Attributes[attributeCount - 2].Value = resultValue;
+											SetExpression(attributeCount - 2, resultValue);
 
-											resultValue = ResolveVariableFormula(imp - 1, inputs);
-											Attributes[imp - 1].OldValue = resultValue;
-											Attributes[imp - 1].Value = resultValue;
-											SetExpression(imp - 1, resultValue);
+											resultValue = ResolveVariableFormula(attributeCount - 1, inputs);
+											Attributes[attributeCount - 1].OldValue = resultValue;
+											Attributes[attributeCount - 1].Value = resultValue;
+											SetExpression(attributeCount - 1, resultValue);
 										}
 										else if (Complex.Abs(Attributes[0].Value) > 0 && Complex.Abs(Attributes[3].Value) > 0 && Complex.Abs(Attributes[4].Value) > 0)
 										{
@@ -537,25 +535,25 @@ namespace Peltania.Electronics
 								case 3:
 									{
 										Attributes[0].Value = EvaluateExpression(0);
-										Attributes[imp - 3].Value = EvaluateExpression(imp - 3);
-										Attributes[imp - 2].Value = EvaluateExpression(imp - 2);
-										Attributes[imp - 1].Value = EvaluateExpression(imp - 1);
+										Attributes[attributeCount - 3].Value = EvaluateExpression(attributeCount - 3);
+										Attributes[attributeCount - 2].Value = EvaluateExpression(attributeCount - 2);
+										Attributes[attributeCount - 1].Value = EvaluateExpression(attributeCount - 1);
 
 										if (Complex.Abs(Attributes[0].Value) > 0 && Complex.Abs(Attributes[1].Value) > 0 && Complex.Abs(Attributes[2].Value) > 0 && Complex.Abs(Attributes[3].Value) > 0)
 										{
 											//Ze and Zo :
-											double resultValue = ResolveVariableFormula(imp - 3, inputs);
-											Attributes[imp - 3].OldValue = resultValue;
-											Attributes[imp - 3].Value = resultValue;
-											SetExpression(imp - 3, resultValue);
-											resultValue = ResolveVariableFormula(imp - 2, inputs);
-											Attributes[imp - 2].OldValue = resultValue;
-											Attributes[imp - 2].Value = resultValue;
-											SetExpression(imp - 2, resultValue);
-											resultValue = ResolveVariableFormula(imp - 1, inputs);
-											Attributes[imp - 1].OldValue = resultValue;
-											Attributes[imp - 1].Value = resultValue;
-											SetExpression(imp - 1, resultValue);
+											double resultValue = ResolveVariableFormula(attributeCount - 3, inputs);
+											Attributes[attributeCount - 3].OldValue = resultValue;
+											Attributes[attributeCount - 3].Value = resultValue;
+											SetExpression(attributeCount - 3, resultValue);
+											resultValue = ResolveVariableFormula(attributeCount - 2, inputs);
+											Attributes[attributeCount - 2].OldValue = resultValue;
+											Attributes[attributeCount - 2].Value = resultValue;
+											SetExpression(attributeCount - 2, resultValue);
+											resultValue = ResolveVariableFormula(attributeCount - 1, inputs);
+											Attributes[attributeCount - 1].OldValue = resultValue;
+											Attributes[attributeCount - 1].Value = resultValue;
+											SetExpression(attributeCount - 1, resultValue);
 
 										}
 									}
@@ -592,25 +590,25 @@ namespace Peltania.Electronics
 										Attributes[1].Value = EvaluateExpression(1);
 										Attributes[2].Value = EvaluateExpression(2);
 										Attributes[3].Value = EvaluateExpression(3);
-										Attributes[imp - 3].Value = EvaluateExpression(imp - 3);
-										Attributes[imp - 2].Value = EvaluateExpression(imp - 2);
-										Attributes[imp - 1].Value = EvaluateExpression(imp - 1);
+										Attributes[attributeCount - 3].Value = EvaluateExpression(attributeCount - 3);
+										Attributes[attributeCount - 2].Value = EvaluateExpression(attributeCount - 2);
+										Attributes[attributeCount - 1].Value = EvaluateExpression(attributeCount - 1);
 
 										if (Complex.Abs(Attributes[0].Value) > 0 && Complex.Abs(Attributes[1].Value) > 0 && Complex.Abs(Attributes[2].Value) > 0 && Complex.Abs(Attributes[3].Value) > 0)
 										{
 											//Ze and Zo :
-											double resultValue = ResolveVariableFormula(imp - 3, inputs);
-											Attributes[imp - 3].OldValue = resultValue;
-											Attributes[imp - 3].Value = resultValue;
-											SetExpression(imp - 3, resultValue);
-											resultValue = ResolveVariableFormula(imp - 2, inputs);
-											Attributes[imp - 2].OldValue = resultValue;
-											Attributes[imp - 2].Value = resultValue;
-											SetExpression(imp - 2, resultValue);
-											resultValue = ResolveVariableFormula(imp - 1, inputs);
-											Attributes[imp - 1].OldValue = resultValue;
-											Attributes[imp - 1].Value = resultValue;
-											SetExpression(imp - 1, resultValue);
+											double resultValue = ResolveVariableFormula(attributeCount - 3, inputs);
+											Attributes[attributeCount - 3].OldValue = resultValue;
+											Attributes[attributeCount - 3].Value = resultValue;
+											SetExpression(attributeCount - 3, resultValue);
+											resultValue = ResolveVariableFormula(attributeCount - 2, inputs);
+											Attributes[attributeCount - 2].OldValue = resultValue;
+											Attributes[attributeCount - 2].Value = resultValue;
+											SetExpression(attributeCount - 2, resultValue);
+											resultValue = ResolveVariableFormula(attributeCount - 1, inputs);
+											Attributes[attributeCount - 1].OldValue = resultValue;
+											Attributes[attributeCount - 1].Value = resultValue;
+											SetExpression(attributeCount - 1, resultValue);
 										}
 										else if (Complex.Abs(Attributes[0].Value) > 0 && Complex.Abs(Attributes[4].Value) > 0 && Complex.Abs(Attributes[5].Value) > 0 && Complex.Abs(Attributes[6].Value) > 0)
 										{
@@ -695,23 +693,23 @@ namespace Peltania.Electronics
 					local.Add("f", f);
 					for (int i = 0; i < Variables.Count; i++)
 					{
-						VariableFormula var = Variables[i];
+						VariableFormula variable = Variables[i];
 						FloatingPoint val = 0.0;
-						if (var.Formula == null)
+						if (variable.Formula == null)
 						{
-							val = var.ComplexValue;
+							val = variable.ComplexValue;
 						}
-						else if (string.IsNullOrEmpty(var.Formula.Expression))
+						else if (string.IsNullOrEmpty(variable.Formula.Expression))
 						{
-							val = var.ComplexValue;
+							val = variable.ComplexValue;
 						}
 						else
 						{
 							ConditionalExpression newFormula = new ConditionalExpression()
 							{
-								Condition = var.Formula.Condition,
-								Expression = var.Formula.Expression,
-								NegateExpression = var.Formula.NegateExpression
+								Condition = variable.Formula.Condition,
+								Expression = variable.Formula.Expression,
+								NegateExpression = variable.Formula.NegateExpression
 							};
 							// The formula and negated branch are filled with evaluated values
 							// first; the chosen branch is then formatted again with the raw
@@ -720,12 +718,12 @@ namespace Peltania.Electronics
 							newFormula.NegateExpression = string.Format(newFormula.NegateExpression, value.ToArray());
 							string intermediate = GetExpression(newFormula, local);
 
-							string[] varField = new string[Attributes.Count];
+							string[] attributeExpressions = new string[Attributes.Count];
 							for (int j = 0; j < Attributes.Count; j++)
 							{
-								varField[j] = Attributes[j].Expression;
+								attributeExpressions[j] = Attributes[j].Expression;
 							}
-							intermediate = string.Format(intermediate, varField);
+							intermediate = string.Format(intermediate, attributeExpressions);
 							FloatingPoint varVal = FloatingPoint.Undef;
 							try
 							{
@@ -744,13 +742,13 @@ namespace Peltania.Electronics
 							}
 						}
 
-						if (local.ContainsKey(var.Variable))
+						if (local.ContainsKey(variable.Variable))
 						{
-							local[var.Variable] = val;
+							local[variable.Variable] = val;
 						}
 						else
 						{
-							local.Add(var.Variable, val);
+							local.Add(variable.Variable, val);
 						}
 					}
 
@@ -758,8 +756,8 @@ namespace Peltania.Electronics
 					{
 						for (int j = 0; j < columns; j++)
 						{
-							Expression exp2 = Infix.ParseOrThrow(ReplaceVariable(yMatrixValue[i][j]));
-							yMatrixValue[i][j] = Infix.FormatStrict(exp2);
+							Expression parsed = Infix.ParseOrThrow(ReplaceVariable(yMatrixValue[i][j]));
+							yMatrixValue[i][j] = Infix.FormatStrict(parsed);
 						}
 					}
 					isFormulaSetResolved = true;
@@ -773,8 +771,8 @@ namespace Peltania.Electronics
 			{
 				// Throws if any attribute expression fails to parse or evaluate; unlike the other
 				// paths there is no catch here.
-				Expression expatt = Infix.ParseOrThrow(Attributes[i].Expression);
-				FloatingPoint value = MathNet.Symbolics.Evaluate.Evaluate(schematicVariables, expatt);
+				Expression parsed = Infix.ParseOrThrow(Attributes[i].Expression);
+				FloatingPoint value = MathNet.Symbolics.Evaluate.Evaluate(schematicVariables, parsed);
 				Attributes[i].OldValue = value.ComplexValue;
 				Attributes[i].Value = value.ComplexValue;
 			}
