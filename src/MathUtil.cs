@@ -32,7 +32,7 @@ namespace Peltania.Electronics
         /// <param name="items">items</param>
         /// <param name="count">count</param>
         /// <returns></returns>
-        private static IEnumerable<IEnumerable<T>> GetPermutations<T>(IEnumerable<T> items, int count)
+        private static IEnumerable<IEnumerable<T>> GetCombinations<T>(IEnumerable<T> items, int count)
         {
             // i is the position of item, so the recursion only draws from later items. Each subset
             // therefore comes out once, in the source order, and no element repeats.
@@ -49,7 +49,7 @@ namespace Peltania.Electronics
                 {
                     // Skip re-enumerates items on every call, so the source must yield the same
                     // sequence each time it is enumerated.
-                    foreach (var result in GetPermutations(items.Skip(i + 1), count - 1))
+                    foreach (var result in GetCombinations(items.Skip(i + 1), count - 1))
                     {
                         yield return new T[] { item }.Concat(result);
                     }
@@ -65,7 +65,7 @@ namespace Peltania.Electronics
         /// <param name="k"></param>
         /// <returns></returns>
         /// <remarks>
-        /// Uses GetPermutations function to generate combinations where ubox count of depth
+        /// Uses GetCombinations, which recurses k levels deep
         /// </remarks>
         public static IEnumerable<IEnumerable<int>> GenerateCombinations(int n, int k)
         {
@@ -73,7 +73,7 @@ namespace Peltania.Electronics
             // {1,2},{1,3},{1,4},{2,3},{2,4},{3,4}.
             List<int> source = new List<int>();
             for (int i = 0; i < n; i++) source.Add(i + 1);
-            return GetPermutations(source, k);
+            return GetCombinations(source, k);
         }
 
         /// <summary>
@@ -84,11 +84,11 @@ namespace Peltania.Electronics
         /// <param name="k"></param>
         /// <returns></returns>
         /// <remarks>
-        /// Uses GetPermutations function to generate combinations where ubox count of depth
+        /// Uses GetCombinations, which recurses k levels deep
         /// </remarks>
         public static IEnumerable<IEnumerable<int>> GenerateCombinations(List<int> source, int k)
         {
-            return GetPermutations(source, k);
+            return GetCombinations(source, k);
         }
         #endregion
 
