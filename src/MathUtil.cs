@@ -231,8 +231,8 @@ namespace Peltania.Electronics
         public static Complex Sinh(Complex radian)
         {
             var sinh = Complex.Pow((Complex)Math.E, radian) - Complex.Pow((Complex)Math.E, -radian);
-            var one = (Complex)2;
-            return sinh / one;
+            var two = (Complex)2;
+            return sinh / two;
         }
 
         /// <summary>
@@ -253,7 +253,7 @@ namespace Peltania.Electronics
             Complex a = (y1 - y2) / (x1 - x2);
             Complex b = y1 - a * x1;
 
-            return a * (Complex)f + b; ;
+            return a * (Complex)f + b;
         }
 
         public static double GetGroupDelay(DataPoint f1, DataPoint f2)
@@ -293,25 +293,25 @@ namespace Peltania.Electronics
         {
             var size = A.RowCount;
             L = Matrix<Double>.Build.Dense(size, size);
-            var fblock = new double[L.RowCount];
+            var firstColumn = new double[L.RowCount];
 
             for (int i = 0; i < L.RowCount; i++)
             {
                 // The first column of L equals A's first column because U[0,0] is 1.
-                fblock[i] = A.Row(i)[0];
+                firstColumn[i] = A.Row(i)[0];
             }
 
-            L.SetColumn(0, fblock);
+            L.SetColumn(0, firstColumn);
 
             U = Matrix<Double>.Build.DenseIdentity(size, size);
-            var arr = new double[A.ColumnCount];
+            var firstRow = new double[A.ColumnCount];
 
             for (int i = 0; i < A.ColumnCount; i++)
             {
                 // Dividing row 0 of A by L[0,0] gives U's first row. The result has U[0,0] = 1.
-                arr[i] = A.Row(0)[i] / L.Row(0)[0];
+                firstRow[i] = A.Row(0)[i] / L.Row(0)[0];
             }
-            U.SetRow(0, arr);
+            U.SetRow(0, firstRow);
 
             for (int i = 1; i < A.RowCount; i++)
             {
@@ -562,8 +562,8 @@ namespace Peltania.Electronics
             // This is the number of whole 90-degree quadrants (the remainder is truncated toward
             // zero). For example, 100 gives 1, which returns true, and 200 gives 2, which returns
             // false.
-            int val1 = Convert.ToInt32((angle - (angle % 90)) / 90);
-            if (val1 % 2 != 0)
+            int quadrants = Convert.ToInt32((angle - (angle % 90)) / 90);
+            if (quadrants % 2 != 0)
                 return true;
             return false;
         }
