@@ -23,10 +23,10 @@ namespace Peltania.Electronics
         public static double FevalS(double x, double a1, double c1)
         {
             // Used for the G integral; it stays finite on all real x when c1 is nonzero.
-            double var1 = 1 / (1 + Math.Pow(x, 2));
-            double var2 = Math.Pow(a1, 2) + Math.Pow(x, 2);
-            double var3 = Math.Pow(c1, 2) + Math.Pow(x, 2);
-            return var1 * Math.Sqrt((var2) / (var3));
+            double weight = 1 / (1 + Math.Pow(x, 2));
+            double numerator = Math.Pow(a1, 2) + Math.Pow(x, 2);
+            double denominator = Math.Pow(c1, 2) + Math.Pow(x, 2);
+            return weight * Math.Sqrt(numerator / denominator);
         }
 
 
