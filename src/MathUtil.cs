@@ -32,7 +32,7 @@ namespace Peltania.Electronics
         /// <param name="items">items</param>
         /// <param name="count">count</param>
         /// <returns></returns>
-        private static IEnumerable<IEnumerable<T>> GetPermutations<T>(IEnumerable<T> items, int count)
+        private static IEnumerable<IEnumerable<T>> GetCombinations<T>(IEnumerable<T> items, int count)
         {
             // i is the position of item, so the recursion only draws from later items. Each subset
             // therefore comes out once, in the source order, and no element repeats.
@@ -49,7 +49,7 @@ namespace Peltania.Electronics
                 {
                     // Skip re-enumerates items on every call, so the source must yield the same
                     // sequence each time it is enumerated.
-                    foreach (var result in GetPermutations(items.Skip(i + 1), count - 1))
+                    foreach (var result in GetCombinations(items.Skip(i + 1), count - 1))
                     {
                         yield return new T[] { item }.Concat(result);
                     }
@@ -65,7 +65,7 @@ namespace Peltania.Electronics
         /// <param name="k"></param>
         /// <returns></returns>
         /// <remarks>
-        /// Uses GetPermutations function to generate combinations where ubox count of depth
+        /// Uses GetCombinations, which recurses k levels deep
         /// </remarks>
         public static IEnumerable<IEnumerable<int>> GenerateCombinations(int n, int k)
         {
@@ -73,7 +73,7 @@ namespace Peltania.Electronics
             // {1,2},{1,3},{1,4},{2,3},{2,4},{3,4}.
             List<int> source = new List<int>();
             for (int i = 0; i < n; i++) source.Add(i + 1);
-            return GetPermutations(source, k);
+            return GetCombinations(source, k);
         }
 
         /// <summary>
@@ -84,11 +84,11 @@ namespace Peltania.Electronics
         /// <param name="k"></param>
         /// <returns></returns>
         /// <remarks>
-        /// Uses GetPermutations function to generate combinations where ubox count of depth
+        /// Uses GetCombinations, which recurses k levels deep
         /// </remarks>
         public static IEnumerable<IEnumerable<int>> GenerateCombinations(List<int> source, int k)
         {
-            return GetPermutations(source, k);
+            return GetCombinations(source, k);
         }
         #endregion
 
@@ -231,8 +231,8 @@ namespace Peltania.Electronics
         public static Complex Sinh(Complex radian)
         {
             var sinh = Complex.Pow((Complex)Math.E, radian) - Complex.Pow((Complex)Math.E, -radian);
-            var one = (Complex)2;
-            return sinh / one;
+            var two = (Complex)2;
+            return sinh / two;
         }
 
         /// <summary>
@@ -253,7 +253,7 @@ namespace Peltania.Electronics
             Complex a = (y1 - y2) / (x1 - x2);
             Complex b = y1 - a * x1;
 
-            return a * (Complex)f + b; ;
+            return a * (Complex)f + b;
         }
 
         public static double GetGroupDelay(DataPoint f1, DataPoint f2)
@@ -293,25 +293,25 @@ namespace Peltania.Electronics
         {
             var size = A.RowCount;
             L = Matrix<Double>.Build.Dense(size, size);
-            var fblock = new double[L.RowCount];
+            var firstColumn = new double[L.RowCount];
 
             for (int i = 0; i < L.RowCount; i++)
             {
                 // The first column of L equals A's first column because U[0,0] is 1.
-                fblock[i] = A.Row(i)[0];
+                firstColumn[i] = A.Row(i)[0];
             }
 
-            L.SetColumn(0, fblock);
+            L.SetColumn(0, firstColumn);
 
             U = Matrix<Double>.Build.DenseIdentity(size, size);
-            var arr = new double[A.ColumnCount];
+            var firstRow = new double[A.ColumnCount];
 
             for (int i = 0; i < A.ColumnCount; i++)
             {
                 // Dividing row 0 of A by L[0,0] gives U's first row. The result has U[0,0] = 1.
-                arr[i] = A.Row(0)[i] / L.Row(0)[0];
+                firstRow[i] = A.Row(0)[i] / L.Row(0)[0];
             }
-            U.SetRow(0, arr);
+            U.SetRow(0, firstRow);
 
             for (int i = 1; i < A.RowCount; i++)
             {
@@ -562,8 +562,8 @@ namespace Peltania.Electronics
             // This is the number of whole 90-degree quadrants (the remainder is truncated toward
             // zero). For example, 100 gives 1, which returns true, and 200 gives 2, which returns
             // false.
-            int val1 = Convert.ToInt32((angle - (angle % 90)) / 90);
-            if (val1 % 2 != 0)
+            int quadrants = Convert.ToInt32((angle - (angle % 90)) / 90);
+            if (quadrants % 2 != 0)
                 return true;
             return false;
         }
