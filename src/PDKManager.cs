@@ -83,7 +83,7 @@ namespace Peltania.Electronics
         /// </summary>
         public bool Validate(PDKItem item)
         {
-            bool isValid = false;
+            bool hasProblem = false;
             string message = string.Empty;
             try
             {
@@ -91,11 +91,11 @@ namespace Peltania.Electronics
                 //Name - Not there for New PDKSymbol
                 if (string.IsNullOrWhiteSpace(item.Abbreviation))
                 {
-                    isValid = true;
+                    hasProblem = true;
                     message += "MissingPDKSymbol";
                     // The first failing check sets the message, and the finally block still posts
                     // it before the method returns.
-                    return isValid;
+                    return hasProblem;
                 }
                 else
                 {
@@ -105,9 +105,9 @@ namespace Peltania.Electronics
                         // from the Abbreviation, so the two stay equal.
                         if (component.Name == item.Abbreviation)
                         {
-                            isValid = true;
+                            hasProblem = true;
                             message += "PDKSymbolExist";
-                            return isValid;
+                            return hasProblem;
                         }
                     }
                 }
@@ -117,9 +117,9 @@ namespace Peltania.Electronics
                 //Category - Can add own category
                 if (string.IsNullOrWhiteSpace(item.Category.Name))
                 {
-                    isValid = true;
+                    hasProblem = true;
                     message += "MissingCategory";
-                    return isValid;
+                    return hasProblem;
                 }
                 #endregion
 
@@ -127,25 +127,25 @@ namespace Peltania.Electronics
                 //File - s1p, s2p, s3p check
                 if (string.IsNullOrWhiteSpace(item.FileName))
                 {
-                    isValid = true;
+                    hasProblem = true;
                     message += "MissingSnP";
-                    return isValid;
+                    return hasProblem;
                 }
                 else
                 {
                     string extension = Path.GetExtension(item.FileName);
                     // With Ports = 2 this gives ".s2p"; the case-insensitive match accepts
                     // "model.S2P" but rejects "model.s3p".
-                    string fromatString = ".s" + item.Ports + "p";
-                    if (!extension.ToLower().Equals(fromatString.ToLower()))
+                    string expectedExtension = ".s" + item.Ports + "p";
+                    if (!extension.ToLower().Equals(expectedExtension.ToLower()))
                     {
-                        isValid = true;
+                        hasProblem = true;
                         message += "IncompatibleSnP";
-                        return isValid;
+                        return hasProblem;
                     }
                 }
                 #endregion
-                return isValid;
+                return hasProblem;
             }
             finally
             {
