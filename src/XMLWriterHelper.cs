@@ -110,11 +110,11 @@ namespace Peltania.Electronics
                 XMLDoc.InsertBefore(xmldecl, root);
 
                 XmlNode Definitions = XMLDoc.CreateNode(XmlNodeType.Element, "Definitions", "");
-                XmlAttribute xsi_xmlns = (XmlAttribute)XMLDoc.CreateAttribute("xmlns:xsi");
+                XmlAttribute xsi_xmlns = XMLDoc.CreateAttribute("xmlns:xsi");
                 xsi_xmlns.InnerText = "http://www.w3.org/2001/XMLSchema-instance";
-                XmlAttribute xsd_xmlns = (XmlAttribute)XMLDoc.CreateAttribute("xmlns:xsd");
+                XmlAttribute xsd_xmlns = XMLDoc.CreateAttribute("xmlns:xsd");
                 xsd_xmlns.InnerText = "http://www.w3.org/2001/XMLSchema";
-                XmlAttribute verAtt = (XmlAttribute)XMLDoc.CreateAttribute("Version");
+                XmlAttribute verAtt = XMLDoc.CreateAttribute("Version");
                 verAtt.InnerText = PDKXmlVersion;
                 Definitions.Attributes.Append(xsi_xmlns);
                 Definitions.Attributes.Append(xsd_xmlns);
