@@ -109,22 +109,22 @@ namespace Peltania.Electronics
                 XmlElement root = XMLDoc.DocumentElement;
                 XMLDoc.InsertBefore(xmldecl, root);
 
-                XmlNode Definitions = XMLDoc.CreateNode(XmlNodeType.Element, "Definitions", "");
+                XmlNode definitionsNode = XMLDoc.CreateNode(XmlNodeType.Element, "Definitions", "");
                 XmlAttribute xsi_xmlns = XMLDoc.CreateAttribute("xmlns:xsi");
                 xsi_xmlns.InnerText = "http://www.w3.org/2001/XMLSchema-instance";
                 XmlAttribute xsd_xmlns = XMLDoc.CreateAttribute("xmlns:xsd");
                 xsd_xmlns.InnerText = "http://www.w3.org/2001/XMLSchema";
                 XmlAttribute verAtt = XMLDoc.CreateAttribute("Version");
                 verAtt.InnerText = PDKXmlVersion;
-                Definitions.Attributes.Append(xsi_xmlns);
-                Definitions.Attributes.Append(xsd_xmlns);
-                Definitions.Attributes.Append(verAtt);
+                definitionsNode.Attributes.Append(xsi_xmlns);
+                definitionsNode.Attributes.Append(xsd_xmlns);
+                definitionsNode.Attributes.Append(verAtt);
 
-                XMLDoc.AppendChild(Definitions);
+                XMLDoc.AppendChild(definitionsNode);
                 XmlElement categories = XMLDoc.CreateElement("Categories");
-                Definitions.AppendChild(categories);
+                definitionsNode.AppendChild(categories);
                 XmlElement components = XMLDoc.CreateElement("Components");
-                Definitions.AppendChild(components);
+                definitionsNode.AppendChild(components);
                 using (myXmlTextWriter)
                 {
                     XMLDoc.Save(myXmlTextWriter);
@@ -194,11 +194,11 @@ namespace Peltania.Electronics
                 }
                 // Reloaded as XDocument after saving; each component write below saves the whole
                 // file again.
-                XDocument xDoc1 = XDocument.Load(pdkLocation);
+                XDocument xDoc = XDocument.Load(pdkLocation);
                 foreach (ElectronicObject component in pdkDefinitions.Components)
                 {
                     // Every component must be a PDKItem or the cast throws.
-                    XMLWriterHelper.RecreatePDKItem((PDKItem)component, xDoc1, pdkLocation);
+                    XMLWriterHelper.RecreatePDKItem((PDKItem)component, xDoc, pdkLocation);
                 }
             }
         }
