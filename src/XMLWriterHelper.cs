@@ -204,15 +204,15 @@ namespace Peltania.Electronics
         }
 
         //To write the custome PDK item into xml format
-        public static void PDKXmlWriter(XDocument xDoc, Guid guid, int blockWidth, int blockHeight, string xmlpath, string saveModelPath, int portNumber, string customName, string category, string graphicPath, string iconPath, double[] nodeDirections, bool isRectangular, double width, double length, double diameter, string url, string enginneerName, string description, string gerberPath, string dateCreated)
+        public static void PDKXmlWriter(XDocument xDoc, Guid guid, int blockWidth, int blockHeight, string xmlpath, string saveModelPath, int portNumber, string customName, string category, string graphicPath, string iconPath, double[] nodeDirections, bool isRectangular, double width, double length, double diameter, string url, string engineerName, string description, string gerberPath, string dateCreated)
         {
             // Directions become invariant text, which the XML serializer reads back.
-            string[] NodeDirections = Array.ConvertAll(nodeDirections, item => item.ToString(CultureInfo.InvariantCulture));
+            string[] directionTexts = Array.ConvertAll(nodeDirections, item => item.ToString(CultureInfo.InvariantCulture));
 
             XNamespace xsi = "http://www.w3.org/2001/XMLSchema-instance";
             // The xsi:type attribute marks the entry as a PDKItem when read back by the
             // serializer.
-            XElement newSer = new XElement("ElectronicObject",
+            XElement componentElement = new XElement("ElectronicObject",
             new XAttribute(xsi + "type", "PDKItem"),
             new XElement("Guid", guid),
             new XElement("Name", customName),
@@ -224,12 +224,12 @@ namespace Peltania.Electronics
             new XElement("Value", 0),
             new XElement("Icon", iconPath),
             new XElement("Symbol", graphicPath),
-            new XElement("NodeDirections", from x in NodeDirections
+            new XElement("NodeDirections", from x in directionTexts
                                            select new XElement("double", x)),
             new XElement("Variables"),
             new XElement("FileName", saveModelPath),
             new XElement("URL", url),
-            new XElement("Engineer", enginneerName),
+            new XElement("Engineer", engineerName),
             new XElement("Description", description),
             new XElement("GerberFile", gerberPath),
             new XElement("DateCreated", dateCreated),
@@ -243,7 +243,7 @@ namespace Peltania.Electronics
             // RecreatePDKItem relies on this count of two or one.
             if (isRectangular)
             {
-                XElement EO_Attributes = new XElement("Attributes",
+                XElement attributes = new XElement("Attributes",
                                         new XElement("Attribute",
                                             new XElement("Name", "Width"),
                                             new XElement("Expression", width),
@@ -263,11 +263,11 @@ namespace Peltania.Electronics
                                                         )
                                                     )
                                                     );
-                newSer.Add(EO_Attributes);
+                componentElement.Add(attributes);
             }
             else
             {
-                XElement EO_Attributes = new XElement("Attributes",
+                XElement attributes = new XElement("Attributes",
                                         new XElement("Attribute",
                                             new XElement("Name", "Diameter"),
                                             new XElement("Expression", diameter),
@@ -277,11 +277,11 @@ namespace Peltania.Electronics
                                                 new XElement("Unit", "m")
                                                         )
                                                     ));
-                newSer.Add(EO_Attributes);
+                componentElement.Add(attributes);
             }
 
             xDoc.Element("Definitions").
-                 Element("Components").Add(newSer);
+                 Element("Components").Add(componentElement);
             // Saves the whole document after each component is added.
             xDoc.Save(xmlpath);
         }
