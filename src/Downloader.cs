@@ -87,15 +87,15 @@ namespace Peltania.Electronics
                 string url = this.BaseUrl + "api/v4/projects/" + PROJECT_ID.ToString() + "/pipelines?ref=" + BRANCH;
                 ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls11 | SecurityProtocolType.Tls12;
 
-                string strTemp = string.Empty;
+                string pipelinesJson = string.Empty;
                 using (var client = new WebClient())
                 {
                     client.Headers.Add("PRIVATE-TOKEN", TOKEN);
-                    strTemp = client.DownloadString(url);
+                    pipelinesJson = client.DownloadString(url);
                 }
                 // Uses the first pipeline in the returned array and parses its updated_at time.
                 // Any failure returns DateTime.MinValue.
-                result = DateTime.Parse(JArray.Parse(strTemp).First["updated_at"].ToString());
+                result = DateTime.Parse(JArray.Parse(pipelinesJson).First["updated_at"].ToString());
                 return result;
             }
             catch(Exception)
