@@ -216,11 +216,11 @@ namespace Peltania.Electronics
             if (create)
             {
                 //create category
-                XElement newCate = new XElement("Category",
+                XElement newCategory = new XElement("Category",
                           new XElement("Name", item.Category.Name));
 
                 XMLDoc.Element("Definitions")
-                     .Element("Categories").Add(newCate);
+                     .Element("Categories").Add(newCategory);
             }
             #endregion
 
@@ -244,19 +244,19 @@ namespace Peltania.Electronics
             XMLDoc.Elements("Definitions")
                   .Elements("Components")
                   .Elements("ElectronicObject")
-                  .Where(name => name.Element("Name").Value == item.Name)
+                  .Where(component => component.Element("Name").Value == item.Name)
                   .Remove();
 
             // The category itself is dropped only once no component still refers to it.
             if (XMLDoc.Elements("Definitions")
                   .Elements("Components")
                   .Elements("ElectronicObject")
-                  .Where(name => name.Element("Category").Element("Name").Value == item.Category.Name).Count() == 0)
+                  .Where(component => component.Element("Category").Element("Name").Value == item.Category.Name).Count() == 0)
             {
                 XMLDoc.Elements("Definitions")
                       .Elements("Categories")
                       .Elements("Category")
-                      .Where(name => name.Element("Name").Value == item.Category.Name)
+                      .Where(category => category.Element("Name").Value == item.Category.Name)
                       .Remove();
             }
             XMLDoc.Save(FILE_NAME);
