@@ -128,8 +128,8 @@ namespace Peltania.Electronics
             view.Clear();
             // Case-insensitive substring match on the topic. An empty keyword restores every
             // document, and a null keyword or topic throws.
-            IEnumerable<HelpDocument> q = from x in documents where x.Topic.ToLower().Contains(keyword.ToLower()) select x;
-            foreach (HelpDocument document in q)
+            IEnumerable<HelpDocument> matches = from x in documents where x.Topic.ToLower().Contains(keyword.ToLower()) select x;
+            foreach (HelpDocument document in matches)
             {
                 view.Add(document);
             }
