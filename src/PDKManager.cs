@@ -83,7 +83,7 @@ namespace Peltania.Electronics
         /// </summary>
         public bool Validate(PDKItem item)
         {
-            bool isValid = false;
+            bool hasProblem = false;
             string message = string.Empty;
             try
             {
@@ -91,11 +91,11 @@ namespace Peltania.Electronics
                 //Name - Not there for New PDKSymbol
                 if (string.IsNullOrWhiteSpace(item.Abbreviation))
                 {
-                    isValid = true;
+                    hasProblem = true;
                     message += "MissingPDKSymbol";
                     // The first failing check sets the message, and the finally block still posts
                     // it before the method returns.
-                    return isValid;
+                    return hasProblem;
                 }
                 else
                 {
@@ -105,9 +105,9 @@ namespace Peltania.Electronics
                         // from the Abbreviation, so the two stay equal.
                         if (component.Name == item.Abbreviation)
                         {
-                            isValid = true;
+                            hasProblem = true;
                             message += "PDKSymbolExist";
-                            return isValid;
+                            return hasProblem;
                         }
                     }
                 }
@@ -117,9 +117,9 @@ namespace Peltania.Electronics
                 //Category - Can add own category
                 if (string.IsNullOrWhiteSpace(item.Category.Name))
                 {
-                    isValid = true;
+                    hasProblem = true;
                     message += "MissingCategory";
-                    return isValid;
+                    return hasProblem;
                 }
                 #endregion
 
@@ -127,25 +127,25 @@ namespace Peltania.Electronics
                 //File - s1p, s2p, s3p check
                 if (string.IsNullOrWhiteSpace(item.FileName))
                 {
-                    isValid = true;
+                    hasProblem = true;
                     message += "MissingSnP";
-                    return isValid;
+                    return hasProblem;
                 }
                 else
                 {
                     string extension = Path.GetExtension(item.FileName);
                     // With Ports = 2 this gives ".s2p"; the case-insensitive match accepts
                     // "model.S2P" but rejects "model.s3p".
-                    string fromatString = ".s" + item.Ports + "p";
-                    if (!extension.ToLower().Equals(fromatString.ToLower()))
+                    string expectedExtension = ".s" + item.Ports + "p";
+                    if (!extension.ToLower().Equals(expectedExtension.ToLower()))
                     {
-                        isValid = true;
+                        hasProblem = true;
                         message += "IncompatibleSnP";
-                        return isValid;
+                        return hasProblem;
                     }
                 }
                 #endregion
-                return isValid;
+                return hasProblem;
             }
             finally
             {
@@ -216,11 +216,11 @@ namespace Peltania.Electronics
             if (create)
             {
                 //create category
-                XElement newCate = new XElement("Category",
+                XElement newCategory = new XElement("Category",
                           new XElement("Name", item.Category.Name));
 
                 XMLDoc.Element("Definitions")
-                     .Element("Categories").Add(newCate);
+                     .Element("Categories").Add(newCategory);
             }
             #endregion
 
@@ -244,19 +244,19 @@ namespace Peltania.Electronics
             XMLDoc.Elements("Definitions")
                   .Elements("Components")
                   .Elements("ElectronicObject")
-                  .Where(name => name.Element("Name").Value == item.Name)
+                  .Where(component => component.Element("Name").Value == item.Name)
                   .Remove();
 
             // The category itself is dropped only once no component still refers to it.
             if (XMLDoc.Elements("Definitions")
                   .Elements("Components")
                   .Elements("ElectronicObject")
-                  .Where(name => name.Element("Category").Element("Name").Value == item.Category.Name).Count() == 0)
+                  .Where(component => component.Element("Category").Element("Name").Value == item.Category.Name).Count() == 0)
             {
                 XMLDoc.Elements("Definitions")
                       .Elements("Categories")
                       .Elements("Category")
-                      .Where(name => name.Element("Name").Value == item.Category.Name)
+                      .Where(category => category.Element("Name").Value == item.Category.Name)
                       .Remove();
             }
             XMLDoc.Save(FILE_NAME);
