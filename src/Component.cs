@@ -1024,7 +1024,7 @@ namespace Peltania.Electronics
                     result = fp.ComplexValue;
                 }
             }
-            else if (string.IsNullOrEmpty(rawExpression))
+            else if (rawExpression == null)
             {
                 // A plain value with neither formula nor expression is kept as it is.
                 result = attributesField[index].Value;

@@ -192,6 +192,13 @@ namespace Peltania.Electronics.Tests
             Assert.Equal("R1: ComponentNullValue", Assert.Single(diagram.Messages).Content);
             Assert.Equal(MessageType.Warning, diagram.LastMessage.Type);
 
+            // An emptied value is no value: it is flagged, not kept.
+            HFDiagram lowPass = Circuits.Series("Inductor");
+            ((Component)lowPass.Symbols[1].Component).Attributes[0].Expression = "";
+            lowPass.CalculateComponents();
+            lowPass.Validate();
+            Assert.Equal("L1: ComponentNullValue", Assert.Single(lowPass.Messages).Content);
+
             // A tee needs all three widths, and none of them negative.
             HFDiagram tee = Circuits.Series("MS_Tee", 0);
             TL part = (TL)tee.Symbols[1].Component;
